@@ -1,0 +1,143 @@
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using Welvemex.TranslationManager.Core.Providers;
+using Welvemex.TranslationManager.Core.Services;
+using Umbraco.Core;
+using Umbraco.Core.Events;
+using Umbraco.Core.Logging;
+using Umbraco.Core.Models;
+using Umbraco.Core.Services;
+
+namespace Welvemex.TranslationManager.Core
+{
+    /// <summary>
+    /// Subscribes to content service events so translation records follow pages as they are saved,
+    /// trashed or moved. Every handler does nothing when the "autoTranslate" setting is off, which
+    /// defaults to on.
+    /// </summary>
+    class ContentEvents
+    {
+        /// <summary>
+        /// Shared by all instances. The Saving handler fills it with translation node ids and the
+        /// Saved handler empties it.
+        /// </summary>
+        static ConcurrentQueue<int> savingNodes = new ConcurrentQueue<int>();
+
+        internal ILogger _logger;
+
+        public ContentEvents(ILogger logger)
+        {
+            _logger = logger;
+        }
+
+        public void InitializeEvents()
+        {
+            ContentService.Saved += ContentService_Saved;
+            ContentService.Saving += ContentService_Saving;
+            ContentService.Trashed += ContentService_Trashed;
+            ContentService.Moved += ContentService_Moved;
+        }
+
+        /// <summary>
+        /// Returns early when "autoTranslate" is off.
+        /// </summary>
+        void ContentService_Moved(IContentService sender, MoveEventArgs<IContent> e)
+        {
+            if (!TranslateConfigHelper.GetCoreAttribSetting("autoTranslate", true)) {
+                return;
+            } 
+
+            foreach (var moveinfo in e.MoveInfoCollection)
+            {
+            }
+        }
+
+        /// <summary>
+        /// Deletes the translation nodes of every item moved to the recycle bin.
+        /// </summary>
+        void ContentService_Trashed(IContentService sender, MoveEventArgs<IContent> e)
+        {
+            if (!TranslateConfigHelper.GetCoreAttribSetting("autoTranslate", true)) {
+                return;
+            }
+
+            foreach (var moveinfo in e.MoveInfoCollection)
+            {
+                TranslationManagerContext.Current.NodeService.DeleteNodes(moveinfo.Entity);
+            }
+        }
+
+        /// <summary>
+        /// Runs before the save is written, so sender.GetById still returns the stored copy and its
+        /// name can be compared with the incoming one.
+        /// </summary>
+        void ContentService_Saving(IContentService sender, SaveEventArgs<IContent> e)
+        {
+            if (!TranslateConfigHelper.GetCoreAttribSetting("autoTranslate", true)) {
+                return;
+            }
+
+            foreach (var node in e.SavedEntities)
+            {
+                // New items have no stored copy to compare against. Their translation nodes are
+                // created in the Saved handler instead.
+                if (node.IsNewEntity() == false)
+                {
+                    bool renamed = false;
+
+                    var orgNode = sender.GetById(node.Id);
+                    if (orgNode != null &&
+                        ! orgNode.Name.InvariantEquals(node.Name))
+                    {
+                        renamed = true;
+                    }
+
+                    // The ids returned here are queued so the Saved handler can stamp them with
+                    // the content version once the save is complete.
+                    var newNodes = TranslationManagerContext.Current.NodeService.CreateTranslationNodes(node, TranslationChangeType.Existing, renamed);
+                    if (newNodes != null)
+                    {
+                        foreach (var nodeid in newNodes.Select(x => x.Id))
+                        {
+                            savingNodes.Enqueue(nodeid);
+                        }
+                    }
+
+                }
+            }
+        }
+
+        /// <summary>
+        /// New items get their translation nodes created here, because they only have an id after
+        /// the save. Existing items drain the queue filled by the Saving handler.
+        /// </summary>
+        void ContentService_Saved(IContentService sender, SaveEventArgs<IContent> e)
+        {
+            if (!TranslateConfigHelper.GetCoreAttribSetting("autoTranslate", true)) return;
+
+            foreach (var node in e.SavedEntities)
+            {
+                _logger.Debug<ContentEvents>("Saved Fired");
+
+                if (node.IsNewEntity())
+                {
+                    TranslationManagerContext.Current.NodeService.CreateTranslationNodes(node, TranslationChangeType.Create, true);
+                }
+                else
+                {
+
+                    _logger.Debug<ContentEvents>("Updating Content versions [{0} Queued]", () => savingNodes.Count);
+
+                    int nodeToSave;
+                    // Drains every queued id, not only the ones for this node. Each id is stamped
+                    // against the current node.
+                    while (savingNodes.TryDequeue(out nodeToSave))
+                    {
+                        TranslationManagerContext.Current.NodeService.StampContentVersion(nodeToSave, node);
+                    }
+                }
+            }
+        }
+    }
+}

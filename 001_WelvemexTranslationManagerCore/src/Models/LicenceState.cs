@@ -1,0 +1,23 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+
+namespace Welvemex.TranslationManager.Core.Models
+{
+    /// <summary>
+    /// Licence status 
+    /// </summary>
+    [JsonConverter(typeof(StringEnumConverter))]
+    public enum LicenceState
+    {
+        /// <summary>
+        /// Serialised by name. The gap before DomainInvalid keeps failure states below Licenced.
+        /// </summary>
+        None = 0,
+        Expired = 1,
+        Invalid = 2,
+
+        DomainInvalid = 9,
+        Licenced = 10,
+        Local = 15
+    }
+}

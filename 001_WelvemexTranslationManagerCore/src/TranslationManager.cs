@@ -1,0 +1,9 @@
+namespace Welvemex.TranslationManager.Core
+{
+    /// <summary>
+    /// Has no members.
+    /// </summary>
+    public class TranslationManager
+    {
+    }
+}

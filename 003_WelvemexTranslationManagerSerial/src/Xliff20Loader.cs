@@ -1,0 +1,117 @@
+using Welvemex.TranslationManager.Core.Logging;
+using Welvemex.TranslationManager.Core.Serializers;
+using Localization.Xliff.OM.Core;
+using Localization.Xliff.OM.Serialization;
+using System.IO;
+using System.Xml;
+
+namespace Welvemex.TranslationManager.Serializers
+{
+    public class Xliff20Loader
+        : ITranslationLoader<XliffDocument>
+    {
+        public string Name
+        {
+            get { return "Xliff 2.0 Loader"; }
+        }
+
+        public string Format
+        {
+            get { return "Xliff.2.0"; }
+        }
+
+        public void WriteToStream(Stream stream, XliffDocument document)
+        {
+            var settings = new XliffWriterSettings {
+                Indent = true
+            };
+            
+
+            var serializer = new XliffWriter(settings);
+
+            serializer.Serialize(stream, document);
+        }
+        public XliffDocument ReadFromStream(System.IO.Stream stream)
+        {
+            var settings = new XliffReader();
+
+            return settings.Deserialize(stream);
+        }
+
+        /// <summary>
+        ///  some CAT tools populate notes with the Xliff 1.2 
+        ///  structure, this is a work around to catch those
+        ///  noted and remove them before the deserialization
+        /// </summary>
+        /// <param name="stream"></param>
+        /// <returns></returns>
+        public Stream PreValidateXml(Stream stream)
+        {
+            try
+            {
+                var doc = new XmlDocument();
+                doc.Load(stream);
+
+                var nodes = doc.SelectNodes("//*[local-name()='notes']");
+                if (nodes != null && nodes.Count > 0)
+                {
+                    // Removing a node does not shrink the list returned by SelectNodes, so
+                    // indexing forward visits every match.
+                    for (var i = 0; i < nodes.Count; i++)
+                    {
+                        nodes[i].ParentNode.RemoveChild(nodes[i]);
+                    }
+                }
+
+                var outStream = new MemoryStream();
+                using (var writer = XmlWriter.Create(outStream))
+                {
+                    doc.WriteTo(writer);
+                    writer.Flush();
+                    // Rewound before the writer is disposed so the caller reads from the start.
+                    outStream.Seek(0, SeekOrigin.Begin);
+                }
+                return outStream;
+            }
+            catch
+            {
+                return stream;
+            }
+        }
+
+
+
+        public XliffDocument LoadFromFile(string filePath)
+        {
+            if (!File.Exists(filePath))
+            {
+                throw new FileNotFoundException("Cannot find " + filePath);
+            }
+
+            using (var stream = new FileStream(filePath, FileMode.Open))
+            {
+                return ReadFromStream(stream);
+            }
+        }
+
+        public void SaveToFile(XliffDocument xliff, string filePath, bool overwrite)
+        {
+            // With overwrite false an existing file is not deleted, and File.CreateText still
+            // truncates it.
+            if (overwrite && File.Exists(filePath))
+            {
+                System.IO.File.Delete(filePath);
+            }
+
+            Directory.CreateDirectory(Path.GetDirectoryName(filePath));
+
+            using (StreamWriter writer = File.CreateText(filePath))
+            {
+                // Writes through the underlying stream so the XLIFF writer controls the encoding
+                // rather than the StreamWriter.
+                WriteToStream(writer.BaseStream, xliff);
+                writer.Close();
+            }
+        }
+    }
+}

@@ -1,0 +1,59 @@
+using System;
+using System.Linq;
+using Welvemex.TranslationManager.Translator.Users;
+using Umbraco.Core;
+using Umbraco.Core.Logging;
+using Umbraco.Core.Persistence.Migrations;
+using Umbraco.Core.Persistence.SqlSyntax;
+
+namespace Welvemex.TranslationManager.Translator.Migrations.TargetOneZero
+{
+    /// <summary>
+    /// creates the table that links users to the languages they can work on.
+    /// </summary>
+    [Migration("0.0.4", 1, Translator.ProductName)]
+    public class MigrationCreateLangUserTable : MigrationBase
+    {
+
+        /// <summary>
+        /// Creates the user to language table at version 0.0.4 of the Translator product, as step 1
+        /// of that version.
+        /// </summary>
+        public MigrationCreateLangUserTable(ISqlSyntaxProvider sqlSyntax, ILogger logger)
+            : base(sqlSyntax, logger) { }
+
+        /// <summary>
+        /// The table check lets Down run even when the table was never created.
+        /// </summary>
+        public override void Down()
+        {
+            if (SqlSyntax.GetTablesInSchema(Context.Database).ToArray()
+                .InvariantContains("Translator_Users"))
+            {
+                Delete.Table("Translator_Users");
+            }
+        }
+
+        public override void Up()
+        {
+            try
+            {
+                Logger.Info<Translator>("Running Up Migration");
+
+                // The existence check lets Up run again on a database that already has the table.
+                if (!SqlSyntax.GetTablesInSchema(Context.Database).ToArray()
+                                .InvariantContains("Translator_Users"))
+                {
+                    Create.Table<LanguageUser>();
+                }
+                Logger.Info<Translator>("Migration Ran");
+            }
+            catch (Exception ex)
+            {
+                // Errors are logged at info level and swallowed, so the runner records the
+                // migration as done even if the table was not made.
+                Logger.Info<Translator>("Error: {0}", () => ex.Message);
+            }
+        }
+    }
+}
