@@ -4,7 +4,6 @@ using System.IO;
 using Welvemex.XliffLib;
 using Localization.Xliff.OM.Core;
 using Localization.Xliff.OM.Exceptions;
-using Localization.Xliff.OM.Modules;
 using Localization.Xliff.OM.Serialization;
 
 namespace XliffConsole
@@ -22,7 +21,7 @@ namespace XliffConsole
             }
 
             string file = args[0];
-            if (!File.Exists(file))
+            if (!System.IO.File.Exists(file))
             {
                 Console.WriteLine("ERROR: File " + file + " can't be found");
                 Environment.Exit(1);
