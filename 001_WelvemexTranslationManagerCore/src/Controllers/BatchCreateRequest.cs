@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Web.Mvc;
 using Welvemex.TranslationManager.Core.Models;
 using Welvemex.TranslationManager.Core.Services;
 using Newtonsoft.Json;

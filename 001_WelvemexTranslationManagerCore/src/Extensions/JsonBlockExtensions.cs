@@ -70,7 +70,7 @@ namespace Welvemex.TranslationManager.Core.Extensions
 
 		public static bool DetectIsJsonSafe(this string value)
 		{
-            if (!StringExtensions.DetectIsJson(value))
+            if (!Umbraco.Core.StringExtensions.DetectIsJson(value))
                 return false;
 
             try

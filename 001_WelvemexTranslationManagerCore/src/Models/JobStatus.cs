@@ -20,6 +20,10 @@ namespace Welvemex.TranslationManager.Core.Models
         PartialApproved = 16,
         Reviewing = 19,
         Accepted = 20,
+        /// <summary>
+        /// Bound for comparisons: a job below it is still being translated or reviewed.
+        /// </summary>
+        Compolete = 25,
         Closed = 30,
         Error = 31,
         /// <summary>

@@ -15,9 +15,14 @@ namespace Welvemex.TranslationManager.Core.Models
         None = 0,
         Expired = 1,
         Invalid = 2,
+        TrialMode = 5,
 
         DomainInvalid = 9,
         Licenced = 10,
-        Local = 15
+        Local = 15,
+        /// <summary>
+        /// Bound for comparisons: from Valid on, the licence is good.
+        /// </summary>
+        Valid = Licenced
     }
 }

@@ -20,6 +20,17 @@ namespace Welvemex.TranslationManager.Core.Models
         Approved = 4,
         Rejected = 5,
         Closed = 6,
-        Error = 7
+        Error = 7,
+        /// <summary>
+        /// Set by a translator: some values are still untranslated, or all of them are done.
+        /// </summary>
+        PartiallyComplete = 8,
+        Translated = 9,
+        /// <summary>
+        /// Bounds for comparisons, not set on nodes: above Cancelled a node is no longer pending,
+        /// and from Downloaded on its translation has come back.
+        /// </summary>
+        Cancelled = Open,
+        Downloaded = Reviewing
     }
 }

@@ -2,7 +2,8 @@ using Welvemex.TranslationManager.Core.Services;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using Umbraco.Core.ObjectResolution;
+using Umbraco.Core;
+using Umbraco.Core.Composing;
 using Umbraco.Core.Sync;
 using Umbraco.Web.Scheduling;
 using Umbraco.Core.Logging;
@@ -16,12 +17,17 @@ namespace Welvemex.TranslationManager.Core.Providers
     public class ProviderRecurringTask : RecurringTaskBase
     {
         private readonly TranslationJobService _jobService;
+        private readonly IRuntimeState _runtimeState;
+        private readonly ILogger _logger;
 
         public ProviderRecurringTask(IBackgroundTaskRunner<RecurringTaskBase> runner,
-            int delayMilliseconds, int periodMilliseconds) 
+            int delayMilliseconds, int periodMilliseconds,
+            TranslationJobService jobService, IRuntimeState runtimeState, ILogger logger) 
             : base(runner, delayMilliseconds, periodMilliseconds)
         {
-            _jobService = TranslationManagerContext.Current.JobService;
+            _jobService = jobService;
+            _runtimeState = runtimeState;
+            _logger = logger;
         }
 
         public override bool IsAsync
@@ -44,27 +50,27 @@ namespace Welvemex.TranslationManager.Core.Providers
                 var serverRole = GetServerRole();
                 if (serverRole == ServerRole.Unknown)
                 {
-                    LogHelper.Debug<ProviderRecurringTask>("Does not run on servers with unknown role.");
+                    _logger.Debug<ProviderRecurringTask>("Does not run on servers with unknown role.");
                     return true;
                 }
 
                 if (serverRole == ServerRole.Replica)
                 {
-                    LogHelper.Debug<ProviderRecurringTask>("Does not run on replica servers.");
+                    _logger.Debug<ProviderRecurringTask>("Does not run on replica servers.");
                     return true;
                 }
 
                 // Read on every run, so a changed backgroundCheck setting takes effect at the next
                 // period.
-                var checkEnabled = TranslateConfigHelper.GetCoreAttribSetting("backgroundCheck", true);
+                var checkEnabled = Current.Configs.Translate().GetCoreAttribSetting("backgroundCheck", true);
                 if(checkEnabled)
                 { 
-                    LogHelper.Debug<ProviderRecurringTask>("Running background check");
-                    await _jobService.CheckAllJobs(true);
+                    _logger.Debug<ProviderRecurringTask>("Running background check");
+                    await _jobService.CheckAll(true);
                 }
             }
             catch(Exception ex) {
-                LogHelper.Warn<ProviderRecurringTask>("Error running Translation Manager Job Checker: {0}", ()=> ex.ToString());
+                _logger.Warn<ProviderRecurringTask>("Error running Translation Manager Job Checker: {0}", ()=> ex.ToString());
             }
 
             return true;
@@ -77,11 +83,7 @@ namespace Welvemex.TranslationManager.Core.Providers
 
         private ServerRole GetServerRole()
         {
-            // A registrar that does not implement IServerRegistrar2 cannot report a role. It is
-            // treated as Unknown, so the task does nothing on that server.
-            var current = ServerRegistrarResolver.Current.Registrar;
-            var registrar2 = current as IServerRegistrar2;
-            return registrar2 == null ? ServerRole.Unknown: registrar2.GetCurrentServerRole();
+            return _runtimeState.ServerRole;
         }
     }
 }

@@ -260,7 +260,7 @@ namespace Welvemex.TranslationManager.Core.Services
             return LoadJobNodes(jobs);
         }
 
-        public PagedResult<TranslationJob> GetByCultureId(string cultureName, int page, int pageSize)
+        public PagedResult<TranslationJob> GetByCultureId(string cultureName, int page, int pageSize = Translate.PageSize)
         {
             using (var scope = scopeProvider.CreateScope())
             {
@@ -272,7 +272,7 @@ namespace Welvemex.TranslationManager.Core.Services
         /// Paged lists fill only NodeCount, with one count query per job on the page. Nodes stays
         /// unloaded.
         /// </summary>
-        public PagedResult<TranslationJob> GetByCultureId(string cultureName, JobStatus minStatus, JobStatus maxStatus, int page, int pageSize)
+        public PagedResult<TranslationJob> GetByCultureId(string cultureName, JobStatus minStatus, JobStatus maxStatus, int page, int pageSize = Translate.PageSize)
         {
             using (var scope = scopeProvider.CreateScope())
             {
@@ -282,7 +282,7 @@ namespace Welvemex.TranslationManager.Core.Services
             }
         }
 
-        public PagedResult<TranslationJob> GetArchivedByCulture(string cultureName, int page, int pageSize)
+        public PagedResult<TranslationJob> GetArchivedByCulture(string cultureName, int page, int pageSize = Translate.PageSize)
         {
             using (var scope = scopeProvider.CreateScope())
             {
@@ -297,7 +297,7 @@ namespace Welvemex.TranslationManager.Core.Services
         /// This returns null, not an empty page, when the content has no translation nodes, so
         /// callers must check for null.
         /// </summary>
-        public PagedResult<TranslationJob> GetJobByContentId(int contentId, int page, int pageSize)
+        public PagedResult<TranslationJob> GetJobByContentId(int contentId, int page, int pageSize = Translate.PageSize)
         {
             
             var nodes = nodeService.GetByMasterId(contentId).Select(x => x.Id).ToArray();
@@ -334,7 +334,7 @@ namespace Welvemex.TranslationManager.Core.Services
             }
         }
 
-        public PagedResult<TranslationJob> GetByUser(int userId, int page, int pageSize)
+        public PagedResult<TranslationJob> GetByUser(int userId, int page, int pageSize = Translate.PageSize)
         {
             using (var scope = scopeProvider.CreateScope())
             {
@@ -344,7 +344,7 @@ namespace Welvemex.TranslationManager.Core.Services
             }
         }
 
-        public PagedResult<TranslationJob> GetByUserAndStatus(int userId, JobStatus minStatus, JobStatus maxStatus, int page, int pageSize)
+        public PagedResult<TranslationJob> GetByUserAndStatus(int userId, JobStatus minStatus, JobStatus maxStatus, int page, int pageSize = Translate.PageSize)
         {
             using (var scope = scopeProvider.CreateScope())
             {
@@ -354,7 +354,7 @@ namespace Welvemex.TranslationManager.Core.Services
             }
         }
 
-        public PagedResult<TranslationJob> GetByUserCultureAndStatus(int userId, string cultureName, JobStatus minStatus, JobStatus maxStatus, int page, int pageSize)
+        public PagedResult<TranslationJob> GetByUserCultureAndStatus(int userId, string cultureName, JobStatus minStatus, JobStatus maxStatus, int page, int pageSize = Translate.PageSize)
         {
             using (var scope = scopeProvider.CreateScope())
             {
@@ -406,7 +406,7 @@ namespace Welvemex.TranslationManager.Core.Services
             }
         }
 
-        public PagedResult<TranslationNode> GetJobNodes(int jobId, int page, int pageSize)
+        public PagedResult<TranslationNode> GetJobNodes(int jobId, int page, int pageSize = Translate.PageSize)
         {
             using (var scope = scopeProvider.CreateScope())
             {
@@ -478,7 +478,7 @@ namespace Welvemex.TranslationManager.Core.Services
             }
         }
 
-        public PagedResult<TranslationJob> GetByStatusRange(JobStatus minStatus, JobStatus maxStatus, int page, int pageSize)
+        public PagedResult<TranslationJob> GetByStatusRange(JobStatus minStatus, JobStatus maxStatus, int page, int pageSize = Translate.PageSize)
         {
             using (var scope = scopeProvider.CreateScope())
             {

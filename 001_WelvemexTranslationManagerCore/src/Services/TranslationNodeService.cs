@@ -532,7 +532,7 @@ namespace Welvemex.TranslationManager.Core.Services
             string cultureName,
             NodeStatus status,
             int page,
-            int pageSize)
+            int pageSize = Translate.PageSize)
         {
             using (var scope = scopeProvider.CreateScope())
             {
@@ -543,7 +543,7 @@ namespace Welvemex.TranslationManager.Core.Services
             }
         }
 
-        public Umbraco.Core.Models.PagedResult<TranslationNode> GetByNodeAndStatus(int nodeId, NodeStatus status, int page, int pageSize)
+        public Umbraco.Core.Models.PagedResult<TranslationNode> GetByNodeAndStatus(int nodeId, NodeStatus status, int page, int pageSize = Translate.PageSize)
         {
             using (var scope = scopeProvider.CreateScope())
             {

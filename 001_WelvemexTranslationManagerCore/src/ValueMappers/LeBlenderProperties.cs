@@ -3,9 +3,7 @@ using Newtonsoft.Json.Linq;
 
 using Umbraco.Core;
 using Umbraco.Core.Models;
-using Umbraco.Core.PropertyEditors;
 
-using Umbraco.Core.Models.PublishedContent;
 using Welvemex.TranslationManager.Core.Extensions;
 using Welvemex.TranslationManager.Core.Models;
 

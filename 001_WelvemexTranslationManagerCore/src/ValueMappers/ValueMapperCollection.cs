@@ -2,7 +2,6 @@ using Welvemex.TranslationManager.Core.Models;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Umbraco.Core.Collections;
 using Umbraco.Core.Composing;
 using Umbraco.Core;
 using Umbraco.Core.Logging;

@@ -1,8 +1,6 @@
 using System;
-using Welvemex.TranslationManager.Core.Trace;
 using NPoco;
 using Umbraco.Core.Persistence.DatabaseAnnotations;
-using Umbraco.Core.Persistence.DatabaseModelDefinitions;
 using Umbraco.Web;
 using System.Web;
 using Welvemex.TranslationManager.Core.Models;

@@ -1,7 +1,6 @@
 using System;
 using NPoco;
 using Umbraco.Core.Persistence.DatabaseAnnotations;
-using Umbraco.Core.Persistence.DatabaseModelDefinitions;
 
 namespace Welvemex.TranslationManager.Core.Persistance.Models
 {
