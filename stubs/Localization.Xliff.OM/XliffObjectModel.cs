@@ -1,6 +1,6 @@
 // Stand-in for the XLIFF 2.0 object model (Localization.Xliff.OM), which no registry here serves:
-// the documents, containers and text that the project's code builds, read from and written to
-// real XLIFF 2.0 XML (urn:oasis:names:tc:xliff:document:2.0).
+// the documents, containers, text, inline codes and original data that the project's code builds,
+// read from and written to real XLIFF 2.0 XML (urn:oasis:names:tc:xliff:document:2.0).
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 
@@ -103,12 +103,36 @@ namespace Localization.Xliff.OM.Core
             Resources = new XliffElementList<ContainerResource>(this);
         }
 
+        /// <summary>The markup that the unit's inline codes stand for, or null.</summary>
+        public OriginalData OriginalData { get; set; }
         public IList<ContainerResource> Resources { get; private set; }
 
         protected override string SelectorPart { get { return "/u=" + Id; } }
     }
 
-    /// <summary>What a unit holds: its segments.</summary>
+    public class OriginalData
+    {
+        public OriginalData()
+        {
+            DataElements = new List<Data>();
+        }
+
+        public IList<Data> DataElements { get; private set; }
+    }
+
+    public class Data
+    {
+        public Data(string id, string text)
+        {
+            Id = id;
+            Text = text;
+        }
+
+        public string Id { get; set; }
+        public string Text { get; set; }
+    }
+
+    /// <summary>What a unit holds: its segments and the ignorable parts between them.</summary>
     public abstract class ContainerResource : XliffElement
     {
         public string Id { get; set; }
@@ -130,7 +154,20 @@ namespace Localization.Xliff.OM.Core
         }
     }
 
-    /// <summary>The text of a source or target: plain text and CDATA runs.</summary>
+    /// <summary>Part of a unit's content that is not translated, such as the space between two segments.</summary>
+    public class Ignorable : ContainerResource
+    {
+        public Ignorable()
+        {
+        }
+
+        public Ignorable(string id)
+        {
+            Id = id;
+        }
+    }
+
+    /// <summary>The text of a source or target: plain text and CDATA runs, and inline codes.</summary>
     public abstract class ResourceString
     {
         protected ResourceString()
@@ -160,11 +197,16 @@ namespace Localization.Xliff.OM.Core
 
     public abstract class ResourceStringContent
     {
+        protected ResourceStringContent()
+        {
+        }
+
         protected ResourceStringContent(string text)
         {
             Text = text;
         }
 
+        /// <summary>The text of a plain text or CDATA run; null for inline codes.</summary>
         public string Text { get; set; }
     }
 
@@ -176,6 +218,62 @@ namespace Localization.Xliff.OM.Core
     public class CDataTag : ResourceStringContent
     {
         public CDataTag(string text) : base(text) { }
+    }
+
+    /// <summary>An inline code: markup kept out of the text, its original in the unit's original data.</summary>
+    public abstract class CodeTag : ResourceStringContent
+    {
+        protected CodeTag(string id)
+        {
+            Id = id;
+        }
+
+        public string Id { get; set; }
+        public string Type { get; set; }
+        public string SubType { get; set; }
+    }
+
+    /// <summary>&lt;ph&gt;: a standalone code.</summary>
+    public class PlaceholderTag : CodeTag
+    {
+        public PlaceholderTag(string id) : base(id) { }
+
+        public string DataRef { get; set; }
+        public string Disp { get; set; }
+    }
+
+    /// <summary>&lt;pc&gt;: a pair of codes around the content it holds.</summary>
+    public class SpanningCodeTag : CodeTag
+    {
+        public SpanningCodeTag(string id) : base(id)
+        {
+            Content = new List<ResourceStringContent>();
+        }
+
+        public string DataRefStart { get; set; }
+        public string DataRefEnd { get; set; }
+        public string DispStart { get; set; }
+        public string DispEnd { get; set; }
+        public IList<ResourceStringContent> Content { get; private set; }
+    }
+
+    /// <summary>&lt;sc&gt;: the start of a pair of codes written apart, as tools do when a pair crosses segments.</summary>
+    public class StartCodeTag : CodeTag
+    {
+        public StartCodeTag(string id) : base(id) { }
+
+        public string DataRef { get; set; }
+        public string Disp { get; set; }
+    }
+
+    /// <summary>&lt;ec&gt;: the end of a pair started by the &lt;sc&gt; that StartRef names.</summary>
+    public class EndCodeTag : CodeTag
+    {
+        public EndCodeTag(string id) : base(id) { }
+
+        public string StartRef { get; set; }
+        public string DataRef { get; set; }
+        public string Disp { get; set; }
     }
 }
 

@@ -1,5 +1,6 @@
 // Stand-in for the XLIFF 2.0 object model's reader and writer (Localization.Xliff.OM.Serialization):
 // turns XLIFF 2.0 XML into the stand-in's documents and back, refusing what it can't read.
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -81,41 +82,108 @@ namespace Localization.Xliff.OM.Serialization
 
         private void ReadUnit(XElement element, Unit unit)
         {
-            foreach (var segmentElement in element.Elements(Xliff20.Ns + "segment"))
+            var originalData = element.Element(Xliff20.Ns + "originalData");
+            if (originalData != null)
             {
-                var segment = new Segment((string)segmentElement.Attribute("id"));
-                unit.Resources.Add(segment);
-
-                var source = segmentElement.Element(Xliff20.Ns + "source");
-                if (source == null)
-                    throw new ValidationException(6, "A <segment> must hold a <source>", segment.SelectorPath);
-
-                segment.Source = new Source();
-                ReadText(source, segment.Source, segment.SelectorPath);
-
-                var target = segmentElement.Element(Xliff20.Ns + "target");
-                if (target != null)
+                unit.OriginalData = new OriginalData();
+                foreach (var data in originalData.Elements(Xliff20.Ns + "data"))
                 {
-                    segment.Target = new Target();
-                    ReadText(target, segment.Target, segment.SelectorPath);
+                    unit.OriginalData.DataElements.Add(new Data(Required(data, "id", unit.SelectorPath), data.Value));
                 }
             }
 
-            if (unit.Resources.Count == 0)
+            foreach (var resourceElement in element.Elements())
+            {
+                ContainerResource resource;
+                if (resourceElement.Name == Xliff20.Ns + "segment")
+                    resource = new Segment((string)resourceElement.Attribute("id"));
+                else if (resourceElement.Name == Xliff20.Ns + "ignorable")
+                    resource = new Ignorable((string)resourceElement.Attribute("id"));
+                else
+                    continue;
+
+                unit.Resources.Add(resource);
+
+                var source = resourceElement.Element(Xliff20.Ns + "source");
+                if (source == null)
+                    throw new ValidationException(6, "A <" + resourceElement.Name.LocalName + "> must hold a <source>", resource.SelectorPath);
+
+                resource.Source = new Source();
+                ReadText(source, resource.Source.Text, resource.SelectorPath);
+
+                var target = resourceElement.Element(Xliff20.Ns + "target");
+                if (target != null)
+                {
+                    resource.Target = new Target();
+                    ReadText(target, resource.Target.Text, resource.SelectorPath);
+                }
+            }
+
+            if (!unit.Resources.OfType<Segment>().Any())
                 throw new ValidationException(7, "A <unit> must hold at least one <segment>", unit.SelectorPath);
         }
 
-        private void ReadText(XElement element, ResourceString text, string selectorPath)
+        private void ReadText(XElement element, IList<ResourceStringContent> text, string selectorPath)
         {
             foreach (var node in element.Nodes())
             {
                 if (node is XCData)
-                    text.Text.Add(new CDataTag(((XCData)node).Value));
+                    text.Add(new CDataTag(((XCData)node).Value));
                 else if (node is XText)
-                    text.Text.Add(new PlainText(((XText)node).Value));
+                    text.Add(new PlainText(((XText)node).Value));
                 else if (node is XElement)
-                    throw new ValidationException(8, "Unsupported inline element <" + ((XElement)node).Name.LocalName + ">", selectorPath);
+                    text.Add(ReadCode((XElement)node, selectorPath));
             }
+        }
+
+        private CodeTag ReadCode(XElement element, string selectorPath)
+        {
+            CodeTag code;
+            if (element.Name == Xliff20.Ns + "ph")
+            {
+                code = new PlaceholderTag((string)element.Attribute("id"))
+                {
+                    DataRef = (string)element.Attribute("dataRef"),
+                    Disp = (string)element.Attribute("disp")
+                };
+            }
+            else if (element.Name == Xliff20.Ns + "pc")
+            {
+                var spanning = new SpanningCodeTag((string)element.Attribute("id"))
+                {
+                    DataRefStart = (string)element.Attribute("dataRefStart"),
+                    DataRefEnd = (string)element.Attribute("dataRefEnd"),
+                    DispStart = (string)element.Attribute("dispStart"),
+                    DispEnd = (string)element.Attribute("dispEnd")
+                };
+                ReadText(element, spanning.Content, selectorPath);
+                code = spanning;
+            }
+            else if (element.Name == Xliff20.Ns + "sc")
+            {
+                code = new StartCodeTag((string)element.Attribute("id"))
+                {
+                    DataRef = (string)element.Attribute("dataRef"),
+                    Disp = (string)element.Attribute("disp")
+                };
+            }
+            else if (element.Name == Xliff20.Ns + "ec")
+            {
+                code = new EndCodeTag((string)element.Attribute("id"))
+                {
+                    StartRef = (string)element.Attribute("startRef"),
+                    DataRef = (string)element.Attribute("dataRef"),
+                    Disp = (string)element.Attribute("disp")
+                };
+            }
+            else
+            {
+                throw new ValidationException(8, "Unsupported inline element <" + element.Name.LocalName + ">", selectorPath);
+            }
+
+            code.Type = (string)element.Attribute("type");
+            code.SubType = (string)element.Attribute("subType");
+            return code;
         }
 
         private string Required(XElement element, string attribute, string selectorPath)
@@ -147,11 +215,32 @@ namespace Localization.Xliff.OM.Serialization
                     f.Original == null ? null : new XAttribute("original", f.Original),
                     f.Containers.Select(WriteContainer))));
 
-            var xmlSettings = new XmlWriterSettings { Indent = settings.Indent, Encoding = new UTF8Encoding(false) };
+            if (settings.Indent)
+                Indent(root, 0);
+
+            var xmlSettings = new XmlWriterSettings { Encoding = new UTF8Encoding(false) };
             using (var writer = XmlWriter.Create(stream, xmlSettings))
             {
                 new XDocument(root).Save(writer);
             }
+        }
+
+        /// <summary>
+        /// Indents with white space between elements only, never inside a source, target or data:
+        /// XmlWriter's own indenting would put it before an inline code that starts a text.
+        /// </summary>
+        private void Indent(XElement element, int depth)
+        {
+            if (element.Name == Xliff20.Ns + "source" || element.Name == Xliff20.Ns + "target" || element.Name == Xliff20.Ns + "data" || !element.HasElements)
+                return;
+
+            foreach (var child in element.Elements().ToList())
+            {
+                child.AddBeforeSelf(new XText(System.Environment.NewLine + new string(' ', 2 * (depth + 1))));
+                Indent(child, depth + 1);
+            }
+
+            element.Add(new XText(System.Environment.NewLine + new string(' ', 2 * depth)));
         }
 
         private XElement WriteContainer(TranslationContainer container)
@@ -162,7 +251,9 @@ namespace Localization.Xliff.OM.Serialization
                 new XAttribute("id", container.Id),
                 container.Name == null ? null : new XAttribute("name", container.Name),
                 group != null ? group.Containers.Select(WriteContainer) : null,
-                unit != null ? unit.Resources.Select(r => new XElement(Xliff20.Ns + "segment",
+                unit != null && unit.OriginalData != null ? new XElement(Xliff20.Ns + "originalData",
+                    unit.OriginalData.DataElements.Select(d => new XElement(Xliff20.Ns + "data", new XAttribute("id", d.Id), d.Text))) : null,
+                unit != null ? unit.Resources.Select(r => new XElement(Xliff20.Ns + (r is Ignorable ? "ignorable" : "segment"),
                     r.Id == null ? null : new XAttribute("id", r.Id),
                     WriteText("source", r.Source),
                     WriteText("target", r.Target))) : null);
@@ -171,8 +262,48 @@ namespace Localization.Xliff.OM.Serialization
         private XElement WriteText(string name, ResourceString text)
         {
             if (text == null) return null;
-            return new XElement(Xliff20.Ns + name,
-                text.Text.Select(t => t is CDataTag ? (XNode)new XCData(t.Text) : new XText(t.Text)));
+            return new XElement(Xliff20.Ns + name, text.Text.Select(WriteContent));
+        }
+
+        private XNode WriteContent(ResourceStringContent content)
+        {
+            if (content is CDataTag) return new XCData(content.Text);
+            if (!(content is CodeTag)) return new XText(content.Text);
+
+            var code = (CodeTag)content;
+            XElement element;
+            if (code is PlaceholderTag)
+            {
+                var placeholder = (PlaceholderTag)code;
+                element = new XElement(Xliff20.Ns + "ph", Attribute("id", code.Id), Attribute("dataRef", placeholder.DataRef), Attribute("disp", placeholder.Disp));
+            }
+            else if (code is SpanningCodeTag)
+            {
+                var spanning = (SpanningCodeTag)code;
+                element = new XElement(Xliff20.Ns + "pc", Attribute("id", code.Id),
+                    Attribute("dataRefStart", spanning.DataRefStart), Attribute("dataRefEnd", spanning.DataRefEnd),
+                    Attribute("dispStart", spanning.DispStart), Attribute("dispEnd", spanning.DispEnd));
+            }
+            else if (code is StartCodeTag)
+            {
+                var start = (StartCodeTag)code;
+                element = new XElement(Xliff20.Ns + "sc", Attribute("id", code.Id), Attribute("dataRef", start.DataRef), Attribute("disp", start.Disp));
+            }
+            else
+            {
+                var end = (EndCodeTag)code;
+                element = new XElement(Xliff20.Ns + "ec", Attribute("id", code.Id), Attribute("startRef", end.StartRef), Attribute("dataRef", end.DataRef), Attribute("disp", end.Disp));
+            }
+
+            element.Add(Attribute("type", code.Type), Attribute("subType", code.SubType));
+            if (code is SpanningCodeTag)
+                element.Add(((SpanningCodeTag)code).Content.Select(WriteContent));
+            return element;
+        }
+
+        private XAttribute Attribute(string name, string value)
+        {
+            return value == null ? null : new XAttribute(name, value);
         }
     }
 }

@@ -49,7 +49,7 @@ namespace Umbraco.Core.Composing
     /// <summary>The container: LightInject, every registration a singleton unless said.</summary>
     public class Factory : IFactory
     {
-        internal readonly ServiceContainer Container;
+        public ServiceContainer Container { get; }
 
         public Factory()
         {

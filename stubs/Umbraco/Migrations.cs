@@ -163,7 +163,7 @@ namespace Umbraco.Core.Migrations
 
         /// <summary>The declared type of a column, in lower case; null when there is no such column.</summary>
         protected string ColumnType(string tableName, string columnName)
-            => Database.Fetch<TableColumn>("PRAGMA table_info([" + tableName + "])")
+            => Database.Fetch<TableColumn>("SELECT name, type FROM pragma_table_info(@0)", tableName)
                 .FirstOrDefault(c => c.Name.InvariantEquals(columnName))?.Type?.ToLowerInvariant();
 
         protected bool IndexExists(string indexName)

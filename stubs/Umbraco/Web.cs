@@ -25,9 +25,9 @@ namespace Umbraco.Web
     /// <summary>The request's context: the signed-in back-office user.</summary>
     public class UmbracoContext
     {
-        [ThreadStatic] private static UmbracoContext current;
+        private static readonly System.Threading.AsyncLocal<UmbracoContext> current = new System.Threading.AsyncLocal<UmbracoContext>();
 
-        public static UmbracoContext Current { get => current; set => current = value; }
+        public static UmbracoContext Current { get => current.Value; set => current.Value = value; }
 
         public WebSecurity Security { get; } = new WebSecurity();
     }

@@ -43,9 +43,9 @@ namespace Welvemex.XliffLib
                         if (segment.Target == null || segment.Target.Text.Count == 0)
                         {
                             segment.Target = new Target();
-                            foreach (var text in segment.Source.Text)
+                            foreach (var text in ContentBuilder.Copy(segment.Source.Text))
                             {
-                                segment.Target.Text.Add(text is CDataTag ? (ResourceStringContent)new CDataTag(text.Text) : new PlainText(text.Text));
+                                segment.Target.Text.Add(text);
                             }
                         }
                     }
