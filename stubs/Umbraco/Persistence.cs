@@ -184,7 +184,10 @@ namespace Umbraco.Core.Persistence
             var expression = new DefaultSqlExpression<T>(database, true);
             expression.Where(predicate);
             var where = expression.Context.ToWhereStatement();
-            return Tuple.Create(where.Substring(where.IndexOf("WHERE", StringComparison.Ordinal) + 5).Trim(), expression.Context.Params);
+            where = where.Substring(where.IndexOf("WHERE", StringComparison.Ordinal) + 5).Trim();
+            // NPoco prefixes columns with its own alias of the table; the queries here name the table.
+            var alias = PocoDataFactory.ForType(typeof(T)).TableInfo.AutoAlias;
+            return Tuple.Create(where.Replace("[" + alias + "].", Table<T>() + "."), expression.Context.Params);
         }
     }
 

@@ -61,6 +61,7 @@ namespace UmbracoHost
             userService = factory.GetInstance<IUserService>();
 
             listener.Prefixes.Add("http://localhost:" + port + "/");
+            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
             listener.Start();
             new Thread(Listen) { IsBackground = true }.Start();
         }

@@ -176,7 +176,7 @@ namespace Welvemex.TranslationManager.Core.Services
             // can be saved without clearing its links.
             if (updateNodes && item.Nodes != null)
             {
-                using (var scope = scopeProvider.CreateScope())
+                using (var scope = scopeProvider.CreateScope(autoComplete: true))
                 {
                     jobRepository.SaveNodes(saved.Id, item.Nodes);
                 }
@@ -215,7 +215,7 @@ namespace Welvemex.TranslationManager.Core.Services
             if (id == 0)
                 throw new ArgumentOutOfRangeException(nameof(id));
 
-            using (var scope = scopeProvider.CreateScope())
+            using (var scope = scopeProvider.CreateScope(autoComplete: true))
             {
                 jobRepository.DeletePairsForJob(id);
             }

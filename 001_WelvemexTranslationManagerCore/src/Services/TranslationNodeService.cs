@@ -323,7 +323,7 @@ namespace Welvemex.TranslationManager.Core.Services
             var propertyIds = new List<int>();
             var groups = new List<TranslationPropertyGroup>();
 
-            using (var scope = scopeProvider.CreateScope())
+            using (var scope = scopeProvider.CreateScope(autoComplete: true))
             {
                 foreach (var group in item.Groups)
                 {
@@ -375,7 +375,7 @@ namespace Welvemex.TranslationManager.Core.Services
         {
             this.logger.Debug<TranslationNodeService>("Delete Node Called: {id}", id);
 
-            using (var scope = scopeProvider.CreateScope())
+            using (var scope = scopeProvider.CreateScope(autoComplete: true))
             {
                 var node = nodeRepository.Get(id);
                 if (node != null)
@@ -393,7 +393,7 @@ namespace Welvemex.TranslationManager.Core.Services
         /// <param name="ids"></param>
         public override void Delete(params int[] ids)
         {
-            using (var scope = scopeProvider.CreateScope())
+            using (var scope = scopeProvider.CreateScope(autoComplete: true))
             {
                 foreach (var node in this.nodeRepository.GetAll(ids))
                 {
@@ -1022,7 +1022,7 @@ namespace Welvemex.TranslationManager.Core.Services
 
         public void SaveProperty(TranslationProperty property)
         {
-            using (var scope = scopeProvider.CreateScope())
+            using (var scope = scopeProvider.CreateScope(autoComplete: true))
             {
                 this.propertyRepository.Save(property);
             }
@@ -1032,7 +1032,7 @@ namespace Welvemex.TranslationManager.Core.Services
         {
             this.logger.Debug<TranslationNodeService>("Deleting Property {id} ", id);
 
-            using (var scope = scopeProvider.CreateScope())
+            using (var scope = scopeProvider.CreateScope(autoComplete: true))
             {
                 this.propertyRepository.Delete(id);
             }
@@ -1042,7 +1042,7 @@ namespace Welvemex.TranslationManager.Core.Services
         {
             this.logger.Debug<TranslationNodeService>("Deleting {count} Properties", ids.Length);
 
-            using (var scope = scopeProvider.CreateScope())
+            using (var scope = scopeProvider.CreateScope(autoComplete: true))
             {
                 this.propertyRepository.Delete(ids);
             }
@@ -1074,7 +1074,7 @@ namespace Welvemex.TranslationManager.Core.Services
 
         public void DeleteNodes(IContent item)
         {
-            using (var scope = scopeProvider.CreateScope())
+            using (var scope = scopeProvider.CreateScope(autoComplete: true))
             {
                 this.nodeRepository.DeleteOpenByMasterId(item.Id);
                 this.nodeRepository.DeleteOpenByTargetId(item.Id);

@@ -406,7 +406,7 @@ namespace Welvemex.TranslationManager.Core.Services
         /// </summary>
         public TranslationSetNotifications SaveNotifySettings(TranslationSetNotifications settings)
         {
-            using (var scope = scopeProvider.CreateScope())
+            using (var scope = scopeProvider.CreateScope(autoComplete: true))
             {
                 var existing = setNotifyRepository.GetBySetKey(settings.SetKey);
                 if (existing != null && existing.Id != settings.Id)
