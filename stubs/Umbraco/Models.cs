@@ -34,18 +34,27 @@ namespace Umbraco.Core.Models.Entities
     /// <summary>Tracks which properties changed, and which had changed at the last reset.</summary>
     public abstract class EntityBase : IEntity
     {
-        private readonly HashSet<string> dirty = new HashSet<string>();
+        private HashSet<string> dirty = new HashSet<string>();
         private HashSet<string> wereDirty = new HashSet<string>();
         private int id;
         private Guid key;
+        private DateTime updateDate = DateTime.Now;
 
-        public int Id { get => id; set { id = value; OnChanged(nameof(Id)); } }
-        public Guid Key { get => key; set { key = value; OnChanged(nameof(Key)); } }
+        public int Id { get => id; set => Set(ref id, value, nameof(Id)); }
+        public Guid Key { get => key; set => Set(ref key, value, nameof(Key)); }
         public bool HasIdentity => id != 0;
         public DateTime CreateDate { get; set; } = DateTime.Now;
-        public DateTime UpdateDate { get; set; } = DateTime.Now;
+        public DateTime UpdateDate { get => updateDate; set => Set(ref updateDate, value, nameof(UpdateDate)); }
 
         protected void OnChanged(string propertyName) => dirty.Add(propertyName);
+
+        /// <summary>Sets the field, marking the property dirty when the value changes.</summary>
+        protected void Set<T>(ref T field, T value, string propertyName)
+        {
+            if (Equals(field, value)) return;
+            field = value;
+            OnChanged(propertyName);
+        }
 
         public bool IsDirty() => dirty.Count > 0;
         public bool IsPropertyDirty(string propertyName) => dirty.Contains(propertyName);
@@ -53,6 +62,13 @@ namespace Umbraco.Core.Models.Entities
         public bool WasDirty() => wereDirty.Count > 0;
         public bool WasPropertyDirty(string propertyName) => wereDirty.Contains(propertyName);
         public IEnumerable<string> GetWereDirtyProperties() => wereDirty.ToList();
+
+        /// <summary>A copy made by MemberwiseClone tracks its own changes.</summary>
+        protected void CopyTracking()
+        {
+            dirty = new HashSet<string>(dirty);
+            wereDirty = new HashSet<string>(wereDirty);
+        }
 
         public void ResetDirtyProperties(bool rememberDirty = true)
         {
@@ -295,9 +311,9 @@ namespace Umbraco.Core.Models
 
         public int ContentTypeId => ContentTypeValue.Id;
 
-        public string Name { get => name; set { name = value; OnChanged(nameof(Name)); } }
-        public int ParentId { get => parentId; set { parentId = value; OnChanged(nameof(ParentId)); } }
-        public int SortOrder { get => sortOrder; set { sortOrder = value; OnChanged(nameof(SortOrder)); } }
+        public string Name { get => name; set => Set(ref name, value, nameof(Name)); }
+        public int ParentId { get => parentId; set => Set(ref parentId, value, nameof(ParentId)); }
+        public int SortOrder { get => sortOrder; set => Set(ref sortOrder, value, nameof(SortOrder)); }
         public string Path { get; set; }
         public int Level { get; set; }
         public bool Trashed { get; set; }
@@ -309,8 +325,8 @@ namespace Umbraco.Core.Models
         public int WriterId { get; set; }
         public int CreatorId { get; set; }
         public PropertyCollection Properties { get; private set; }
-        public Dictionary<string, ContentCultureInfos> CultureInfos { get; } = new Dictionary<string, ContentCultureInfos>(StringComparer.InvariantCultureIgnoreCase);
-        public HashSet<string> PublishedCultureSet { get; } = new HashSet<string>(StringComparer.InvariantCultureIgnoreCase);
+        public Dictionary<string, ContentCultureInfos> CultureInfos { get; private set; } = new Dictionary<string, ContentCultureInfos>(StringComparer.InvariantCultureIgnoreCase);
+        public HashSet<string> PublishedCultureSet { get; private set; } = new HashSet<string>(StringComparer.InvariantCultureIgnoreCase);
 
         public IEnumerable<string> AvailableCultures => CultureInfos.Keys;
         public IEnumerable<string> PublishedCultures => PublishedCultureSet;
@@ -360,6 +376,9 @@ namespace Umbraco.Core.Models
         public Content Clone()
         {
             var clone = (Content)MemberwiseClone();
+            clone.CopyTracking();
+            clone.CultureInfos = new Dictionary<string, ContentCultureInfos>(CultureInfos, StringComparer.InvariantCultureIgnoreCase);
+            clone.PublishedCultureSet = new HashSet<string>(PublishedCultureSet, StringComparer.InvariantCultureIgnoreCase);
             clone.Properties = new PropertyCollection(Properties.Select(p => new Property(p.PropertyType)
             {
                 Values = p.Values.Select(v => new PropertyValue { Culture = v.Culture, EditedValue = v.EditedValue, PublishedValue = v.PublishedValue }).ToList()

@@ -52,12 +52,14 @@ namespace Umbraco.Core.Scoping
 
         public ISqlContext SqlContext { get; }
 
+        public Logging.ILogger Logger { get; set; }
+
         public IScope AmbientScope => ambient.Value;
 
         public IScope CreateScope(bool autoComplete = false)
         {
             var parent = ambient.Value;
-            var scope = new Scope(this, parent, autoComplete);
+            var scope = new Scope(this, parent, autoComplete, Logger);
             ambient.Value = scope;
             return scope;
         }
@@ -74,12 +76,14 @@ namespace Umbraco.Core.Scoping
             private readonly ScopeProvider provider;
             private readonly Scope parent;
             private readonly bool autoComplete;
+            private readonly Logging.ILogger logger;
             private UmbracoDatabase database;
             private bool completed;
             private bool failed;
 
-            public Scope(ScopeProvider provider, Scope parent, bool autoComplete)
+            public Scope(ScopeProvider provider, Scope parent, bool autoComplete, Logging.ILogger logger)
             {
+                this.logger = logger;
                 this.provider = provider;
                 this.parent = parent;
                 this.autoComplete = autoComplete;
@@ -110,7 +114,11 @@ namespace Umbraco.Core.Scoping
 
                 if (parent != null)
                 {
-                    if (!completed || failed) parent.failed = true;
+                    if (!completed || failed)
+                    {
+                        if (!parent.failed && logger != null) Logging.LoggerExtensions.Warn<ScopeProvider>(logger, "An uncompleted child scope makes its parent scope roll back");
+                        parent.failed = true;
+                    }
                     return;
                 }
 

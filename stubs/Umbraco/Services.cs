@@ -280,6 +280,7 @@ namespace Umbraco.Core.Services.Implement
         public OperationResult Save(IContent content, int userId = -1, bool raiseEvents = true)
         {
             var item = (Content)content;
+            item.UpdateDate = DateTime.Now;
             if (raiseEvents)
             {
                 var saving = new ContentSavingEventArgs(new[] { content });
@@ -295,7 +296,6 @@ namespace Umbraco.Core.Services.Implement
                 SetPath(item);
             }
             item.WriterId = userId;
-            item.UpdateDate = DateTime.Now;
             item.Edited = true;
             items[item.Id] = item;
             StoreVersion(item);
@@ -323,7 +323,7 @@ namespace Umbraco.Core.Services.Implement
             copy.ParentId = parentId;
             copy.Published = false;
             copy.PublishedCultureSet.Clear();
-            Save(copy, userId);
+            Save(copy, userId, raiseEvents: false);
 
             if (relateToOriginal)
             {

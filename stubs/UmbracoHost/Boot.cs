@@ -54,7 +54,7 @@ namespace UmbracoHost
             container.RegisterInstance<ILogger>(logger);
             container.RegisterInstance<IProfilingLogger>(logger);
             container.RegisterInstance<IRuntimeState>(new RuntimeState());
-            var scopeProvider = new ScopeProvider("Data Source=" + Path.Combine(root, "App_Data", "umbraco.sqlite") + ";Version=3;BinaryGUID=False");
+            var scopeProvider = new ScopeProvider("Data Source=" + Path.Combine(root, "App_Data", "umbraco.sqlite") + ";Version=3;BinaryGUID=False") { Logger = logger };
             container.RegisterInstance<IScopeProvider>(scopeProvider);
             container.RegisterInstance<IScopeAccessor>(scopeProvider);
             container.RegisterInstance<IMigrationBuilder>(new MigrationBuilder(Factory));

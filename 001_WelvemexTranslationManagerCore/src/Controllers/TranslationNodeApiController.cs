@@ -297,7 +297,7 @@ namespace Welvemex.TranslationManager.Core.Controllers
 
             // The first set whose target path covers this item and matches one of the requested
             // sites and cultures decides which master page is looked up.
-            var set = setService.GetSetsByTargetPath(item.Path).FirstOrDefault(x => options.Sites.Any(s => s.SiteId == x.Id && s.CultureName == x.Culture.Name));
+            var set = setService.GetSetsByTargetPath(item.Path).FirstOrDefault(x => options.Sites.Any(s => x.Sites.Any(t => t.Id == s.SiteId && t.CultureName == s.CultureName)));
             if (set == null)
                 throw new HttpResponseException(HttpStatusCode.NotFound);
 

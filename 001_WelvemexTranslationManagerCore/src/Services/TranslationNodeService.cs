@@ -886,7 +886,7 @@ namespace Welvemex.TranslationManager.Core.Services
         {
             if (item != null)
             {
-                using (var scope = scopeProvider.CreateScope())
+                using (var scope = scopeProvider.CreateScope(autoComplete: true))
                 {
                     return this.propertyRepository.GetByNodeKey(item.Key);
                 }

@@ -16,7 +16,7 @@ namespace Welvemex.TranslationManager.Core.Persistance.Models
         /// node key that this property is child of.
         /// </summary>
         [Column("nodeKey")]
-        [Index(IndexTypes.UniqueNonClustered, Name = "IX_property_nodeKey", ForColumns = "nodeKey")]
+        [Index(IndexTypes.NonClustered, Name = "IX_property_nodeKey", ForColumns = "nodeKey")]
         public Guid NodeKey { get; set; }
 
         /// <summary>

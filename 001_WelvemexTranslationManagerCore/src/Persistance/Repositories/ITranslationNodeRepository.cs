@@ -14,7 +14,7 @@ namespace Welvemex.TranslationManager.Core.Persistance.Repositories
         void DeleteOpenByMasterId(int id);
         void DeleteOpenByTargetId(int id);
 
-        IEnumerable<int> GetAllCultures();
+        IEnumerable<string> GetAllCultures();
         IEnumerable<TranslationNode> GetByCulture(string cultureName);
         Dictionary<string, int> GetCultureCounts(NodeStatus status);
         IEnumerable<TranslationNode> GetByJobId(int jobId);

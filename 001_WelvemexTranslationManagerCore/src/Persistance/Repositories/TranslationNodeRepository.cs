@@ -218,14 +218,13 @@ namespace Welvemex.TranslationManager.Core.Persistance.Repositories
             return dtos.Select(x => TranslationNodeMapping.ToModel(x));
         }
 
-        public IEnumerable<int> GetAllCultures()
+        public IEnumerable<string> GetAllCultures()
         {
-            // This reads the cultureId column as ints; it does not return culture names.
             var sql = Sql()
-                .Select("DISTINCT(cultureId)")
+                .Select("DISTINCT(cultureName)")
                 .From<TranslationNodeDto>();
 
-            return Database.Fetch<int>(sql);
+            return Database.Fetch<string>(sql);
         }
 
         public IEnumerable<TranslationNode> GetByCulture(string cultureName)

@@ -283,7 +283,7 @@ namespace Welvemex.TranslationManager.Core.Persistance.Repositories
             ids = ids.Distinct().ToArray();
 
             // The id list is not split into groups here.
-            string sql = "DELETE " + tableName + " WHERE " + tableName + ".Id in (@Ids)";
+            string sql = "DELETE FROM " + tableName + " WHERE " + tableName + ".Id in (@Ids)";
 
             using (var trans = Database.GetTransaction())
             {
