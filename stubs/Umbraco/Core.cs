@@ -186,7 +186,8 @@ namespace Umbraco.Core
             {
                 if (input is T t) return Attempt<T>.Succeed(t);
                 var target = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
-                if (input == null) return Attempt<T>.Fail();
+                if (input == null) return typeof(T).IsValueType && target == typeof(T) ? Attempt<T>.Fail() : Attempt<T>.Succeed(default(T));
+                if (target == typeof(string)) return Attempt<T>.Succeed((T)(object)input.ToString());
                 if (target == typeof(Guid)) return Attempt<T>.Succeed((T)(object)Guid.Parse(input.ToString()));
                 return Attempt<T>.Succeed((T)Convert.ChangeType(input, target, CultureInfo.InvariantCulture));
             }

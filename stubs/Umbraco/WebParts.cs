@@ -369,4 +369,26 @@ namespace Umbraco.Core.Configuration.Grid
     {
         IGridEditorsConfig EditorsConfig { get; }
     }
+
+    /// <summary>The grid editors listed in the site's config/grid.editors.config.js.</summary>
+    public class GridConfig : IGridConfig, IGridEditorsConfig
+    {
+        private class Editor : IGridEditorConfig
+        {
+            public string Name { get; set; }
+            public string Alias { get; set; }
+            public string View { get; set; }
+            public IDictionary<string, object> Config { get; set; }
+        }
+
+        public GridConfig(string file)
+        {
+            Editors = System.IO.File.Exists(file)
+                ? Newtonsoft.Json.JsonConvert.DeserializeObject<List<Editor>>(System.IO.File.ReadAllText(file))
+                : new List<Editor>();
+        }
+
+        public IGridEditorsConfig EditorsConfig => this;
+        public IEnumerable<IGridEditorConfig> Editors { get; }
+    }
 }

@@ -48,6 +48,7 @@ namespace UmbracoHost
             var data = SiteData.Load(Path.Combine(root, "App_Data", "site.json"));
             var configs = new Configs();
             configs.Add<IUmbracoSettingsSection>(() => new UmbracoSettings(IOHelper.MapPath("~/config/umbracoSettings.config")));
+            configs.Add<Umbraco.Core.Configuration.Grid.IGridConfig>(() => new Umbraco.Core.Configuration.Grid.GridConfig(IOHelper.MapPath("~/config/grid.editors.config.js")));
 
             Factory = new Factory();
             var container = Factory.Container;

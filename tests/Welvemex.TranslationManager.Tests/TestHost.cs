@@ -3,20 +3,20 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
+using System.Diagnostics;
 using Newtonsoft.Json.Linq;
-using UmbracoHost;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Welvemex.TranslationManager.Tests
 {
-    /// <summary>The host stand-in on a site folder, answering over HTTP as the back office calls it.</summary>
+    /// <summary>The host program on a site folder, answering over HTTP as the back office calls it.</summary>
     public class TestHost : IDisposable
     {
         private readonly HttpClient client = new HttpClient();
-        private Site site;
-        private BackOfficeServer server;
+        private Process process;
 
         public TestHost(string folder = null)
         {
@@ -26,6 +26,7 @@ namespace Welvemex.TranslationManager.Tests
 
         public string Folder { get; }
         public int Port { get; private set; }
+        public StringBuilder Log { get; } = new StringBuilder();
 
         private void Start()
         {
@@ -34,8 +35,27 @@ namespace Welvemex.TranslationManager.Tests
             Port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
 
-            site = Site.Boot(Folder);
-            server = new BackOfficeServer(site.Factory, Port);
+            var info = new ProcessStartInfo("mono", "UmbracoHost.exe \"" + Folder + "\" " + Port)
+            {
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory
+            };
+            info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            process = Process.Start(info);
+            var ready = new ManualResetEventSlim();
+            new Thread(() =>
+            {
+                string line;
+                while ((line = process.StandardOutput.ReadLine()) != null)
+                {
+                    lock (Log) Log.AppendLine(line);
+                    if (line.StartsWith("Listening")) ready.Set();
+                }
+                ready.Set();
+            }) { IsBackground = true }.Start();
+            ready.Wait(60000);
         }
 
         public void Restart()
@@ -64,8 +84,8 @@ namespace Welvemex.TranslationManager.Tests
 
         public void Dispose()
         {
-            server?.Dispose();
-            site?.Stop();
+            process.StandardInput.Close();
+            process.WaitForExit();
         }
     }
 }
