@@ -184,6 +184,31 @@ namespace Umbraco.Web.ContentApps
     }
 }
 
+namespace Umbraco.Core.Models.Sections
+{
+    public interface ISection
+    {
+        string Alias { get; }
+        string Name { get; }
+    }
+}
+
+namespace Umbraco.Web.Sections
+{
+    using Umbraco.Core.Models.Sections;
+
+    /// <summary>The back office's sections, in the order they are appended.</summary>
+    public class SectionCollection : BuilderCollectionBase<ISection>
+    {
+        public SectionCollection(IEnumerable<ISection> items) : base(items) { }
+    }
+
+    public class SectionCollectionBuilder : OrderedCollectionBuilderBase<SectionCollectionBuilder, SectionCollection, ISection>
+    {
+        protected override SectionCollectionBuilder This => this;
+    }
+}
+
 namespace Umbraco.Web.Dashboards
 {
     public class DashboardCollection : BuilderCollectionBase<IDashboard>
@@ -260,6 +285,9 @@ namespace Umbraco.Web
 
         public static DashboardCollectionBuilder Dashboards(this Composition composition)
             => composition.WithCollectionBuilder<DashboardCollectionBuilder>();
+
+        public static Sections.SectionCollectionBuilder Sections(this Composition composition)
+            => composition.WithCollectionBuilder<Sections.SectionCollectionBuilder>();
 
         public static ActionCollectionBuilder Actions(this Composition composition)
             => composition.WithCollectionBuilder<ActionCollectionBuilder>();
