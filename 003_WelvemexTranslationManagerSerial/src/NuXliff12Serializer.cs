@@ -1,5 +1,4 @@
-using Welvemex.TranslationManager.Core.Enums;
-using Welvemex.TranslationManager.Core.Logging;
+using Welvemex.TranslationManager.Core;
 using Welvemex.TranslationManager.Core.Models;
 using Welvemex.TranslationManager.Core.Serializers;
 using Welvemex.XliffLib;

@@ -1,4 +1,3 @@
-using Welvemex.XliffLib.Xliff12.Models;
 using System;
 
 namespace Welvemex.TranslationManager.Serializers
@@ -9,7 +8,7 @@ namespace Welvemex.TranslationManager.Serializers
     /// </summary>
     [Obsolete("Use NuXliff Loader for better formatting")]
     public class Xliff12Loader
-        : XliffGenericLoader<Welvemex.XliffLib.Xliff12.Models.Xliff12>
+        : XliffGenericLoader<Welvemex.TranslationManager.Core.Xliff.Models.Xliff12>
     {
     }
 

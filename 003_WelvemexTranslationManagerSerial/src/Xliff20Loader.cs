@@ -1,4 +1,3 @@
-using Welvemex.TranslationManager.Core.Logging;
 using Welvemex.TranslationManager.Core.Serializers;
 using Localization.Xliff.OM.Core;
 using Localization.Xliff.OM.Serialization;
@@ -83,7 +82,7 @@ namespace Welvemex.TranslationManager.Serializers
 
         public XliffDocument LoadFromFile(string filePath)
         {
-            if (!File.Exists(filePath))
+            if (!System.IO.File.Exists(filePath))
             {
                 throw new FileNotFoundException("Cannot find " + filePath);
             }
@@ -98,14 +97,14 @@ namespace Welvemex.TranslationManager.Serializers
         {
             // With overwrite false an existing file is not deleted, and File.CreateText still
             // truncates it.
-            if (overwrite && File.Exists(filePath))
+            if (overwrite && System.IO.File.Exists(filePath))
             {
                 System.IO.File.Delete(filePath);
             }
 
             Directory.CreateDirectory(Path.GetDirectoryName(filePath));
 
-            using (StreamWriter writer = File.CreateText(filePath))
+            using (StreamWriter writer = System.IO.File.CreateText(filePath))
             {
                 // Writes through the underlying stream so the XLIFF writer controls the encoding
                 // rather than the StreamWriter.

@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
-using System.Text.RegularExpressions;
 
 using Welvemex.TranslationManager.Core.Extensions;
 using Welvemex.TranslationManager.Core.Models;
-using Welvemex.TranslationManager.Core.Exceptions;
 using Welvemex.TranslationManager.Core.Providers;
 
 using Umbraco.Core.Logging;
@@ -15,7 +13,6 @@ using Umbraco.Core;
 
 using Welvemex.XliffLib;
 using Welvemex.XliffLib.Xliff12;
-using Welvemex.XliffLib.Filters;
 
 using Welvemex.XliffLib.Xliff12.NuModels;
 
@@ -61,7 +58,7 @@ namespace Welvemex.TranslationManager.Core.Serializers
             if (source == null)
             {
                 logger.Warn<Xliff12Serializer>("Source is null - so we can't check this?");
-                return TranslationAttempt<TranslationJob>.Fail("Source is null");
+                return TranslationAttempt<TranslationJob>.Fail(new TranslationError("Source is null"));
             }
 
             // is the any work in here that applies to this job? (flag we set if we find a node to work on)
@@ -144,7 +141,7 @@ namespace Welvemex.TranslationManager.Core.Serializers
             if (gotNodes)
                 return TranslationAttempt<TranslationJob>.Succeed(job);
             else
-                return TranslationAttempt<TranslationJob>.Fail(job, "No items where found in file that applied to this job or set of nodes");
+                return new TranslationAttempt<TranslationJob> { Result = job, Error = new TranslationError("No items where found in file that applied to this job or set of nodes") };
            
            
         }

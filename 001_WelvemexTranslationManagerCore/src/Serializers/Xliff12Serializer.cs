@@ -9,7 +9,7 @@ using Umbraco.Core.Logging;
 
 namespace Welvemex.TranslationManager.Core.Serializers
 {
-    public class Xliff12Serializer : IJobSerializer<TranslationManager.Core.Xliff.Models.Xliff12>
+    public class Xliff12Serializer : IJobSerializer<Welvemex.TranslationManager.Core.Xliff.Models.Xliff12>
     {
         /// <summary>
         /// Running counter appended to every exported group and trans unit id so ids stay unique
@@ -36,12 +36,12 @@ namespace Welvemex.TranslationManager.Core.Serializers
             this.logger = logger;
         }
 
-        public TranslationAttempt<TranslationJob> Deserialize(TranslationManager.Core.Xliff.Models.Xliff12 source, TranslationJob job, bool useSourceIfTargetMissing = false, bool matchLanguages = true)
+        public TranslationAttempt<TranslationJob> Deserialize(Welvemex.TranslationManager.Core.Xliff.Models.Xliff12 source, TranslationJob job, bool useSourceIfTargetMissing = false, bool matchLanguages = true)
         {
             if (source == null)
             {
                 logger.Warn<Xliff12Serializer>("Source is null - so we can't check this?");
-                return TranslationAttempt<TranslationJob>.Fail("Source is null");
+                return TranslationAttempt<TranslationJob>.Fail(new TranslationError("Source is null"));
             }
 
             int valuesProcessed = 0;
@@ -185,7 +185,7 @@ namespace Welvemex.TranslationManager.Core.Serializers
                 return TranslationAttempt<TranslationJob>.Succeed(job);
             }
 
-            return TranslationAttempt<TranslationJob>.Fail(job, "No items where found in file that applied to this job or set of nodes");
+            return new TranslationAttempt<TranslationJob> { Result = job, Error = new TranslationError("No items where found in file that applied to this job or set of nodes") };
         }
 
         /// <summary>
@@ -336,7 +336,7 @@ namespace Welvemex.TranslationManager.Core.Serializers
         /// Builds one file holding node, tab and property groups. Every id except property group
         /// ids gets a "_{counter}" suffix that import strips again. splitHtml is not used here.
         /// </summary>
-        public TranslationAttempt<TranslationManager.Core.Xliff.Models.Xliff12> Serialize(TranslationJob job, string sourceLang, string targetLang, bool splitHtml)
+        public TranslationAttempt<Welvemex.TranslationManager.Core.Xliff.Models.Xliff12> Serialize(TranslationJob job, string sourceLang, string targetLang, bool splitHtml)
         {
             var data = new Xliff12()
             {
@@ -399,7 +399,7 @@ namespace Welvemex.TranslationManager.Core.Serializers
 
             data.Files.Add(file);
 
-            return TranslationAttempt<TranslationManager.Core.Xliff.Models.Xliff12>.Succeed(data);
+            return TranslationAttempt<Welvemex.TranslationManager.Core.Xliff.Models.Xliff12>.Succeed(data);
         }
 
         private Group SerializeProperty(TranslationProperty property)

@@ -234,7 +234,7 @@ namespace Welvemex.TranslationManager.Core.Serializers
                 }
             }
 
-            return TranslationAttempt<XliffDocument>.Fail("No Nodes in job");
+            return TranslationAttempt<XliffDocument>.Fail(new TranslationError("No Nodes in job"));
         }
 
         /// <summary>

@@ -5,7 +5,6 @@ using System.Text;
 using System.Xml.Linq;
 using System.Xml.Serialization;
 using Umbraco.Core.IO;
-using Umbraco.Core.Logging;
 
 namespace Welvemex.TranslationManager.Core.Xliff
 {
@@ -46,8 +45,6 @@ namespace Welvemex.TranslationManager.Core.Xliff
 
         public void SaveToFile(TObject xliff, string filePath, bool overwrite = true)
         {
-            LogHelper.Debug<Xliff12IOHelper>("Saving Xml to disk: {0}", () => filePath);
-
             // Creates the target folder first, because StreamWriter throws when the directory is
             // missing.
             if(!Directory.Exists(Path.GetDirectoryName(filePath)))
@@ -74,8 +71,6 @@ namespace Welvemex.TranslationManager.Core.Xliff
         /// <returns></returns>
         private string WrapCData(Stream stream)
         {
-            LogHelper.Debug<Xliff12IOHelper>(" >> looking for missing CDATA Sections");
-
             var x = XElement.Load(stream);
             foreach (var target in x.Descendants().Where(y => y.Name.LocalName == "target"))
             {

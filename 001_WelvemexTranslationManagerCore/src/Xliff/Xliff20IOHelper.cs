@@ -31,7 +31,7 @@ namespace Welvemex.TranslationManager.Core.Xliff
         }
         public XliffDocument LoadFromFile(string filePath)
         {
-            if (!File.Exists(filePath))
+            if (!System.IO.File.Exists(filePath))
                 throw new FileNotFoundException("cannot find xliff file", filePath);
 
             using (FileStream fs = new FileStream(filePath, FileMode.Open))
@@ -44,8 +44,8 @@ namespace Welvemex.TranslationManager.Core.Xliff
         {
             // With overwrite set, an existing file is deleted first. File.CreateText would replace
             // it anyway.
-            if (overwrite && File.Exists(filePath))
-                File.Delete(filePath);
+            if (overwrite && System.IO.File.Exists(filePath))
+                System.IO.File.Delete(filePath);
 
 
             if (!Directory.Exists(Path.GetDirectoryName(filePath)))
@@ -56,7 +56,7 @@ namespace Welvemex.TranslationManager.Core.Xliff
             // Saving goes through SimpleExtractor's string output, not through the XliffWriter
             // used by WriteToStream.
             Extractor  ex = new SimpleExtractor();
-            using (StreamWriter stream = File.CreateText(filePath))
+            using (StreamWriter stream = System.IO.File.CreateText(filePath))
             {
                 stream.Write(ex.Write(xliff, true));
                 stream.Close();

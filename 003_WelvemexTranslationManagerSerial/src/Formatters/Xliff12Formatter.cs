@@ -7,7 +7,7 @@ using System.Linq;
 using System.Xml.Serialization;
 using System.IO;
 using System.Web;
-using System.Text.RegularExpressions;
+using Regex = System.Text.RegularExpressions.Regex;
 using System.Security;
 
 namespace Welvemex.TranslationManager.Serializers.Formatters
