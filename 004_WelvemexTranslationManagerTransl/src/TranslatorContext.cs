@@ -1,6 +1,4 @@
 using Welvemex.TranslationManager.Translator.Users;
-using Umbraco.Core;
-using Umbraco.Core.Logging;
 
 namespace Welvemex.TranslationManager.Translator
 {
@@ -11,8 +9,8 @@ namespace Welvemex.TranslationManager.Translator
     {
         private static TranslatorContext _instance;
         /// <summary>
-        /// Lazily builds from the global application context when nothing has been set yet; the
-        /// null check is not locked, so two first callers may each build one.
+        /// Lazily takes the service from the container when nothing has been set yet; the null
+        /// check is not locked, so two first callers may each build one.
         /// </summary>
         public static TranslatorContext Current
         {
@@ -20,8 +18,7 @@ namespace Welvemex.TranslationManager.Translator
             {
                 if (_instance == null)
                 {
-                    _instance = new TranslatorContext(ApplicationContext.Current.DatabaseContext,
-                        ApplicationContext.Current.ProfilingLogger.Logger);
+                    _instance = new TranslatorContext(Umbraco.Core.Composing.Current.Factory.GetInstance<LangUserService>());
                 }
                 return _instance;
             }
@@ -29,18 +26,18 @@ namespace Welvemex.TranslationManager.Translator
 
         public readonly LangUserService LangUserService;
 
-        private TranslatorContext(DatabaseContext dbContext, ILogger logger)
+        private TranslatorContext(LangUserService langUserService)
         {
-            LangUserService = new LangUserService(dbContext, logger);
+            LangUserService = langUserService;
         }
 
         /// <summary>
         /// Replaces any existing instance, so the context passed at startup wins over a lazily
         /// built one.
         /// </summary>
-        public static void EnsureContext(DatabaseContext dbContext, ILogger logger)
+        public static void EnsureContext(LangUserService langUserService)
         {
-            _instance = new TranslatorContext(dbContext, logger);
+            _instance = new TranslatorContext(langUserService);
         }
     }
 }

@@ -1,40 +1,74 @@
-using Welvemex.TranslationManager.Core.Persistance.Migrations;
-using Semver;
+using Welvemex.TranslationManager.Translator.Migrations.TargetOneZero;
+using Welvemex.TranslationManager.Translator.Users;
 using System;
 using System.Linq;
 using Umbraco.Core;
+using Umbraco.Core.Composing;
 using Umbraco.Core.Logging;
-using Umbraco.Core.Persistence.Migrations;
+using Umbraco.Core.Migrations;
+using Umbraco.Core.Models.Sections;
+using Umbraco.Core.Scoping;
+using Umbraco.Core.Services;
+using Umbraco.Web;
 
 namespace Welvemex.TranslationManager.Translator
 {
-    public class TranslatorEventHandler : ApplicationEventHandler
+    /// <summary>
+    /// rather than getting all complicated with config
+    /// sections are "surfaced" inside TM itself. we just need to make sure it is there.
+    /// </summary>
+    public class TranslatorSection : ISection
     {
-        /// <summary>
-        /// Startup order matters: the section must exist before migrations try to give it to the
-        /// default user, and the context is set last.
-        /// </summary>
-        protected override void ApplicationStarted(UmbracoApplicationBase umbracoApplication, 
-                                ApplicationContext applicationContext)
-        {
-			// rather than getting all complicated with config
-			// sections are "surfaced" inside TM itself. we just need to make sure it is there
-			// if it isn't then we add it.
-	        if (applicationContext.Services.SectionService.GetByAlias(Translator.alias) == null)
-	        {
-		        // The number passed last is the section's sort order in the admin menu.
-		        applicationContext.Services.SectionService
-			        .MakeNew("Translator", Translator.alias, "icon-re-post", 16);
-	        }
+        public string Alias => Translator.alias;
+        public string Name => "Translator";
+    }
 
+    public class TranslatorComposer : IUserComposer
+    {
+        public void Compose(Composition composition)
+        {
+            composition.Sections().Append<TranslatorSection>();
+            composition.RegisterUnique<LangUserRepository>();
+            composition.RegisterUnique<LangUserService>();
+            composition.Components().Append<TranslatorEventHandler>();
+        }
+    }
+
+    internal class TranslatorEventHandler : IComponent
+    {
+        private readonly IScopeProvider scopeProvider;
+        private readonly IMigrationBuilder migrationBuilder;
+        private readonly IUserService userService;
+        private readonly LangUserService langUserService;
+        private readonly ILogger logger;
+
+        public TranslatorEventHandler(IScopeProvider scopeProvider, IMigrationBuilder migrationBuilder,
+            IUserService userService, LangUserService langUserService, ILogger logger)
+        {
+            this.scopeProvider = scopeProvider;
+            this.migrationBuilder = migrationBuilder;
+            this.userService = userService;
+            this.langUserService = langUserService;
+            this.logger = logger;
+        }
+
+        /// <summary>
+        /// Startup order matters: the migrations give the section to the default group, and the
+        /// context is set last.
+        /// </summary>
+        public void Initialize()
+        {
 			// ok if we are using this - we need to make sure
 	        // the translations manager tables are updated.
-            ApplyMigrations(applicationContext, "Translator", new SemVersion(0, 0, 4));
+            ApplyMigrations("Translator");
 
             // Runs even when migrations fail or are skipped, so the service is always bound to the
             // live database context.
-            TranslatorContext.EnsureContext(applicationContext.DatabaseContext, applicationContext.ProfilingLogger.Logger);
-	        
+            TranslatorContext.EnsureContext(langUserService);
+        }
+
+        public void Terminate()
+        {
         }
 
         /// <summary>
@@ -43,76 +77,43 @@ namespace Welvemex.TranslationManager.Translator
         ///  the tables updated) but should any tables need to have work done in them that TM
         ///  does not do - this is where we do it.
         /// </summary>
-        /// <param name="applicationContext">umbraco application context </param>
         /// <param name="productName">product name ('translator')</param>
-        /// <param name="targetVersion">target install version (this version of the package)</param>
-        private void ApplyMigrations(ApplicationContext applicationContext, string productName, SemVersion targetVersion)
+        private void ApplyMigrations(string productName)
         {
-            // With no recorded migration entry the product counts as never installed, so every
-            // migration up to the target runs.
-            var currentVersion = new SemVersion(0, 0, 0);
+            // The plan's state is stored per product, so only the steps after it run.
+            var plan = new MigrationPlan(productName)
+                .From(string.Empty)
+                .To<MigrationCreateLangUserTable>("0.0.4");
 
-            // Check runs for this app and get latest
-            var latestEntry = applicationContext.Services.MigrationEntryService
-                                    .GetAll(productName)
-                                    .OrderByDescending(x => x.Version)
-                                    .FirstOrDefault();
-
-            // Entries are ordered by version descending, so this is the highest recorded version,
-            // not the most recent write.
-            if (latestEntry != null)
-            {
-                currentVersion = latestEntry.Version;
-            }
-
-            applicationContext.ProfilingLogger.Logger.Debug<TranslatorEventHandler>(
-                            "Current: {0}, Target: {1}",
-                            () => currentVersion.ToString(),
-                            () => targetVersion.ToString());
-
-            // Are there any migrations to run
-            if (targetVersion == currentVersion)
-            {
-                // Only an exact match skips the run; a recorded version above the target still
-                // goes to the runner.
-                return;
-            }
-            var migrationRunner = new MigrationRunner(
-                                        applicationContext.Services.MigrationEntryService,
-                                        applicationContext.ProfilingLogger.Logger,
-                                        currentVersion,
-                                        targetVersion,
-                                        productName);
-            applicationContext.ProfilingLogger.Logger.Info<TranslatorEventHandler>("Migration Setup");
-
+            logger.Info<TranslatorEventHandler>("Migration Setup");
             try
             {
-                // The result is not used; success is inferred from no exception being thrown.
-                var upgraded = migrationRunner.Execute(applicationContext.DatabaseContext.Database, true);
+                new Upgrader(plan).Execute(scopeProvider, migrationBuilder, logger);
 
                 // when we execute, the migration might create a new section
                 // the section will / might miss the default user.
-                AddSectionsToDefaultUser(applicationContext.Services, 
-                                applicationContext.ProfilingLogger.Logger);
-
+                AddSectionsToDefaultUser(userService, logger);
             }
             catch (Exception ex)
             {
                 // Failures are logged and swallowed so a bad migration cannot stop the site from
                 // starting.
-                applicationContext.ProfilingLogger.Logger.Error<TranslatorEventHandler>("Error running migration", ex);
+                logger.Error<TranslatorEventHandler>("Error running migration", ex);
             }
         }
 
         /// <summary>
-        /// Gives the default user access to the translator section after migrations, since a newly
+        /// Gives the admin group access to the translator section after migrations, since a newly
         /// created section may not be granted to them.
         /// </summary>
-        private void AddSectionsToDefaultUser(ServiceContext services, ILogger logger)
+        private void AddSectionsToDefaultUser(IUserService services, ILogger logger)
         {
-            new UserSectionHelper(services.UserService, logger)
-                                        .AddSectionsToDefaultUser(Translator.alias);
+            var defaultUserGroup = services.GetUserGroupByAlias("admin");
+            if (defaultUserGroup != null && !defaultUserGroup.AllowedSections.Contains(Translator.alias))
+            {
+                defaultUserGroup.AddAllowedSection(Translator.alias);
+                services.Save(defaultUserGroup);
+            }
         }
-
     }
 }

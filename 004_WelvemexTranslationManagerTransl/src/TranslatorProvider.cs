@@ -1,10 +1,10 @@
 using Welvemex.TranslationManager.Core;
 using Welvemex.TranslationManager.Core.Models;
 using Welvemex.TranslationManager.Core.Providers;
-using Semver;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using Umbraco.Core;
 using Umbraco.Core.Logging;
 using Umbraco.Web;
 
@@ -16,7 +16,7 @@ namespace Welvemex.TranslationManager.Translator
     /// </summary>
     public class TranslatorProvider : ITranslationProvider
     {
-        public TranslatorProvider(TranslationManagerContext context, ILogger logger)
+        public TranslatorProvider(ILogger logger)
         {
 
         }
@@ -56,10 +56,10 @@ namespace Welvemex.TranslationManager.Translator
             return true;
         }
 
-        public async Task<TranslationAttempt<TranslationJob>> Cancel(TranslationJob job)
+        public async Task<Attempt<TranslationJob>> Cancel(TranslationJob job)
         {
             // Cancelling and removing always succeed because nothing is held outside.
-            return await Task.FromResult(TranslationAttempt<TranslationJob>.Succeed(job));
+            return await Task.FromResult(Attempt.Succeed(job));
         }
 
         public bool CanTranslate(TranslationJob job)
@@ -67,10 +67,10 @@ namespace Welvemex.TranslationManager.Translator
             return true;
         }
 
-        public async Task<TranslationAttempt<TranslationJob>> Check(TranslationJob job)
+        public async Task<Attempt<TranslationJob>> Check(TranslationJob job)
         {
             // Checking always fails with "no changes", so a check never moves a job on by itself.
-            return await Task.FromResult(TranslationAttempt<TranslationJob>.Fail("no changes"));
+            return await Task.FromResult(Attempt<TranslationJob>.Fail(new Exception("no changes")));
         }
 
         public IEnumerable<string> GetTargetLanguages(string sourceLanguage)
@@ -79,16 +79,16 @@ namespace Welvemex.TranslationManager.Translator
             return new List<string>();
         }
 
-        public async Task<TranslationAttempt<TranslationJob>> Remove(TranslationJob job)
+        public async Task<Attempt<TranslationJob>> Remove(TranslationJob job)
         {
-            return await Task.FromResult(TranslationAttempt<TranslationJob>.Succeed(job));
+            return await Task.FromResult(Attempt.Succeed(job));
         }
 
-        public async Task<TranslationAttempt<TranslationJob>> Submit(TranslationJob job)
+        public async Task<Attempt<TranslationJob>> Submit(TranslationJob job)
         {
             // Submitting only marks the job as submitted and always succeeds.
             job.Status = JobStatus.Submitted;
-            return await Task.FromResult(TranslationAttempt<TranslationJob>.Succeed(job));
+            return await Task.FromResult(Attempt.Succeed(job));
         }
     }
 }

@@ -155,7 +155,9 @@ namespace Umbraco.Core
         public static IEnumerable<TSource> DistinctBy<TSource, TKey>(this IEnumerable<TSource> source, Func<TSource, TKey> keySelector)
         {
             var seen = new HashSet<TKey>();
-            return source.Where(x => seen.Add(keySelector(x)));
+            foreach (var item in source)
+                if (seen.Add(keySelector(item)))
+                    yield return item;
         }
 
         public static void RemoveAll<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, Func<KeyValuePair<TKey, TValue>, bool> predicate)

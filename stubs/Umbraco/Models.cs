@@ -348,7 +348,8 @@ namespace Umbraco.Core.Models
         {
             var property = Properties[propertyTypeAlias]
                 ?? throw new InvalidOperationException("No PropertyType exists with the supplied alias \"" + propertyTypeAlias + "\".");
-            if (!property.PropertyType.VariesByCulture()) culture = null;
+            if (!property.PropertyType.SupportsVariation(culture, segment))
+                throw new NotSupportedException("Variation \"" + (culture ?? "<null>") + "\" is not supported by the property type.");
             if (Equals(property.GetValue(culture), value)) return;
             property.SetValue(value, culture, segment);
             OnChanged(nameof(Properties));

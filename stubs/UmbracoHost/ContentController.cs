@@ -25,6 +25,24 @@ namespace UmbracoHost
 
     public class ContentController : UmbracoAuthorizedApiController
     {
+        /// <summary>A page's names and values, as the editor shows them: by alias, or "alias@culture".</summary>
+        [HttpGet]
+        public object GetById(int id)
+        {
+            var content = (Content)Services.ContentService.GetById(id);
+            if (content == null) throw new HttpResponseException(System.Net.HttpStatusCode.NotFound);
+            return new
+            {
+                content.Id,
+                content.Name,
+                content.ParentId,
+                content.Published,
+                Names = content.CultureInfos.ToDictionary(c => c.Key, c => c.Value.Name),
+                Values = content.Properties.SelectMany(p => p.Values.Select(v => new { Key = p.Alias + (v.Culture == null ? "" : "@" + v.Culture), v.EditedValue }))
+                    .ToDictionary(v => v.Key, v => v.EditedValue)
+            };
+        }
+
         [HttpPost]
         public object PostSave(ContentSaveModel model)
         {

@@ -59,6 +59,7 @@ namespace UmbracoHost
             config.IncludeErrorDetailPolicy = IncludeErrorDetailPolicy.Always;
             invoker = new HttpMessageInvoker(new HttpServer(config));
             userService = factory.GetInstance<IUserService>();
+            ((Umbraco.Core.RuntimeState)factory.GetInstance<Umbraco.Core.IRuntimeState>()).ApplicationUrl = new Uri("http://localhost:" + port + "/");
 
             listener.Prefixes.Add("http://localhost:" + port + "/");
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");

@@ -821,6 +821,23 @@ namespace Welvemex.TranslationManager.Core.Services
         }
 
         /// <summary>
+        /// A job handed back by a provider that translates in the back office: as when a check
+        /// finds changes, the statuses follow the translated values and a newly received job
+        /// raises Received.
+        /// </summary>
+        public Attempt<TranslationJob> ReturnJob(TranslationJob job)
+        {
+            var oldStatus = job.Status;
+            UpdateJobAndNodeStatus(job);
+            if (job.Status != oldStatus && job.Status >= JobStatus.Received && job.Status < JobStatus.Reviewing)
+            {
+                fireReceived(new TranslationEventArgs(job));
+            }
+
+            return Attempt.Succeed(job);
+        }
+
+        /// <summary>
         /// Only Submitted and Received are accepted. The status only moves backwards: a job already
         /// at or below the target keeps its status, yet the ResetJob event still fires.
         /// </summary>

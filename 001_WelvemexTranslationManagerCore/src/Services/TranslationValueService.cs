@@ -33,6 +33,8 @@ namespace Welvemex.TranslationManager.Core.Services
                 if (!property.PropertyType.SupportsVariation(culture.Name, string.Empty))
                     return null;
             }
+            else if (property.PropertyType.VariesByCulture())
+                return null;
 
             var editorAlias = property.PropertyType.PropertyEditorAlias;
             var name = property.PropertyType.Name;

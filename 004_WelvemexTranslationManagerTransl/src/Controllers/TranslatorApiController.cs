@@ -19,12 +19,14 @@ namespace Welvemex.TranslationManager.Translator.Controllers
     {
         private readonly Core.Services.TranslationNodeService _nodeService;
         private readonly Core.Services.TranslationJobService _jobService;
+        private readonly Core.Services.TranslationSetService _setService;
         private readonly LangUserService _langUserService;
 
-        public TranslatorApiController()
+        public TranslatorApiController(Core.Services.TranslationNodeService nodeService, Core.Services.TranslationJobService jobService, Core.Services.TranslationSetService setService)
         {
-            _nodeService = Core.TranslationManagerContext.Current.NodeService;
-            _jobService = Core.TranslationManagerContext.Current.JobService;
+            _nodeService = nodeService;
+            _jobService = jobService;
+            _setService = setService;
             _langUserService = TranslatorContext.Current.LangUserService;
         }
 
@@ -38,7 +40,7 @@ namespace Welvemex.TranslationManager.Translator.Controllers
         {
             var summaries = new List<SummaryInfo>();
             var user = Security.CurrentUser;
-            bool admin = user.UserType.Alias.InvariantEquals("admin");
+            bool admin = user.Groups.Any(x => x.Alias.InvariantEquals("admin"));
             foreach (var culture in GetVisibleCultures(user.Id, admin).OrderBy(x => x.DisplayName))
             {
                 var jobs = _jobService.GetActiveJobsByProvider(Translator.ProviderKey, culture.Name, 1);
@@ -49,7 +51,7 @@ namespace Welvemex.TranslationManager.Translator.Controllers
 
         private IEnumerable<Core.Models.CultureInfoView> GetVisibleCultures(int userId, bool admin)
         {
-            var cultures = Core.TranslationManagerContext.Current.SetService.GetSetCultures();
+            var cultures = _setService.GetSetCultures();
             if (cultures.Any())
             {
                 var visibleCultures = cultures;
@@ -73,18 +75,18 @@ namespace Welvemex.TranslationManager.Translator.Controllers
         }
 
         [HttpGet]
-        public Core.Models.TranslationPagedResult<Core.Models.TranslationJob> GetTranslations(string id, int page)
+        public Umbraco.Core.Models.PagedResult<Core.Models.TranslationJob> GetTranslations(string id, int page)
         {
             if (!_langUserService.HasAccess(Security.CurrentUser, id))
             {
                 throw new UnauthorizedAccessException("You do not have permissions to view this language");
             }
-            return Core.TranslationManagerContext.Current.JobService.GetActiveJobsByProvider(Translator.ProviderKey, id, page);
+            return _jobService.GetActiveJobsByProvider(Translator.ProviderKey, id, page);
         }
 
         public bool SubmitJob(int id)
         {
-            var job = _jobService.GetById(id);
+            var job = _jobService.Get(id);
             if (job == null)
             {
                 throw new HttpResponseException(HttpStatusCode.InternalServerError);
@@ -102,7 +104,7 @@ namespace Welvemex.TranslationManager.Translator.Controllers
                 throw new ArgumentNullException("groups", "No updates where recevied");
             }
 
-            var node = _nodeService.GetById(id);
+            var node = _nodeService.Get(id);
             if (node == null)
             {
                 throw new HttpResponseException(HttpStatusCode.InternalServerError);
@@ -166,7 +168,7 @@ namespace Welvemex.TranslationManager.Translator.Controllers
 
         public Core.Models.TranslationNode GetNode(int id)
         {
-            var node = _nodeService.GetById(id);
+            var node = _nodeService.Get(id);
 
             //sanitize umbploaders
             for (int i = 0; i < node.Groups.Count; i++)

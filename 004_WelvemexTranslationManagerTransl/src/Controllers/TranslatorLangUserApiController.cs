@@ -6,6 +6,7 @@ namespace Welvemex.TranslationManager.Translator.Controllers
     using System.Web.Http;
 
     using Umbraco.Core;
+    using Umbraco.Core.Logging;
     using Umbraco.Core.Models.Membership;
     using Umbraco.Web.Mvc;
     using Umbraco.Web.WebApi;
@@ -79,7 +80,7 @@ namespace Welvemex.TranslationManager.Translator.Controllers
                     var sections = theuser.AllowedSections.ToArray();
                     if (!sections.Contains("translator"))
                     {
-                        theuser.AddAllowedSection("translator");
+                        theuser.AddGroup(this.Services.UserService.GetUserGroupByAlias("translator"));
                         this.Services.UserService.Save(theuser);
                     }
                 }
@@ -97,7 +98,7 @@ namespace Welvemex.TranslationManager.Translator.Controllers
         [HttpGet]
         public IEnumerable<UserView> GetUsers()
         {
-            int count;
+            long count;
             var users = Services.UserService.GetAll(0, 1000, out count);
             this.Logger.Debug<TranslatorLangUserApiController>("Loaded: {0} ", () => users.Count());
             return users.Select(x => new UserView() { Id = x.Id, Name = x.Name });

@@ -13,16 +13,23 @@ namespace Welvemex.TranslationManager.Translator.Controllers
     using Welvemex.TranslationManager.Translator.Users;
        
     [PluginController("Translator")]
-    [Tree("translator", "translator", "Translator", "icon-folder", "icon-folder-open")]    
+    [Tree("translator", "translator", TreeTitle = "Translator")]    
     public class TranslatorTreeController : TreeController
     {
+        private readonly Core.Services.TranslationSetService _setService;
+
+        public TranslatorTreeController(Core.Services.TranslationSetService setService)
+        {
+            _setService = setService;
+        }
+
         protected override MenuItemCollection GetMenuForNode(string id, FormDataCollection queryStrings)
         {
             var menu = new MenuItemCollection();
 
             var user = Security.CurrentUser;
 
-            bool admin = user.UserType.Alias.InvariantEquals("admin");
+            bool admin = user.Groups.Any(x => x.Alias.InvariantEquals("admin"));
 
             if (id != "-1" & admin)
             {
@@ -38,7 +45,7 @@ namespace Welvemex.TranslationManager.Translator.Controllers
 
             var user = Security.CurrentUser;
            
-            bool admin = user.UserType.Alias.InvariantEquals("admin");
+            bool admin = user.Groups.Any(x => x.Alias.InvariantEquals("admin"));
             
             if (id == "-1")
             {
@@ -60,7 +67,7 @@ namespace Welvemex.TranslationManager.Translator.Controllers
 
         private IEnumerable<Core.Models.CultureInfoView> GetVisibleCultures(int userId, bool admin)
         {
-            var cultures = Core.TranslationManagerContext.Current.SetService.GetSetCultures();
+            var cultures = _setService.GetSetCultures();
             if (cultures.Any())
             {
                 var visibleCultures = cultures;

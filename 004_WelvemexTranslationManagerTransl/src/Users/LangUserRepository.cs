@@ -1,9 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
+using NPoco;
 using Umbraco.Core;
 using Umbraco.Core.Logging;
 using Umbraco.Core.Persistence;
-using Umbraco.Core.Persistence.SqlSyntax;
+using Umbraco.Core.Scoping;
 
 namespace Welvemex.TranslationManager.Translator.Users
 {
@@ -12,16 +13,16 @@ namespace Welvemex.TranslationManager.Translator.Users
     /// </summary>
     internal class LangUserRepository
     {
-        public ISqlSyntaxProvider _sqlSyntax;
-        public DatabaseContext _dbContext;
+        public IScopeAccessor _scopeAccessor;
         public ILogger _logger;
 
-        public LangUserRepository(DatabaseContext context, ILogger logger)
+        public LangUserRepository(IScopeAccessor scopeAccessor, ILogger logger)
         {
-            _dbContext = context;
-            _sqlSyntax = context.SqlSyntax;
+            _scopeAccessor = scopeAccessor;
             _logger = logger;
         }
+
+        private IUmbracoDatabase Database => _scopeAccessor.AmbientScope.Database;
 
         /// <summary>
         /// Gets all lang user associations, for passed ids if passed.
@@ -29,19 +30,19 @@ namespace Welvemex.TranslationManager.Translator.Users
         public IEnumerable<LanguageUser> GetAll(params int[] ids)
         {
             // The Id above zero filter lets further Where calls be appended to every query.
-            var sql = GetBaseQuery().Where<LanguageUser>(x => x.Id > 0, _sqlSyntax);
+            var sql = GetBaseQuery().Where<LanguageUser>(x => x.Id > 0);
             // An empty id list means all rows, not none.
             if (ids.Any())
-                sql.Where<LanguageUser>(x => ids.Contains(x.Id), _sqlSyntax);
+                sql.Where<LanguageUser>(x => ids.Contains(x.Id));
 
-            var all = _dbContext.Database.Fetch<LanguageUser>(sql);
+            var all = Database.Fetch<LanguageUser>(sql);
             return all;
         }
 
         public LanguageUser Get(int id)
         {
-            var sql = GetBaseQuery().Where<LanguageUser>(x => x.Id == id, _sqlSyntax);
-            return _dbContext.Database.Fetch<LanguageUser>(sql)
+            var sql = GetBaseQuery().Where<LanguageUser>(x => x.Id == id);
+            return Database.Fetch<LanguageUser>(sql)
                 .FirstOrDefault();
         }
 
@@ -57,21 +58,21 @@ namespace Welvemex.TranslationManager.Translator.Users
             // Culture names compare exactly as the database compares them; a null culture name
             // never matches here.
             var sql = GetBaseQuery().Where<LanguageUser>(x => x.UserId == userId &&
-                                x.CultureName == cultureName, _sqlSyntax);
-            return _dbContext.Database.Fetch<LanguageUser>(sql)
+                                x.CultureName == cultureName);
+            return Database.Fetch<LanguageUser>(sql)
                 .FirstOrDefault();
         }
 
         public IEnumerable<LanguageUser> GetByUserId(int userId)
         {
-            var sql = GetBaseQuery().Where<LanguageUser>(x => x.UserId == userId, _sqlSyntax);
-            return _dbContext.Database.Fetch<LanguageUser>(sql);
+            var sql = GetBaseQuery().Where<LanguageUser>(x => x.UserId == userId);
+            return Database.Fetch<LanguageUser>(sql);
         }
 
         public IEnumerable<LanguageUser> GetByLanguage(string cultureName)
         {
-            var sql = GetBaseQuery().Where<LanguageUser>(x => x.CultureName == cultureName, _sqlSyntax);
-            return _dbContext.Database.Fetch<LanguageUser>(sql);
+            var sql = GetBaseQuery().Where<LanguageUser>(x => x.CultureName == cultureName);
+            return Database.Fetch<LanguageUser>(sql);
         }
 
         /// <summary>
@@ -79,9 +80,9 @@ namespace Welvemex.TranslationManager.Translator.Users
         /// </summary>
         public LanguageUser Save(LanguageUser model)
         {
-            using (var trans = _dbContext.Database.GetTransaction())
+            using (var trans = Database.GetTransaction())
             {
-                _dbContext.Database.Save(model);
+                Database.Save(model);
                 trans.Complete();
             }
             return model;
@@ -92,16 +93,16 @@ namespace Welvemex.TranslationManager.Translator.Users
         /// </summary>
         public void Delete(int id)
         {
-            using (var trans = _dbContext.Database.GetTransaction())
+            using (var trans = Database.GetTransaction())
             {
-                _dbContext.Database.Delete<LanguageUser>(id);
+                Database.Delete<LanguageUser>(id);
                 trans.Complete();
             }
 
         }
-        private Sql GetBaseQuery()
+        private Sql<ISqlContext> GetBaseQuery()
         {
-            return new Sql().Select("*").From<LanguageUser>(_sqlSyntax);
+            return _scopeAccessor.AmbientScope.SqlContext.Sql().Select("*").From<LanguageUser>();
         }
     }
 }

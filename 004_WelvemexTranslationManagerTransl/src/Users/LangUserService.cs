@@ -3,6 +3,7 @@ using Welvemex.TranslationManager.Core;
 using Umbraco.Core;
 using Umbraco.Core.Logging;
 using Umbraco.Core.Models.Membership;
+using Umbraco.Core.Scoping;
 
 namespace Welvemex.TranslationManager.Translator.Users
 {
@@ -14,37 +15,44 @@ namespace Welvemex.TranslationManager.Translator.Users
     internal class LangUserService
     {
         readonly LangUserRepository _langRepo;
+        readonly IScopeProvider _scopeProvider;
         readonly ILogger _logger;
 
-        public LangUserService(DatabaseContext context, ILogger logger)
+        public LangUserService(IScopeProvider scopeProvider, LangUserRepository langRepo, ILogger logger)
         {
-            _langRepo = new LangUserRepository(context, logger);
+            _scopeProvider = scopeProvider;
+            _langRepo = langRepo;
             _logger = logger;
         }
 
         public IEnumerable<LanguageUser> GetAll(params int[] ids)
         {
-            return _langRepo.GetAll(ids);
+            using (_scopeProvider.CreateScope(autoComplete: true))
+                return _langRepo.GetAll(ids);
         }
 
         public IEnumerable<LanguageUser> GetByUser(int userId)
         {
-            return _langRepo.GetByUserId(userId);
+            using (_scopeProvider.CreateScope(autoComplete: true))
+                return _langRepo.GetByUserId(userId);
         }
 
         public IEnumerable<LanguageUser> GetLanguage(string cultureName)
         {
-            return _langRepo.GetByLanguage(cultureName);
+            using (_scopeProvider.CreateScope(autoComplete: true))
+                return _langRepo.GetByLanguage(cultureName);
         }
 
         public LanguageUser Get(int userId, string cultureName)
         {
-            return _langRepo.Get(userId, cultureName);
+            using (_scopeProvider.CreateScope(autoComplete: true))
+                return _langRepo.Get(userId, cultureName);
         }
 
         public LanguageUser Get(int id)
         {
-            return _langRepo.Get(id);
+            using (_scopeProvider.CreateScope(autoComplete: true))
+                return _langRepo.Get(id);
         }
 
         /// <summary>
@@ -53,39 +61,43 @@ namespace Welvemex.TranslationManager.Translator.Users
         /// </summary>
         public LanguageUser Create(int userId, string cultureName)
         {
-            var exist = _langRepo.Get(userId, cultureName);
+            var exist = Get(userId, cultureName);
             if (exist == null)
             {
                 var newUser = new LanguageUser();
                 newUser.UserId = userId;
                 newUser.CultureName = cultureName;
-                return _langRepo.Save(newUser);
+                using (_scopeProvider.CreateScope(autoComplete: true))
+                    return _langRepo.Save(newUser);
             }
             return exist;
         }
 
         public LanguageUser Save(LanguageUser languageUser)
         {
-            return _langRepo.Save(languageUser);
+            using (_scopeProvider.CreateScope(autoComplete: true))
+                return _langRepo.Save(languageUser);
         }
 
         public void Delete(LanguageUser languageUser)
         {
-            _langRepo.Delete(languageUser.Id);
+            using (_scopeProvider.CreateScope(autoComplete: true))
+                _langRepo.Delete(languageUser.Id);
         }
 
         public void Delete(int id)
         {
-            _langRepo.Delete(id);
+            using (_scopeProvider.CreateScope(autoComplete: true))
+                _langRepo.Delete(id);
         }
 
 
         /// <summary>
-        /// Only the user type alias "admin", in any letter case, counts as admin.
+        /// Only a group with the alias "admin", in any letter case, makes a user admin.
         /// </summary>
         public bool HasAccess(IUser user, string langName)
         {
-            bool admin = user.UserType.Alias.InvariantEquals("admin");
+            bool admin = user.Groups.Any(x => x.Alias.InvariantEquals("admin"));
             return HasAccess(user.Id, langName, admin);
         }
 

@@ -3,15 +3,13 @@ using System.Linq;
 using Welvemex.TranslationManager.Translator.Users;
 using Umbraco.Core;
 using Umbraco.Core.Logging;
-using Umbraco.Core.Persistence.Migrations;
-using Umbraco.Core.Persistence.SqlSyntax;
+using Umbraco.Core.Migrations;
 
 namespace Welvemex.TranslationManager.Translator.Migrations.TargetOneZero
 {
     /// <summary>
     /// creates the table that links users to the languages they can work on.
     /// </summary>
-    [Migration("0.0.4", 1, Translator.ProductName)]
     public class MigrationCreateLangUserTable : MigrationBase
     {
 
@@ -19,32 +17,30 @@ namespace Welvemex.TranslationManager.Translator.Migrations.TargetOneZero
         /// Creates the user to language table at version 0.0.4 of the Translator product, as step 1
         /// of that version.
         /// </summary>
-        public MigrationCreateLangUserTable(ISqlSyntaxProvider sqlSyntax, ILogger logger)
-            : base(sqlSyntax, logger) { }
+        public MigrationCreateLangUserTable(IMigrationContext context)
+            : base(context) { }
 
         /// <summary>
         /// The table check lets Down run even when the table was never created.
         /// </summary>
-        public override void Down()
+        public void Down()
         {
-            if (SqlSyntax.GetTablesInSchema(Context.Database).ToArray()
-                .InvariantContains("Translator_Users"))
+            if (TableExists("Translator_Users"))
             {
                 Delete.Table("Translator_Users");
             }
         }
 
-        public override void Up()
+        public override void Migrate()
         {
             try
             {
                 Logger.Info<Translator>("Running Up Migration");
 
                 // The existence check lets Up run again on a database that already has the table.
-                if (!SqlSyntax.GetTablesInSchema(Context.Database).ToArray()
-                                .InvariantContains("Translator_Users"))
+                if (!TableExists("Translator_Users"))
                 {
-                    Create.Table<LanguageUser>();
+                    Create.Table<LanguageUser>().Do();
                 }
                 Logger.Info<Translator>("Migration Ran");
             }
