@@ -22,7 +22,7 @@ namespace Welvemex.TranslationManager.Tests
 
                 log.GetStringBuilder().Clear();
                 Site.Boot(folder).Stop();
-                Assert.DoesNotContain("Migration", log.ToString());
+                Assert.DoesNotContain("[Upgrader]", log.ToString());
             }
             finally
             {

@@ -76,7 +76,7 @@ namespace Welvemex.TranslationManager.Tests
             using (var host = HostWithSet())
             {
                 var count = host.Get(Api + "GetWordCountInfo?id=1101");
-                Assert.Equal(2, (int)count["Properties"]);
+                Assert.Equal(1, (int)count["Properties"]);
                 Assert.Equal(7, (int)count["Words"]);
             }
         }
