@@ -37,6 +37,7 @@ namespace UmbracoHost
                 content.Name,
                 content.ParentId,
                 content.Published,
+                content.Edited,
                 Names = content.CultureInfos.ToDictionary(c => c.Key, c => c.Value.Name),
                 Values = content.Properties.SelectMany(p => p.Values.Select(v => new { Key = p.Alias + (v.Culture == null ? "" : "@" + v.Culture), v.EditedValue }))
                     .ToDictionary(v => v.Key, v => v.EditedValue)

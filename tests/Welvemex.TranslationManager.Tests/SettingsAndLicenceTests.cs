@@ -25,6 +25,11 @@ namespace Welvemex.TranslationManager.Tests
                 Assert.Equal("pending@localhost", (string)settings["Notify"]["Pending"]);
                 Assert.Equal("8.2.0.0", (string)host.Get(Settings + "GetSetup")["CoreVersion"]);
                 Assert.Equal("unknown", (string)host.Get(Settings + "GetUpdate")["Version"]);
+
+                const string Providers = "TranslationManager/TranslationProviderApi/";
+                var key = (string)host.Get(Providers + "GetProviders").Single(p => (string)p["Name"] == "Translator Dashboard")["Key"];
+                host.Post(Providers + "SaveSettings?id=" + key, new { pageSize = "20" });
+                Assert.Equal(20, (int)host.Get(Providers + "GetSettings?id=" + key)["pageSize"]);
             }
         }
 

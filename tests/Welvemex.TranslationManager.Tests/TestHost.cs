@@ -67,11 +67,17 @@ namespace Welvemex.TranslationManager.Tests
         public string Url(string path, string host = "localhost")
             => "http://" + host + ":" + Port + "/umbraco/backoffice/" + path;
 
-        public JToken Get(string path, string host = "localhost")
-            => Read(client.GetAsync(Url(path, host)).Result);
+        public JToken Get(string path, string host = "localhost", string user = null)
+            => Send(new HttpRequestMessage(HttpMethod.Get, Url(path, host)), user);
 
-        public JToken Post(string path, object body = null, string host = "localhost")
-            => Read(client.PostAsync(Url(path, host), new StringContent(JToken.FromObject(body ?? new { }).ToString(), Encoding.UTF8, "application/json")).Result);
+        public JToken Post(string path, object body = null, string host = "localhost", string user = null)
+            => Send(new HttpRequestMessage(HttpMethod.Post, Url(path, host)) { Content = new StringContent(JToken.FromObject(body ?? new { }).ToString(), Encoding.UTF8, "application/json") }, user);
+
+        private JToken Send(HttpRequestMessage request, string user)
+        {
+            if (user != null) request.Headers.Add("X-Umbraco-User", user);
+            return Read(client.SendAsync(request).Result);
+        }
 
         public JToken Delete(string path)
             => Read(client.DeleteAsync(Url(path)).Result);

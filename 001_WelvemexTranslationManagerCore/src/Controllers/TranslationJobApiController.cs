@@ -524,9 +524,8 @@ namespace Welvemex.TranslationManager.Core.Controllers
         [HttpGet]
         public int GetNodeCount(JobStatus min, JobStatus max)
         {
-            // This uses the NodeCount stored on each job, so no nodes are loaded, unlike
-            // GetSummaryCount.
-            return jobService.GetByStatusRange(min, max).Select(x => x.NodeCount).Sum();
+            // Only each job's node count is loaded, not its nodes, unlike GetSummaryCount.
+            return jobService.LoadNodeCounts(jobService.GetByStatusRange(min, max)).Select(x => x.NodeCount).Sum();
         }
 
 

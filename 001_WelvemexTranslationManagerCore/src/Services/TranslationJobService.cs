@@ -250,14 +250,20 @@ namespace Welvemex.TranslationManager.Core.Services
 
         public IEnumerable<TranslationJob> GetByCultureId(string cultureName)
         {
-            var jobs = jobRepository.GetByCulture(cultureName);
-            return LoadJobNodes(jobs);
+            using (var scope = scopeProvider.CreateScope())
+            {
+                var jobs = jobRepository.GetByCulture(cultureName);
+                return LoadJobNodes(jobs);
+            }
         }
 
         public IEnumerable<TranslationJob> GetByCultureAndStatus(string cultureName, JobStatus status)
         {
-            var jobs = jobRepository.GetByCultureAndStatus(cultureName, status);
-            return LoadJobNodes(jobs);
+            using (var scope = scopeProvider.CreateScope())
+            {
+                var jobs = jobRepository.GetByCultureAndStatus(cultureName, status);
+                return LoadJobNodes(jobs);
+            }
         }
 
         public PagedResult<TranslationJob> GetByCultureId(string cultureName, int page, int pageSize = Translate.PageSize)
