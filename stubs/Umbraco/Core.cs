@@ -49,13 +49,45 @@ namespace Umbraco.Core
         public Uri ApplicationUrl { get; set; }
     }
 
-    /// <summary>Sends mail through System.Net.Mail, as the host's mail settings say.</summary>
+    /// <summary>
+    /// Sends mail through System.Net.Mail with the host's mail settings (system.net/mailSettings);
+    /// a relative pickup folder is in the site folder. Each mail is logged with its recipients.
+    /// </summary>
     public class EmailSender
     {
         public void Send(global::System.Net.Mail.MailMessage message)
         {
+            // Under a request, Mono reads configuration through System.Web's hosting, which this
+            // host doesn't have: the mail is sent outside the request's context.
+            var context = global::System.Web.HttpContext.Current;
+            global::System.Web.HttpContext.Current = null;
+            try
+            {
+                Deliver(message);
+            }
+            finally
+            {
+                global::System.Web.HttpContext.Current = context;
+            }
+        }
+
+        private void Deliver(global::System.Net.Mail.MailMessage message)
+        {
+            var settings = (global::System.Net.Configuration.SmtpSection)global::System.Configuration.ConfigurationManager.GetSection("system.net/mailSettings/smtp");
             using (var client = new global::System.Net.Mail.SmtpClient())
+            {
+                if (settings?.DeliveryMethod == global::System.Net.Mail.SmtpDeliveryMethod.SpecifiedPickupDirectory)
+                {
+                    var folder = settings.SpecifiedPickupDirectory.PickupDirectoryLocation;
+                    client.DeliveryMethod = settings.DeliveryMethod;
+                    client.PickupDirectoryLocation = global::System.IO.Path.IsPathRooted(folder) ? folder : IO.IOHelper.MapPath(folder);
+                    global::System.IO.Directory.CreateDirectory(client.PickupDirectoryLocation);
+                }
+
+                Logging.LoggerExtensions.Info<EmailSender>(Composing.Current.Logger, "Mail \"{subject}\" to {recipients}", message.Subject,
+                    string.Join(";", message.To.Concat(message.CC).Concat(message.Bcc).Select(a => a.Address)));
                 client.Send(message);
+            }
         }
     }
 

@@ -39,7 +39,7 @@ namespace Welvemex.TranslationManager.Tests
         {
             PendingContentTests.CreateNodes(host, 1100, 1101);
             var nodes = host.Get("TranslationManager/TranslationNodeApi/GetAllByCultureAndStatus?id=" + culture + "&status=0");
-            return host.Post(Jobs + "Create", new { Name = culture + " job", ProviderKey = provider, Nodes = nodes, AutoApprove = autoApprove });
+            return host.Post(Jobs + "Create", new { Name = culture + " job", ProviderKey = provider, Nodes = nodes, AutoApprove = autoApprove, ClientId = "client-1" });
         }
 
         /// <summary>The translator fills each target with the source text, marked.</summary>
