@@ -18,6 +18,7 @@ using Umbraco.Core.Migrations;
 using Umbraco.Core.Scoping;
 using Umbraco.Core.Services;
 using Umbraco.Core.Services.Implement;
+using Umbraco.Web;
 using Umbraco.Web.Trees;
 
 namespace UmbracoHost
@@ -95,6 +96,10 @@ namespace UmbracoHost
 
             Current.Configs = configs;
             var composition = new Composition(Factory, typeLoader, configs, container.GetInstance<IRuntimeState>());
+            // What Umbraco's own composers find by type.
+            composition.HealthChecks().Add(() => typeLoader.GetTypes<Umbraco.Web.HealthCheck.HealthCheck>());
+            composition.Dashboards().Add(() => typeLoader.GetTypes<Umbraco.Core.Dashboards.IDashboard>());
+            composition.Actions().Add(() => typeLoader.GetTypes<Umbraco.Web.Actions.IAction>());
             foreach (var composerType in typeLoader.GetTypes<IComposer>()
                 .Where(t => (t.GetCustomAttribute<RuntimeLevelAttribute>()?.MinLevel ?? RuntimeLevel.Run) <= RuntimeLevel.Run))
             {

@@ -40,7 +40,9 @@ namespace UmbracoHost
                 content.Edited,
                 Names = content.CultureInfos.ToDictionary(c => c.Key, c => c.Value.Name),
                 Values = content.Properties.SelectMany(p => p.Values.Select(v => new { Key = p.Alias + (v.Culture == null ? "" : "@" + v.Culture), v.EditedValue }))
-                    .ToDictionary(v => v.Key, v => v.EditedValue)
+                    .ToDictionary(v => v.Key, v => v.EditedValue),
+                Apps = Umbraco.Core.Composing.Current.Factory.GetInstance<Umbraco.Web.ContentApps.ContentAppFactoryCollection>()
+                    .GetContentAppsFor(content, Security.CurrentUser.Groups)
             };
         }
 
