@@ -107,7 +107,7 @@ namespace Welvemex.TranslationManager.LinkUpdater
 
                         // A null result leaves the target value as it was; any non-null result is
                         // written, even if identical, and IsDirty below decides whether to save.
-                        var mapped = Mappers.LinkMapperFactory.UpdateLinks(propertyEditor, set, site.Id,
+                        var mapped = LinkMappers.LinkMapperFactory.UpdateLinks(propertyEditor, set, site.Id,
                                 sourceValue, targetValue);
 
                         if (mapped != null)

@@ -1,5 +1,5 @@
-// Stand-in for the Umbraco 8 host (Umbraco.Core): attempts, the runtime state, constants and the
-// string and collection helpers that the add-on calls.
+// Stand-in for the Umbraco 8 host (Umbraco.Core): attempts, the runtime state, constants, Udis and
+// the string and collection helpers that the add-on calls.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -30,7 +30,39 @@ namespace Umbraco.Core
 
         public static Attempt<TResult> Fail<TResult>() => Attempt<TResult>.Fail();
 
+        public static Attempt<TResult> Fail<TResult>(TResult result) => Attempt<TResult>.Fail(result, null);
+
         public static Attempt<TResult> Fail<TResult>(TResult result, Exception exception) => Attempt<TResult>.Fail(result, exception);
+    }
+
+    /// <summary>An entity's identifier as "umb://type/id"; only Guid ids ("umb://document/guid-N") are read.</summary>
+    public abstract class Udi
+    {
+        protected Udi(string entityType)
+        {
+            EntityType = entityType;
+        }
+
+        public string EntityType { get; }
+
+        public static Udi Parse(string s)
+        {
+            var uri = new Uri(s);
+            if (uri.Scheme != "umb") throw new FormatException("\"" + s + "\" is not a Udi.");
+            return new GuidUdi(uri.Host, Guid.Parse(uri.AbsolutePath.TrimStart('/')));
+        }
+    }
+
+    public class GuidUdi : Udi
+    {
+        public GuidUdi(string entityType, Guid guid) : base(entityType)
+        {
+            Guid = guid;
+        }
+
+        public Guid Guid { get; }
+
+        public override string ToString() => "umb://" + EntityType + "/" + Guid.ToString("N");
     }
 
     public enum RuntimeLevel { Unknown, Boot, Install, Upgrade, Run }
@@ -190,6 +222,7 @@ namespace Umbraco.Core
                 var target = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
                 if (input == null) return typeof(T).IsValueType && target == typeof(T) ? Attempt<T>.Fail() : Attempt<T>.Succeed(default(T));
                 if (target == typeof(string)) return Attempt<T>.Succeed((T)(object)input.ToString());
+                if (target == typeof(Udi)) return Attempt<T>.Succeed((T)(object)Udi.Parse(input.ToString()));
                 if (target == typeof(Guid)) return Attempt<T>.Succeed((T)(object)Guid.Parse(input.ToString()));
                 return Attempt<T>.Succeed((T)Convert.ChangeType(input, target, CultureInfo.InvariantCulture));
             }

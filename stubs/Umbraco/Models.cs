@@ -1,5 +1,5 @@
 // Stand-in for the Umbraco 8 host's models (Umbraco.Core.Models, .Entities, .Membership): content
-// with culture variants, property values, versions and dirty tracking; content types, data types,
+// with culture variants, property values, versions, dirty tracking and Udis; content types, data types,
 // languages, domains, dictionary items, relations, users and user groups.
 using System;
 using System.Collections.Generic;
@@ -386,6 +386,11 @@ namespace Umbraco.Core.Models
             }));
             return clone;
         }
+    }
+
+    public static class UdiGetterExtensions
+    {
+        public static GuidUdi GetUdi(this IContent entity) => new GuidUdi("document", entity.Key);
     }
 
     public interface IDataType : IUmbracoEntity

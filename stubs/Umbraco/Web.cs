@@ -1,6 +1,7 @@
 // Stand-in for the Umbraco 8 host's web layer (Umbraco.Web.*): the back-office API and tree
 // controller bases with the signed-in user, the authorization filters by section, trees and
-// menus, and the host context (UmbracoContext, WebSecurity) that the add-on's controllers read.
+// menus, the host context (UmbracoContext, WebSecurity) that the add-on's controllers read, and the
+// published content cache over the content service.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -120,6 +121,63 @@ namespace Umbraco.Web.WebApi.Filters
             var sections = Current.Factory.GetInstance<Trees.TreeCollection>()
                 .Where(t => treeAliases.Contains(t.TreeAlias)).Select(t => t.ApplicationAlias);
             return sections.Any(s => user.AllowedSections.Contains(s));
+        }
+    }
+}
+
+namespace Umbraco.Core.Models.PublishedContent
+{
+    public interface IPublishedContent
+    {
+        string Url { get; }
+    }
+}
+
+namespace Umbraco.Web.PublishedCache
+{
+    using Umbraco.Core.Models;
+    using Umbraco.Core.Models.PublishedContent;
+
+    public interface IPublishedContentCache
+    {
+        IPublishedContent GetById(Guid contentId);
+    }
+
+    public interface IPublishedSnapshot
+    {
+        IPublishedContentCache Content { get; }
+    }
+
+    public interface IPublishedSnapshotAccessor
+    {
+        IPublishedSnapshot PublishedSnapshot { get; set; }
+    }
+
+    /// <summary>The published pages of the content service; a page's url is its names below its root, as "/about-us/".</summary>
+    public class PublishedContentCache : IPublishedSnapshot, IPublishedContentCache, IPublishedSnapshotAccessor
+    {
+        private class Page : IPublishedContent
+        {
+            public string Url { get; set; }
+        }
+
+        private readonly IContentService contentService;
+
+        public PublishedContentCache(IContentService contentService)
+        {
+            this.contentService = contentService;
+        }
+
+        public IPublishedContentCache Content => this;
+
+        public IPublishedSnapshot PublishedSnapshot { get => this; set { } }
+
+        public IPublishedContent GetById(Guid contentId)
+        {
+            var content = contentService.GetById(contentId);
+            if (content == null || !content.Published) return null;
+            var names = content.Path.Split(',').Skip(2).Select(id => contentService.GetById(int.Parse(id)).Name.ToLowerInvariant().Replace(' ', '-'));
+            return new Page { Url = "/" + string.Concat(names.Select(n => n + "/")) };
         }
     }
 }

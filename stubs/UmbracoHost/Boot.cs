@@ -86,6 +86,7 @@ namespace UmbracoHost
             container.RegisterInstance(services.RelationService);
             container.RegisterInstance(services.UserService);
             container.RegisterInstance(services.TextService);
+            container.RegisterInstance<Umbraco.Web.PublishedCache.IPublishedSnapshotAccessor>(new Umbraco.Web.PublishedCache.PublishedContentCache(content));
 
             var typeLoader = new TypeLoader();
             var controllers = typeLoader.GetTypes<ApiController>().ToList();

@@ -130,10 +130,8 @@ namespace Welvemex.TranslationManager.LinkUpdater.LinkMappers
                         if (doTitleLookup)
                         {
                             var titleItem = Regex.Match(value, titleRegex);
-                            // Regex.Match never returns null; an unmatched title gives Value "",
-                            // and replacing an empty string throws, which the null check does not
-                            // prevent.
-                            if (titleItem != null)
+                            // An anchor without a title gets none.
+                            if (titleItem.Success)
                             {
                                 if (targetUdi is GuidUdi nodeUdi)
                                 {
