@@ -63,7 +63,7 @@ namespace Welvemex.TranslationManager.Tests
                 Translate(inner.Value, target["InnerValues"][inner.Key]);
         }
 
-        private static JToken Page(TestHost host, int id) => host.Get("UmbracoApi/Content/GetById?id=" + id)["Values"];
+        public static JToken Page(TestHost host, int id) => host.Get("UmbracoApi/Content/GetById?id=" + id)["Values"];
 
         [Fact]
         public void AJobIsSubmittedTranslatedReturnedApprovedAndWrittenToTheTargetPages()
