@@ -75,7 +75,9 @@ namespace UmbracoHost
                 try { context = listener.GetContext(); }
                 catch (HttpListenerException) { return; }
                 catch (ObjectDisposedException) { return; }
-                Handle(context);
+                // The listener answers some requests itself (411 for a POST without a length).
+                try { Handle(context); }
+                catch (ObjectDisposedException) { }
             }
         }
 
