@@ -74,17 +74,20 @@ namespace Umbraco.Core.Composing
         public static IEnumerable<Type> FindClassesOfType<T>() => new TypeLoader().GetTypes<T>();
     }
 
-    /// <summary>Finds types in the assemblies loaded into the app domain.</summary>
+    /// <summary>
+    /// Finds types in the assemblies loaded into the app domain; they are read once, on first use,
+    /// after the host has loaded the add-ons.
+    /// </summary>
     public class TypeLoader
     {
-        public IEnumerable<Type> GetTypes<T>()
-        {
-            return AppDomain.CurrentDomain.GetAssemblies()
-                .Where(a => !a.IsDynamic)
-                .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
-                .Where(t => typeof(T).IsAssignableFrom(t) && t.IsClass && !t.IsAbstract && !t.IsGenericTypeDefinition)
-                .OrderBy(t => t.FullName);
-        }
+        private static readonly Lazy<Type[]> types = new Lazy<Type[]>(() => AppDomain.CurrentDomain.GetAssemblies()
+            .Where(a => !a.IsDynamic)
+            .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
+            .Where(t => t.IsClass && !t.IsAbstract && !t.IsGenericTypeDefinition)
+            .OrderBy(t => t.FullName)
+            .ToArray());
+
+        public IEnumerable<Type> GetTypes<T>() => types.Value.Where(t => typeof(T).IsAssignableFrom(t));
     }
 
     public interface ICollectionBuilder
@@ -202,9 +205,6 @@ namespace Umbraco.Core.Composing
         public void RegisterUnique<TService>(TService instance)
             => Factory.Container.RegisterInstance(instance);
 
-        public void Register<TService>() where TService : class
-            => Factory.Container.Register<TService>(new PerRequestLifeTime());
-
         public TBuilder WithCollectionBuilder<TBuilder>() where TBuilder : ICollectionBuilder, new()
         {
             if (!builders.TryGetValue(typeof(TBuilder), out var builder))
@@ -237,8 +237,6 @@ namespace Umbraco.Core.Composing
         public static Configs Configs { get; set; }
 
         public static ILogger Logger => Factory.GetInstance<ILogger>();
-
-        public static IProfilingLogger ProfilingLogger => Factory.GetInstance<IProfilingLogger>();
 
         public static Services.ServiceContext Services => Factory.GetInstance<Services.ServiceContext>();
     }

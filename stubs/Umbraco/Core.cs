@@ -128,18 +128,6 @@ namespace Umbraco.Core
         public static class Applications
         {
             public const string Content = "content";
-            public const string Settings = "settings";
-            public const string Users = "users";
-        }
-
-        public static class Trees
-        {
-            public const string Content = "content";
-        }
-
-        public static class System
-        {
-            public const int Root = -1;
         }
     }
 
@@ -202,9 +190,6 @@ namespace Umbraco.Core
         }
 
         public static bool IsNullOrWhiteSpace(this string value) => string.IsNullOrWhiteSpace(value);
-
-        public static string ToFirstUpperInvariant(this string input)
-            => string.IsNullOrEmpty(input) ? input : input.Substring(0, 1).ToUpperInvariant() + input.Substring(1);
 
         public static string ToSafeFileName(this string text)
         {

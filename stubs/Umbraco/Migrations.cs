@@ -75,8 +75,6 @@ namespace Umbraco.Core.Migrations
 
         public string Name { get; }
 
-        public string FinalState => lastState;
-
         public MigrationPlan From(string sourceState)
         {
             lastState = sourceState ?? string.Empty;
@@ -266,7 +264,6 @@ namespace Umbraco.Core.Migrations
         public ColumnBuilder AsBoolean() { type = "BIT"; return this; }
         public ColumnBuilder AsInt32() { type = "INTEGER"; return this; }
         public ColumnBuilder Nullable() { nullable = true; return this; }
-        public ColumnBuilder NotNullable() { nullable = false; return this; }
 
         public void Do()
         {

@@ -43,7 +43,6 @@ namespace Umbraco.Core.Models.Entities
         public int Id { get => id; set => Set(ref id, value, nameof(Id)); }
         public Guid Key { get => key; set => Set(ref key, value, nameof(Key)); }
         public bool HasIdentity => id != 0;
-        public DateTime CreateDate { get; set; } = DateTime.Now;
         public DateTime UpdateDate { get => updateDate; set => Set(ref updateDate, value, nameof(UpdateDate)); }
 
         protected void OnChanged(string propertyName) => dirty.Add(propertyName);
@@ -149,7 +148,6 @@ namespace Umbraco.Core.Models
         public string PropertyEditorAlias { get; set; }
         public int DataTypeId { get; set; }
         public ContentVariation Variations { get; set; }
-        public bool Mandatory { get; set; }
         public int SortOrder { get; set; }
     }
 
@@ -252,8 +250,6 @@ namespace Umbraco.Core.Models
         int ContentTypeId { get; }
         int VersionId { get; }
         int WriterId { get; set; }
-        int CreatorId { get; set; }
-        DateTime CreateDate { get; set; }
         DateTime UpdateDate { get; set; }
         PropertyCollection Properties { get; }
         IEnumerable<string> AvailableCultures { get; }
@@ -279,9 +275,6 @@ namespace Umbraco.Core.Models
         bool Published { get; set; }
         int PublishedVersionId { get; }
         bool Edited { get; }
-        int? TemplateId { get; set; }
-        IEnumerable<string> PublishedCultures { get; }
-        bool IsCulturePublished(string culture);
     }
 
     public class Content : EntityBase, IContent, ISimpleContentType
@@ -321,17 +314,13 @@ namespace Umbraco.Core.Models
         public int PublishedVersionId { get; set; }
         public bool Published { get; set; }
         public bool Edited { get; set; }
-        public int? TemplateId { get; set; }
         public int WriterId { get; set; }
-        public int CreatorId { get; set; }
         public PropertyCollection Properties { get; private set; }
         public Dictionary<string, ContentCultureInfos> CultureInfos { get; private set; } = new Dictionary<string, ContentCultureInfos>(StringComparer.InvariantCultureIgnoreCase);
         public HashSet<string> PublishedCultureSet { get; private set; } = new HashSet<string>(StringComparer.InvariantCultureIgnoreCase);
 
         public IEnumerable<string> AvailableCultures => CultureInfos.Keys;
-        public IEnumerable<string> PublishedCultures => PublishedCultureSet;
         public bool IsCultureAvailable(string culture) => CultureInfos.ContainsKey(culture);
-        public bool IsCulturePublished(string culture) => PublishedCultureSet.Contains(culture);
 
         public bool HasProperty(string propertyTypeAlias) => Properties.Contains(propertyTypeAlias);
 
@@ -502,7 +491,6 @@ namespace Umbraco.Core.Models
         IRelationType RelationType { get; }
         int RelationTypeId { get; }
         string Comment { get; set; }
-        DateTime CreateDate { get; }
     }
 
     public class Relation : IRelation
@@ -520,7 +508,6 @@ namespace Umbraco.Core.Models
         public IRelationType RelationType { get; }
         public int RelationTypeId => RelationType.Id;
         public string Comment { get; set; }
-        public DateTime CreateDate { get; set; } = DateTime.Now;
     }
 }
 

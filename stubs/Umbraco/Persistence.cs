@@ -59,7 +59,7 @@ namespace Umbraco.Core.Scoping
         public IScope CreateScope(bool autoComplete = false)
         {
             var parent = ambient.Value;
-            var scope = new Scope(this, parent, autoComplete, Logger);
+            var scope = new Scope(this, parent, autoComplete);
             ambient.Value = scope;
             return scope;
         }
@@ -76,14 +76,12 @@ namespace Umbraco.Core.Scoping
             private readonly ScopeProvider provider;
             private readonly Scope parent;
             private readonly bool autoComplete;
-            private readonly Logging.ILogger logger;
             private UmbracoDatabase database;
             private bool completed;
             private bool failed;
 
-            public Scope(ScopeProvider provider, Scope parent, bool autoComplete, Logging.ILogger logger)
+            public Scope(ScopeProvider provider, Scope parent, bool autoComplete)
             {
-                this.logger = logger;
                 this.provider = provider;
                 this.parent = parent;
                 this.autoComplete = autoComplete;
@@ -116,7 +114,7 @@ namespace Umbraco.Core.Scoping
                 {
                     if (!completed || failed)
                     {
-                        if (!parent.failed && logger != null) Logging.LoggerExtensions.Warn<ScopeProvider>(logger, "An uncompleted child scope makes its parent scope roll back");
+                        if (!parent.failed && provider.Logger != null) Logging.LoggerExtensions.Warn<ScopeProvider>(provider.Logger, "An uncompleted child scope makes its parent scope roll back");
                         parent.failed = true;
                     }
                     return;
@@ -163,14 +161,11 @@ namespace Umbraco.Core.Persistence
 
     public class SqlContext : ISqlContext
     {
-        public SqlContext()
-        {
-            // Only for the table and column names of the POCOs: no connection is used.
-            PocoDataFactory = new Database(new SqliteConnection(), DatabaseType.SQLite).PocoDataFactory;
-        }
+        // Only for the POCOs' table and column names and NPoco's expressions: no connection is used.
+        private readonly Database mapping = new Database(new SqliteConnection(), DatabaseType.SQLite);
 
         public ISqlSyntaxProvider SqlSyntax { get; } = new SqliteSyntaxProvider();
-        public IPocoDataFactory PocoDataFactory { get; }
+        public IPocoDataFactory PocoDataFactory => mapping.PocoDataFactory;
 
         public Sql<ISqlContext> Sql() => new Sql<ISqlContext>(this);
         public Sql<ISqlContext> Sql(string sql, params object[] args) => new Sql<ISqlContext>(this, sql, args);
@@ -188,8 +183,7 @@ namespace Umbraco.Core.Persistence
         /// <summary>A predicate on T as a WHERE fragment, with its arguments.</summary>
         internal Tuple<string, object[]> Where<T>(Expression<Func<T, bool>> predicate)
         {
-            var database = new Database(new SqliteConnection(), DatabaseType.SQLite);
-            var expression = new DefaultSqlExpression<T>(database, true);
+            var expression = new DefaultSqlExpression<T>(mapping, true);
             expression.Where(predicate);
             var where = expression.Context.ToWhereStatement();
             where = where.Substring(where.IndexOf("WHERE", StringComparison.Ordinal) + 5).Trim();
@@ -202,8 +196,6 @@ namespace Umbraco.Core.Persistence
     /// <summary>The builder forms used on Sql&lt;ISqlContext&gt;.</summary>
     public static class NPocoSqlExtensions
     {
-        public static Sql<ISqlContext> SelectAll(this Sql<ISqlContext> sql) => sql.Select("*");
-
         public static Sql<ISqlContext> SelectCount(this Sql<ISqlContext> sql) => sql.Select("COUNT(*)");
 
         public static Sql<ISqlContext> Delete(this Sql<ISqlContext> sql) => sql.Append("DELETE");
@@ -220,9 +212,6 @@ namespace Umbraco.Core.Persistence
             return sql.Where(where.Item1, where.Item2);
         }
 
-        public static Sql<ISqlContext> WhereIn<T>(this Sql<ISqlContext> sql, Expression<Func<T, object>> field, IEnumerable<object> values)
-            => sql.Where(((SqlContext)sql.SqlContext).Column<T>(field) + " IN (@values)", new { values });
-
         public static Sql<ISqlContext> OrderBy<T>(this Sql<ISqlContext> sql, Expression<Func<T, object>> field)
             => sql.OrderBy(((SqlContext)sql.SqlContext).Column<T>(field));
 
@@ -231,9 +220,6 @@ namespace Umbraco.Core.Persistence
 
         public static Sql<ISqlContext> GroupBy<T>(this Sql<ISqlContext> sql, Expression<Func<T, object>> field)
             => sql.GroupBy(((SqlContext)sql.SqlContext).Column<T>(field));
-
-        public static Sql<ISqlContext>.SqlJoinClause<ISqlContext> InnerJoin<T>(this Sql<ISqlContext> sql)
-            => sql.InnerJoin(((SqlContext)sql.SqlContext).Table<T>());
 
         public static Sql<ISqlContext>.SqlJoinClause<ISqlContext> LeftJoin<T>(this Sql<ISqlContext> sql)
             => sql.LeftJoin(((SqlContext)sql.SqlContext).Table<T>());

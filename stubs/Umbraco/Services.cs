@@ -31,8 +31,6 @@ namespace Umbraco.Core.Services
         IContent GetById(Guid key);
         IEnumerable<IContent> GetByIds(IEnumerable<int> ids);
         IContent GetParent(int id);
-        IContent GetParent(IContent content);
-        IEnumerable<IContent> GetChildren(int id);
         IContent GetVersion(int versionId);
         IEnumerable<int> GetVersionIds(int id, int maxRows);
         OperationResult Save(IContent content, int userId = -1, bool raiseEvents = true);
@@ -45,7 +43,6 @@ namespace Umbraco.Core.Services
         IContentType Get(int id);
         IContentType Get(string alias);
         IContentType Get(Guid key);
-        IEnumerable<IContentType> GetAll(params int[] ids);
     }
 
     public interface IDataTypeService
@@ -57,7 +54,6 @@ namespace Umbraco.Core.Services
     {
         IEnumerable<ILanguage> GetAllLanguages();
         ILanguage GetLanguageByIsoCode(string isoCode);
-        string GetDefaultLanguageIsoCode();
         IDictionaryItem GetDictionaryItemById(int id);
         IDictionaryItem GetDictionaryItemById(Guid id);
         IDictionaryItem GetDictionaryItemByKey(string key);
@@ -69,17 +65,14 @@ namespace Umbraco.Core.Services
     public interface IDomainService
     {
         IEnumerable<IDomain> GetAssignedDomains(int contentId, bool includeWildcards);
-        IEnumerable<IDomain> GetAll(bool includeWildcards);
     }
 
     public interface IEntityService
     {
         IEntitySlim Get(int id);
-        IEntitySlim Get(int id, UmbracoObjectTypes objectType);
         IEnumerable<IEntitySlim> GetAll(UmbracoObjectTypes objectType, params int[] ids);
         IEnumerable<TreeEntityPath> GetAllPaths(UmbracoObjectTypes objectType, params int[] ids);
         IEnumerable<IEntitySlim> GetDescendants(int id);
-        IEnumerable<IEntitySlim> GetChildren(int id);
     }
 
     public interface IRelationService
@@ -89,7 +82,6 @@ namespace Umbraco.Core.Services
         IRelationType GetRelationTypeByAlias(string alias);
         IRelationType GetRelationTypeById(int id);
         void Save(IRelation relation);
-        void Delete(IRelation relation);
     }
 
     public interface IUserService
@@ -100,7 +92,6 @@ namespace Umbraco.Core.Services
         IEnumerable<IUser> GetAll(long pageIndex, int pageSize, out long totalRecords);
         void Save(IUser user, bool raiseEvents = true);
         IUserGroup GetUserGroupByAlias(string alias);
-        IEnumerable<IUserGroup> GetAllUserGroups(params int[] ids);
         void Save(IUserGroup userGroup, int[] userIds = null, bool raiseEvents = true);
         IEnumerable<EntityPermission> GetPermissions(IUser user, params int[] nodeIds);
         EntityPermissionSet GetPermissionsForPath(IUser user, string path);
@@ -256,17 +247,19 @@ namespace Umbraco.Core.Services.Implement
             versions[content.VersionId] = content.Clone();
         }
 
-        private Content Copy(int id) => items.TryGetValue(id, out var content) ? content : null;
+        private Content Find(int id) => items.TryGetValue(id, out var content) ? content : null;
 
-        public IContent GetById(int id) => Copy(id);
+        public IContent GetById(int id) => Find(id);
 
         public IContent GetById(Guid key) => items.Values.FirstOrDefault(c => c.Key == key);
 
-        public IEnumerable<IContent> GetByIds(IEnumerable<int> ids) => ids.Select(Copy).Where(c => c != null).ToList();
+        public IEnumerable<IContent> GetByIds(IEnumerable<int> ids) => ids.Select(Find).Where(c => c != null).ToList();
 
-        public IContent GetParent(int id) => GetParent(GetById(id));
-
-        public IContent GetParent(IContent content) => content == null ? null : Copy(content.ParentId);
+        public IContent GetParent(int id)
+        {
+            var content = GetById(id);
+            return content == null ? null : Find(content.ParentId);
+        }
 
         public IEnumerable<IContent> GetChildren(int id) => items.Values.Where(c => c.ParentId == id).OrderBy(c => c.SortOrder).ToList();
 
@@ -337,17 +330,6 @@ namespace Umbraco.Core.Services.Implement
 
             return copy;
         }
-
-        /// <summary>Raises the move events, as the back office does when a page is moved or trashed.</summary>
-        public void Move(IContent content, int parentId)
-        {
-            var item = (Content)content;
-            var info = new MoveEventInfo<IContent>(content, item.Path, parentId);
-            item.ParentId = parentId;
-            item.Trashed = parentId == -20;
-            SetPath(item);
-            (item.Trashed ? Trashed : Moved)?.Invoke(this, new MoveEventArgs<IContent>(info));
-        }
     }
 
     public class ContentTypeService : IContentTypeService
@@ -362,7 +344,6 @@ namespace Umbraco.Core.Services.Implement
         public IContentType Get(int id) => types.FirstOrDefault(t => t.Id == id);
         public IContentType Get(string alias) => types.FirstOrDefault(t => t.Alias.InvariantEquals(alias));
         public IContentType Get(Guid key) => types.FirstOrDefault(t => t.Key == key);
-        public IEnumerable<IContentType> GetAll(params int[] ids) => types.Where(t => ids.Length == 0 || ids.Contains(t.Id));
     }
 
     public class DataTypeService : IDataTypeService
@@ -397,7 +378,6 @@ namespace Umbraco.Core.Services.Implement
 
         public IEnumerable<ILanguage> GetAllLanguages() => languages;
         public ILanguage GetLanguageByIsoCode(string isoCode) => languages.FirstOrDefault(l => l.IsoCode.InvariantEquals(isoCode));
-        public string GetDefaultLanguageIsoCode() => languages.FirstOrDefault(l => l.IsDefault)?.IsoCode;
         public IDictionaryItem GetDictionaryItemById(int id) => dictionary.FirstOrDefault(d => d.Id == id);
         public IDictionaryItem GetDictionaryItemById(Guid id) => dictionary.FirstOrDefault(d => d.Key == id);
         public IDictionaryItem GetDictionaryItemByKey(string key) => dictionary.FirstOrDefault(d => d.ItemKey.InvariantEquals(key));
@@ -421,8 +401,6 @@ namespace Umbraco.Core.Services.Implement
 
         public IEnumerable<IDomain> GetAssignedDomains(int contentId, bool includeWildcards)
             => domains.Where(d => d.RootContentId == contentId && (includeWildcards || !d.IsWildcard));
-
-        public IEnumerable<IDomain> GetAll(bool includeWildcards) => domains.Where(d => includeWildcards || !d.IsWildcard);
     }
 
     public class EntityService : IEntityService
@@ -447,12 +425,10 @@ namespace Umbraco.Core.Services.Implement
         }
 
         public IEntitySlim Get(int id) => Where(c => c.Id == id).FirstOrDefault();
-        public IEntitySlim Get(int id, UmbracoObjectTypes objectType) => Get(id);
         public IEnumerable<IEntitySlim> GetAll(UmbracoObjectTypes objectType, params int[] ids) => Where(c => ids.Length == 0 || ids.Contains(c.Id));
         public IEnumerable<TreeEntityPath> GetAllPaths(UmbracoObjectTypes objectType, params int[] ids)
             => GetAll(objectType, ids).Select(e => new TreeEntityPath { Id = e.Id, Path = e.Path }).ToList();
         public IEnumerable<IEntitySlim> GetDescendants(int id) => Where(c => c.Path.Split(',').Skip(1).Contains(id.ToString()) && c.Id != id);
-        public IEnumerable<IEntitySlim> GetChildren(int id) => Where(c => c.ParentId == id);
     }
 
     public class RelationService : IRelationService
@@ -480,8 +456,6 @@ namespace Umbraco.Core.Services.Implement
                 relations.Add(relation);
             }
         }
-
-        public void Delete(IRelation relation) => relations.Remove(relation);
     }
 
     public class UserService : IUserService
@@ -515,7 +489,6 @@ namespace Umbraco.Core.Services.Implement
         }
 
         public IUserGroup GetUserGroupByAlias(string alias) => groups.FirstOrDefault(g => g.Alias.InvariantEquals(alias));
-        public IEnumerable<IUserGroup> GetAllUserGroups(params int[] ids) => groups.Where(g => ids.Length == 0 || ids.Contains(g.Id));
 
         public void Save(IUserGroup userGroup, int[] userIds = null, bool raiseEvents = true)
         {

@@ -25,8 +25,6 @@ namespace Umbraco.Web.Models.Trees
         public string Icon { get; set; }
         public bool HasChildren { get; set; }
         public string RoutePath { get; set; }
-        public string ChildNodesUrl { get; set; }
-        public string MenuUrl { get; set; }
         public Dictionary<string, object> AdditionalData { get; } = new Dictionary<string, object>();
     }
 
@@ -81,7 +79,6 @@ namespace Umbraco.Web.Models.Trees
     public class MenuItemCollection
     {
         public MenuItemList Items { get; } = new MenuItemList();
-        public string DefaultMenuAlias { get; set; }
     }
 }
 
@@ -101,7 +98,6 @@ namespace Umbraco.Web.Trees
         public string TreeTitle { get; set; }
         public string TreeGroup { get; set; }
         public int SortOrder { get; set; }
-        public bool IsSingleNodeTree { get; set; }
     }
 
     /// <summary>A tree the host knows: its section, alias and controller.</summary>
@@ -152,8 +148,7 @@ namespace Umbraco.Web.Trees
                 ParentId = "-1",
                 Name = Attribute?.TreeTitle ?? TreeAlias,
                 HasChildren = true,
-                RoutePath = Attribute?.ApplicationAlias,
-                ChildNodesUrl = Url?.Content("GetNodes?id=-1")
+                RoutePath = Attribute?.ApplicationAlias
             };
         }
 

@@ -40,8 +40,6 @@ namespace Umbraco.Web.Actions
     public class ActionCollection : BuilderCollectionBase<IAction>
     {
         public ActionCollection(IEnumerable<IAction> items) : base(items) { }
-
-        public IAction GetAction(char letter) => this.FirstOrDefault(a => a.Letter == letter);
     }
 
     public class ActionCollectionBuilder : LazyCollectionBuilderBase<ActionCollectionBuilder, ActionCollection, IAction>
