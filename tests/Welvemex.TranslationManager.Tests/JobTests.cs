@@ -154,8 +154,10 @@ namespace Welvemex.TranslationManager.Tests
                 host.Post("TranslationManager/TranslationSetApi/SaveSettings?id=1", set);
                 var german = CreateJob(host, "de-DE")["result"];
                 foreach (var node in german["Nodes"]) Translate(host, (int)node["Id"]);
+                host.Get(Jobs + "CheckPending");
                 host.Post(Translator + "SubmitJob?id=" + german["Id"]);
                 Assert.Equal("Accepted", (string)host.Get(Jobs + "Get?id=" + german["Id"])["Status"]);
+                Assert.Equal("Willkommen", (string)Page(host, 1100)["title@de-DE"]);
                 Assert.Equal(10, (int)host.Get(Jobs + "GetByStatus?min=Created&max=Closed&page=1")["PageSize"]);
             }
         }

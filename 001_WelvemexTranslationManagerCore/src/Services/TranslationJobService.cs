@@ -828,14 +828,13 @@ namespace Welvemex.TranslationManager.Core.Services
 
         /// <summary>
         /// A job handed back by a provider that translates in the back office: as when a check
-        /// finds changes, the statuses follow the translated values and a newly received job
-        /// raises Received.
+        /// finds changes, the statuses follow the translated values, and the return is when the
+        /// job is received: a job left in the received range raises Received.
         /// </summary>
         public Attempt<TranslationJob> ReturnJob(TranslationJob job)
         {
-            var oldStatus = job.Status;
             UpdateJobAndNodeStatus(job);
-            if (job.Status != oldStatus && job.Status >= JobStatus.Received && job.Status < JobStatus.Reviewing)
+            if (job.Status >= JobStatus.Received && job.Status < JobStatus.Reviewing)
             {
                 fireReceived(new TranslationEventArgs(job));
             }
