@@ -49,6 +49,10 @@ namespace Welvemex.TranslationManager.Tests
                 host.Delete(Api + "Remove?id=" + german["Id"]);
                 Assert.Equal(2, (int)host.Delete(Api + "RemoveOpenByCulture?id=fr-FR"));
                 Assert.Equal(new[] { "1101 de-DE" }, Pending(host));
+
+                Assert.Equal(0, (int)host.Delete(Api + "RemoveOpenByCulture?id=fr-FR"));
+                var left = nodes.First(n => (int)n["MasterNodeId"] == 1101 && (string)n["Culture"]["Name"] == "de-DE");
+                Assert.NotEmpty(host.Get(Api + "GetNode?id=" + left["Id"])["Groups"]);
             }
         }
 

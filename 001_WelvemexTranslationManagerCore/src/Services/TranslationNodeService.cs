@@ -393,6 +393,7 @@ namespace Welvemex.TranslationManager.Core.Services
         /// <param name="ids"></param>
         public override void Delete(params int[] ids)
         {
+            if (ids.Length == 0) return;
             using (var scope = scopeProvider.CreateScope(autoComplete: true))
             {
                 foreach (var node in this.nodeRepository.GetAll(ids))
