@@ -91,7 +91,7 @@ namespace XliffExample
             home.AddProperty(Property(2, "Content", "bodyText", new TranslationValue("Body", "Umbraco.TinyMCE", "bodyText")
             {
                 HtmlControl = true,
-                Value = "<p>We make <strong>fine</strong> tools. They last for years.</p>\n<p>Write to us:</p>\n<?UMBRACO_MACRO macroAlias=\"contactForm\" />"
+                Value = "<p>We make <strong>fine</strong> tools. They last for years.</p>\n<p>Write to us:</p>\n<UMBRACO_MACRO macroAlias=\"contactForm\" />"
             }));
 
             var about = Node(1102, "About");

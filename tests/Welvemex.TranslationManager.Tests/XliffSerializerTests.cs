@@ -29,7 +29,7 @@ namespace Welvemex.TranslationManager.Tests
         private static readonly Func<XElement, XElement> NoTargets = x => x;
 
         private const string SplitBody = "Home/bodyText: <p>DE We make <strong>fine</strong> tools. They last for years.</p>\n<p>DE Write to us:</p>\n";
-        private const string MacroBody = SplitBody + "<?UMBRACO_MACRO macroAlias=\"contactForm\" />";
+        private const string MacroBody = SplitBody + "<UMBRACO_MACRO macroAlias=\"contactForm\" />";
         private static readonly string WholeBody = "Home/bodyText: DE " + Example.SampleJob().Nodes[0].Groups[0].Properties[1].Source.Value;
 
         /// <summary>
@@ -119,7 +119,17 @@ namespace Welvemex.TranslationManager.Tests
         }
 
         [Fact]
-        public void NuXliff12SerializerWithFormatterRoundTrip() => AssertTranslated(Nu12Trip(Split), SplitBody);
+        public void NuXliff12SerializerWithFormatterRoundTrip()
+        {
+            AssertTranslated(Nu12Trip(Split), SplitBody + "<umbraco_macro macroalias=\"contactForm\">");
+
+            // An XML tool that re-saves the file writes an empty CDATA as an empty element.
+            AssertTranslated(Nu12Trip(Split, x =>
+            {
+                Translate(x).DescendantNodes().OfType<XCData>().Where(c => c.Value == "").Remove();
+                return x;
+            }), SplitBody + "<umbraco_macro macroalias=\"contactForm\">");
+        }
 
         [Fact]
         public void Xliff2SerializerRoundTrip() => AssertTranslated(Xliff2Trip(Split), MacroBody);
@@ -229,7 +239,7 @@ namespace Welvemex.TranslationManager.Tests
             Assert.DoesNotContain("CDATA", xml);
             Assert.Contains("<source>We make <bpt id=\"1\">&lt;strong&gt;</bpt>fine<ept id=\"1\">&lt;/strong&gt;</ept> tools. They last for years.</source>", xml);
             Assert.Contains("<target>Willkommen</target>", xml);
-            Assert.Equal(5, xml.Split(new[] { "<target></target>" }, StringSplitOptions.None).Length);
+            Assert.Equal(6, xml.Split(new[] { "<target></target>" }, StringSplitOptions.None).Length);
         }
 
         [Fact]

@@ -6,7 +6,8 @@ using Localization.Xliff.OM.Core;
 namespace Welvemex.XliffLib
 {
     /// <summary>
-    /// Protects Umbraco macros (&lt;?UMBRACO_MACRO macroAlias="..." /&gt;) in segments: each becomes a
+    /// Protects Umbraco macros (&lt;?UMBRACO_MACRO macroAlias="..." /&gt;, or &lt;UMBRACO_MACRO ... /&gt;
+    /// as the value mappers store them) in segments: each becomes a
     /// &lt;ph&gt; showing the macro's alias, the macro itself going to the unit's original data (ids
     /// m1, m2, ...), so no later step splits it and no translator edits it. ExecuteMerge puts the
     /// macros back.
@@ -16,7 +17,7 @@ namespace Welvemex.XliffLib
         private const string Prefix = "m";
 
         private static readonly Regex Macro = new Regex(
-            @"<\?UMBRACO_MACRO\b(?:[^>""']|""[^""]*""|'[^']*')*>(?:\s*</\?UMBRACO_MACRO>)?", RegexOptions.IgnoreCase);
+            @"<\??UMBRACO_MACRO\b(?:[^>""']|""[^""]*""|'[^']*')*>(?:\s*</\??UMBRACO_MACRO>)?", RegexOptions.IgnoreCase);
 
         private static readonly Regex Alias = new Regex(@"macroAlias\s*=\s*[""']([^""']*)[""']", RegexOptions.IgnoreCase);
 

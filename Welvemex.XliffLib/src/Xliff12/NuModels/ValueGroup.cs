@@ -29,7 +29,7 @@ namespace Welvemex.XliffLib.Xliff12.NuModels
         public XmlNode[] Nodes
         {
             get { return new XmlNode[] { new XmlDocument().CreateCDataSection(Value) }; }
-            set { Value = string.Concat(value.Select(n => n is XmlElement ? n.OuterXml : n.Value)); }
+            set { Value = value == null ? string.Empty : string.Concat(value.Select(n => n is XmlElement ? n.OuterXml : n.Value)); }
         }
     }
 }
