@@ -36,7 +36,7 @@ namespace XliffConsole
 
             // The stamp goes between the base name and the extension, so the output keeps the
             // original extension and lands in the same folder as the input.
-            string outputPath = string.Format("{0}\\{1}_{2:yyyyMMdd_hhmmss}{3}", Path.GetDirectoryName(file), Path.GetFileNameWithoutExtension(file), DateTime.Now, Path.GetExtension(file));
+            string outputPath = Path.Combine(Path.GetDirectoryName(file), string.Format("{0}_{1:yyyyMMdd_HHmmss}{2}", Path.GetFileNameWithoutExtension(file), DateTime.Now, Path.GetExtension(file)));
             
             WriteDocument(newMergedFile, outputPath);
 

@@ -7,13 +7,13 @@ namespace Welvemex.TranslationManager.Tests
 {
     public class XliffConsoleTests
     {
-        private static int Run(string args, out string output)
+        private static int Run(string args, out string output, string folder = null)
         {
-            var info = new ProcessStartInfo("mono", "XliffConsole.exe " + args)
+            var info = new ProcessStartInfo("mono", "\"" + Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "XliffConsole.exe") + "\" " + args)
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
-                WorkingDirectory = System.AppDomain.CurrentDomain.BaseDirectory
+                WorkingDirectory = folder ?? System.AppDomain.CurrentDomain.BaseDirectory
             };
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
             using (var process = Process.Start(info))
@@ -40,6 +40,11 @@ namespace Welvemex.TranslationManager.Tests
             var written = Directory.GetFiles(folder, "job_*.xlf").Single();
             var targets = System.Xml.Linq.XDocument.Load(written).Descendants().Where(x => x.Name.LocalName == "target").Select(x => x.Value);
             Assert.Equal(new[] { "Hello", "Monde" }, targets);
+
+            // A bare file name: the result is written beside it, in the working folder.
+            System.IO.File.Delete(written);
+            Assert.Equal(0, Run("job.xlf", out output, folder));
+            Assert.Single(Directory.GetFiles(folder, "job_*.xlf"));
         }
 
         [Fact]
