@@ -1,4 +1,6 @@
+using System.IO;
 using System.Linq;
+using Mono.Data.Sqlite;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -22,6 +24,10 @@ namespace Welvemex.TranslationManager.Tests
                 var list = host.Get(JobTests.Translator + "GetTranslations?id=fr-FR&page=1", user: "translator");
                 Assert.Equal((int)job["Id"], (int)list["Items"].Single()["Id"]);
                 Assert.Contains("UnauthorizedAccess", (string)host.Get(JobTests.Translator + "GetTranslations?id=de-DE&page=1", user: "translator")["ExceptionType"]);
+                Assert.Contains("UnauthorizedAccess", (string)host.Post(Users + "SaveUsers?id=de-DE", new[] { new { UserId = 2 } }, user: "translator")["ExceptionType"]);
+                var german = (int)host.Get("TranslationManager/TranslationNodeApi/GetAllByCultureAndStatus?id=de-DE&status=0")[0]["Id"];
+                var groups = host.Get("TranslationManager/TranslationNodeApi/GetNode?id=" + german)["Groups"];
+                Assert.Contains("UnauthorizedAccess", (string)host.Post(JobTests.Translator + "UpdateProperties?id=" + german, groups, user: "translator")["ExceptionType"]);
 
                 foreach (var node in job["Nodes"])
                     JobTests.Translate(host, (int)node["Id"], "translator");
@@ -68,13 +74,28 @@ namespace Welvemex.TranslationManager.Tests
         }
 
         [Fact]
-        public void TheTranslatorUsersTableIsMadeOnce()
+        public void TheTranslatorUsersTableIsMadeOnceAndAgainAfterItFailed()
         {
             using (var host = new TestHost())
             {
                 Assert.Contains("Migration Translator: MigrationCreateLangUserTable", host.Log.ToString());
                 host.Restart();
                 Assert.DoesNotContain("Migration Translator", host.Log.ToString().Substring(host.Log.ToString().LastIndexOf("Composing")));
+            }
+
+            // A view in the table's place makes the creation fail: the next start tries again.
+            var folder = SiteFolder.Copy();
+            Directory.CreateDirectory(Path.Combine(folder, "App_Data"));
+            using (var connection = new SqliteConnection("Data Source=" + Path.Combine(folder, "App_Data", "umbraco.sqlite")))
+            {
+                connection.Open();
+                new SqliteCommand("CREATE VIEW Translator_Users AS SELECT 1 AS id", connection).ExecuteNonQuery();
+            }
+            using (var host = new TestHost(folder))
+            {
+                Assert.Contains("Error running migration", host.Log.ToString());
+                host.Restart();
+                Assert.Contains("Migration Translator", host.Log.ToString().Substring(host.Log.ToString().LastIndexOf("Composing")));
             }
         }
     }

@@ -92,6 +92,11 @@ namespace Welvemex.TranslationManager.Translator.Controllers
                 throw new HttpResponseException(HttpStatusCode.InternalServerError);
             }
 
+            if (!_langUserService.HasAccess(Security.CurrentUser, job.TargetCulture.Name))
+            {
+                throw new UnauthorizedAccessException("You do not have permissions to edit this language");
+            }
+
             var result = _jobService.ReturnJob(job);
 
             return result.Success;
@@ -108,6 +113,11 @@ namespace Welvemex.TranslationManager.Translator.Controllers
             if (node == null)
             {
                 throw new HttpResponseException(HttpStatusCode.InternalServerError);
+            }
+
+            if (!_langUserService.HasAccess(Security.CurrentUser, node.Culture.Name))
+            {
+                throw new UnauthorizedAccessException("You do not have permissions to edit this language");
             }
 
             var hasUntranslatedValues = false;
@@ -169,6 +179,15 @@ namespace Welvemex.TranslationManager.Translator.Controllers
         public Core.Models.TranslationNode GetNode(int id)
         {
             var node = _nodeService.Get(id);
+            if (node == null)
+            {
+                throw new HttpResponseException(HttpStatusCode.NotFound);
+            }
+
+            if (!_langUserService.HasAccess(Security.CurrentUser, node.Culture.Name))
+            {
+                throw new UnauthorizedAccessException("You do not have permissions to view this language");
+            }
 
             //sanitize umbploaders
             for (int i = 0; i < node.Groups.Count; i++)

@@ -1,5 +1,6 @@
 namespace Welvemex.TranslationManager.Translator.Controllers
 {
+    using System;
     using System.Collections.Generic;
     using System.Linq;
     using System.Net.Http;
@@ -50,12 +51,14 @@ namespace Welvemex.TranslationManager.Translator.Controllers
         [HttpGet]
         public void Delete(int id)
         {
+            EnsureAdmin();
             _langUserService.Delete(id);
         }
 
         [HttpPost]
         public LanguageUser Add(int id, string cultureName)
         {
+            EnsureAdmin();
             var lu = _langUserService.Get(id, cultureName);
             if (lu == null)
             {
@@ -67,6 +70,8 @@ namespace Welvemex.TranslationManager.Translator.Controllers
         [HttpPost]
         public bool SaveUsers(string id, IEnumerable<LanguageUser> users)
         {
+            EnsureAdmin();
+
             // the idea here is 
             // for every user passed in we make 
             // sure we have a langUser for that user
@@ -93,6 +98,17 @@ namespace Welvemex.TranslationManager.Translator.Controllers
             }
 
             return true;
+        }
+
+        /// <summary>
+        /// Only admins give or take language access, as only they see every language.
+        /// </summary>
+        private void EnsureAdmin()
+        {
+            if (!Security.CurrentUser.Groups.Any(x => x.Alias.InvariantEquals("admin")))
+            {
+                throw new UnauthorizedAccessException("You do not have permissions to change language users");
+            }
         }
 
         [HttpGet]

@@ -46,9 +46,10 @@ namespace Welvemex.TranslationManager.Translator.Migrations.TargetOneZero
             }
             catch (Exception ex)
             {
-                // Errors are logged at info level and swallowed, so the runner records the
-                // migration as done even if the table was not made.
-                Logger.Info<Translator>("Error: {0}", () => ex.Message);
+                // Errors are logged and thrown on, so the runner does not record the migration as
+                // done when the table was not made.
+                Logger.Error<Translator>(ex, "Error: {0}", ex.Message);
+                throw;
             }
         }
     }
