@@ -14,8 +14,10 @@ namespace Welvemex.TranslationManager.Tests
             using (var host = new TestHost())
             {
                 var settings = host.Get(Settings + "GetSettings");
-                settings["BatchSize"] = 40;
                 settings["Notify"]["Pending"] = "pending@localhost";
+                host.Post(Settings + "SaveSettings", settings);
+                settings["BatchSize"] = 40;
+                settings["Notify"] = settings["Links"] = settings["TagSettings"] = null;
                 host.Post(Settings + "SaveSettings", settings);
 
                 host.Restart();

@@ -237,6 +237,7 @@ namespace Welvemex.TranslationManager.Core.Configuration
             else
                 setting.Value = value.ToString();
 
+            SaveConfig();
             return true;
         }
 

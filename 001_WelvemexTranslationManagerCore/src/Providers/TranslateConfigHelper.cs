@@ -121,8 +121,7 @@ namespace Welvemex.TranslationManager.Core.Providers
         }
 
         /// <summary>
-        /// Changes only the cached tree. The file picks the change up on the next SaveConfig call
-        /// made by another save method.
+        /// Changes the cached tree and then writes it to the file.
         /// </summary>
         public static bool SaveCoreAttribSetting(string name, object value)
         {
@@ -139,6 +138,7 @@ namespace Welvemex.TranslationManager.Core.Providers
                 attribute.Value = value.ToString();
             }
 
+            SaveConfig();
             return true;
         }
 
