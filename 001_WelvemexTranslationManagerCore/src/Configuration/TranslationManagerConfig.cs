@@ -136,6 +136,7 @@ namespace Welvemex.TranslationManager.Core.Configuration
                 {
                     // An unknown provider gets a new entry under providers.
                     provider = new XElement("provider", new XAttribute("name", providerName));
+                    if (xmlConfig.Element("providers") == null) xmlConfig.Add(new XElement("providers"));
                     xmlConfig.Element("providers").Add(provider);
                 }
 

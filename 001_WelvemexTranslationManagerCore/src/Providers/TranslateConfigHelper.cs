@@ -299,6 +299,7 @@ namespace Welvemex.TranslationManager.Core.Providers
             if(providerNode == null)
             {
                 providerNode = new XElement("provider", new XAttribute("name", providerName));
+                if (XmlConfig.Element("providers") == null) XmlConfig.Add(new XElement("providers"));
                 XmlConfig.Element("providers").Add(providerNode);
             }
 
