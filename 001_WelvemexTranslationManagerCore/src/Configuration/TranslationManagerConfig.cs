@@ -15,7 +15,7 @@ namespace Welvemex.TranslationManager.Core.Configuration
     public class TranslationManagerConfig
     {
         /// <summary>
-        /// Guards only the file write, not the cached tree or its loading.
+        /// Guards the file write and the loading of the cached tree, not edits to the tree.
         /// </summary>
         private object _lock = new object();
 
@@ -29,14 +29,16 @@ namespace Welvemex.TranslationManager.Core.Configuration
         /// </summary>
         public XElement xmlConfig
         {
-            // Loaded lazily on first access and never reloaded, so edits made to the file
-            // afterwards are not seen.
+            // Loaded lazily on first access and never reloaded once read, so edits made to the
+            // file afterwards are not seen.
             get
             {
-                // Not locked, so two first accesses at once can each load their own copy.
-                if(_config == null)
+                lock(_lock)
                 {
-                    _config = LoadConfig();
+                    if(_config == null)
+                    {
+                        _config = LoadConfig();
+                    }
                 }
                 return _config;
             }
@@ -57,7 +59,8 @@ namespace Welvemex.TranslationManager.Core.Configuration
                     return XElement.Load(configPath);
                 } catch
                 {
-                    // fall to default
+                    // no config, so no save overwrites the file; the next access reads it again.
+                    return null;
                 }
             }
 

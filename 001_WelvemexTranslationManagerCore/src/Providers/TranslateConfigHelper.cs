@@ -29,9 +29,12 @@ namespace Welvemex.TranslationManager.Core.Providers
         {
             get
             {
-                if (_config == null)
+                lock (_lock)
                 {
-                    _config = LoadConfig();
+                    if (_config == null)
+                    {
+                        _config = LoadConfig();
+                    }
                 }
 
                 return _config;
@@ -39,9 +42,10 @@ namespace Welvemex.TranslationManager.Core.Providers
         }
 
         /// <summary>
-        /// If the file is missing or cannot be parsed, this returns an in-memory default instead: a
-        /// 180 check period, background check and auto translate on, and empty config and providers
-        /// sections. Nothing is written to disk here.
+        /// If the file is missing, this returns an in-memory default instead: a 180 check period,
+        /// background check and auto translate on, and empty config and providers sections. If it
+        /// cannot be read or parsed, this returns null, so no save overwrites it and the next access
+        /// reads it again. Nothing is written to disk here.
         /// </summary>
         private static XElement LoadConfig()
         {
@@ -58,6 +62,7 @@ namespace Welvemex.TranslationManager.Core.Providers
                 catch(Exception ex)
                 {
                     LogHelper.Warn<TranslateConfigHelper>("Error Reading settings: {0}", ()=> ex.Message);
+                    return null;
                 }
             }
 
