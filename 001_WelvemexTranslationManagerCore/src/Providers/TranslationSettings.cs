@@ -2,8 +2,6 @@ using Umbraco.Core;
 
 namespace Welvemex.TranslationManager.Core.Providers
 {
-    public delegate void TranslationSettingsEventHandler(TranslationSettingsEventArgs e);
-
     /// <summary>
     /// Raises Saved once the config file has been written, so listeners can react to new settings.
     /// </summary>
