@@ -116,7 +116,7 @@ namespace Welvemex.TranslationManager.Core.Configuration
                 return true;
             }
 
-            return true;
+            return false;
         }
         #endregion
 

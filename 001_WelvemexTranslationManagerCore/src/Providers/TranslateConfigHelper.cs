@@ -186,7 +186,7 @@ namespace Welvemex.TranslationManager.Core.Providers
                 return true;
             }
 
-            return true;
+            return false;
         }
 
         public static XElement GetCoreSection(string name)
