@@ -194,9 +194,8 @@ namespace Welvemex.TranslationManager.Core.Services
                 // [title, body] gives [title].
                 if (setting == "*")
                 {
-                    // final becomes the same list instance as page, so later adds and removes
-                    // change page too.
-                    final = page;
+                    // final becomes a copy of page, so later removes leave page whole.
+                    final = page.ToList();
                 }
                 // property is on the document, and isn't already in our list
                 else if (page.InvariantContains(setting) && !final.InvariantContains(setting))
@@ -209,10 +208,9 @@ namespace Welvemex.TranslationManager.Core.Services
                 {
                     var removeSetting = setting.Substring(1);
 
-                    // Matching here ignores case, but List.Remove matches exactly. An entry that
-                    // differs only in case passes the check and is not removed.
+                    // Matching here ignores case, as it does when adding.
                     if (final.InvariantContains(removeSetting))
-                        final.Remove(removeSetting);
+                        final.RemoveAll(x => x.InvariantEquals(removeSetting));
                 }
             }
 
