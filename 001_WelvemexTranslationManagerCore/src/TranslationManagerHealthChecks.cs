@@ -190,7 +190,7 @@ namespace Welvemex.TranslationManager.Core
             var results = GetItems(sql).ToArray();
             if (results is object && results.Length > 0)
             {
-                logger.Info<TranslationManagerHealthChecks>("Performing {actionName} Action, {count} items to delete", message, results);
+                logger.Info<TranslationManagerHealthChecks>("Performing {actionName} Action, {count} items to delete", message, results.Length);
                 foreach (var id in results)
                 {
                     deleteMethod(id);

@@ -275,6 +275,10 @@ namespace Welvemex.TranslationManager.Core.Controllers
                         // add an audit event to the job history
                         auditService.AddEvent(job.Id, TranslationEventType.Created, $"Created Job, {job.Nodes.Count} Nodes ", currentUserId);
                     }
+                    else
+                    {
+                        return TranslationAttempt.Fail<TranslationJob>(new Exception("Error creating translation job"));
+                    }
 
                     // Submit is called as a method here, not over HTTP. It catches its own
                     // exceptions and hands them back as a failed attempt, so a submit failure
@@ -425,6 +429,10 @@ namespace Welvemex.TranslationManager.Core.Controllers
                 {
                     throw new ArgumentNullException("Option doesn't contain any nodes");
                 }
+            }
+            else
+            {
+                throw new ArgumentNullException(nameof(options));
             }
 
             var currentUserId = GetCurrentUserId();

@@ -357,7 +357,7 @@ namespace Welvemex.TranslationManager.Core.Controllers
             var node = EnsureNode(id);
             // Properties belonging to other nodes are skipped silently, so true is returned even
             // if none were saved.
-            foreach (var property in properties?.Where(p => p.NodeKey == node.Key))
+            foreach (var property in properties?.Where(p => p.NodeKey == node.Key) ?? Enumerable.Empty<TranslationProperty>())
             {
                 nodeService.SaveProperty(property);
             }

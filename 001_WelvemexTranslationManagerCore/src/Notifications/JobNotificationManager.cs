@@ -97,8 +97,8 @@ namespace Welvemex.TranslationManager.Core.Notifications
                 return File.ReadAllText(path);
             }
 
-            // "{job.id}" is not among the replacement keys, so it stays literal in the sent mail.
-            return "<p>{job.id} " + name + "</p>";
+            // "{id}" is replaced by the job id; a pending mail has no job, so it stays literal there.
+            return "<p>{id} " + name + "</p>";
         }
     }
 
