@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using Umbraco.Core.Composing;
 using UmbracoHost;
@@ -11,10 +12,18 @@ namespace Welvemex.TranslationManager.Tests
 {
     public class ValueMapperTests : IDisposable
     {
-        private readonly Site site = Site.Boot(SiteFolder.Copy());
+        private readonly Site site = Site.Boot(FeatureView(SiteFolder.Copy()));
+
+        /// <summary>The feature editor's view, in its plugin folder, under a file name of its own.</summary>
+        private static string FeatureView(string folder)
+        {
+            var config = Path.Combine(folder, "config", "grid.editors.config.js");
+            File.WriteAllText(config, File.ReadAllText(config).Replace("doctypegrideditor.html", "feature.html"));
+            return folder;
+        }
 
         private const string Grid = @"{""sections"":[{""grid"":12,""rows"":[{""id"":""r1"",""name"":""Row"",""areas"":[{""grid"":12,""controls"":[
-            {""value"":""Quick title"",""editor"":{""alias"":""headline""}},
+            {""value"":""Quick title"",""editor"":{""alias"":""headline"",""view"":""textstring""}},
             {""value"":""<p>Quick text</p>"",""editor"":{""alias"":""rte""}},
             {""value"":{""udi"":""umb://media/1"",""caption"":""Quick picture""},""editor"":{""alias"":""media""}},
             {""value"":{""id"":""d1"",""dtgeContentTypeAlias"":""feature"",""value"":{""heading"":""Quick feature""}},""editor"":{""alias"":""feature""}}]}]}]}]}";
@@ -27,7 +36,7 @@ namespace Welvemex.TranslationManager.Tests
             "\"heading\":\"Rapide\"", "<p>Rapide</p>")]
         [InlineData("Umbraco.MultiUrlPicker", "[{\"name\":\"Quick link\",\"udi\":\"umb://document/1\"}]", "\"name\":\"Rapide link\"", "umb://document/1")]
         [InlineData("Umbraco.RelatedLinks", "[{\"caption\":\"Quick link\",\"link\":\"1\",\"isInternal\":true}]", "\"caption\":\"Rapide link\"", "\"isInternal\":true")]
-        [InlineData("Umbraco.Grid", Grid, "Rapide title", "<p>Rapide text</p>", "Rapide picture", "Rapide feature")]
+        [InlineData("Umbraco.Grid", Grid, "\"view\":\"textstring\"", "Rapide title", "<p>Rapide text</p>", "Rapide picture", "Rapide feature")]
         public void EachEditorIsMappedToTranslationValuesAndBack(string editor, string stored, params string[] expected)
         {
             var mappers = Current.Factory.GetInstance<ValueMapperCollection>();

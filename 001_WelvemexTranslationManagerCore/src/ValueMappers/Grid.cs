@@ -214,9 +214,9 @@ namespace Welvemex.TranslationManager.Core.ValueMappers
                 }
             }
 
-            // Extension data on rows, areas and controls keeps unmodelled properties through the
-            // round trip. GridModel and GridSection have no such field, so their extra properties
-            // are dropped.
+            // Extension data on rows, areas, controls and editors keeps unmodelled properties
+            // through the round trip. GridModel and GridSection have no such field, so their
+            // extra properties are dropped.
             return JsonConvert.SerializeObject(gridValue4, Formatting.Indented);
         }
 
@@ -276,11 +276,10 @@ namespace Welvemex.TranslationManager.Core.ValueMappers
         /// </summary>
         private string GetGridViewName(string view)
         {
-            // The check ignores case, and the index is taken from the lower-cased view, so this
-            // assumes the plugin folder path is already lower case.
+            // Both the check and the index ignore case.
             if (view.InvariantContains(pluginFolder))
             {
-                var index = view.ToLower().IndexOf(pluginFolder);
+                var index = view.IndexOf(pluginFolder, StringComparison.InvariantCultureIgnoreCase);
                 if (index > -1)
                 {
                     var fileName = view.Substring(index + pluginFolder.Length);
@@ -388,5 +387,8 @@ namespace Welvemex.TranslationManager.Core.ValueMappers
     public class GridEditor
     {
         public string alias { get; set; }
+
+        [JsonExtensionData()]
+        public IDictionary<string, JToken> additionalData { get; set; }
     }
 }
