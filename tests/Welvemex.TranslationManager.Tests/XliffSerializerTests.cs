@@ -118,6 +118,14 @@ namespace Welvemex.TranslationManager.Tests
                 (d, j) => Assert.True(new CoreNu12(Logger).Deserialize(d, j, useSource).Success), edit);
         }
 
+        private static TranslationJob Old12Trip(bool read, Func<XElement, XElement> edit = null)
+        {
+            var loader = new Xliff12IOHelper();
+            return RoundTrip("1.2", j => new Xliff12Serializer(Logger).Serialize(j, "en-US", "de-DE", true).Result,
+                (d, f) => loader.SaveToFile(d, f), loader.LoadFromFile,
+                (d, j) => Assert.Equal(read, new Xliff12Serializer(Logger).Deserialize(d, j).Success), edit);
+        }
+
         [Fact]
         public void NuXliff12SerializerWithFormatterRoundTrip()
         {
@@ -142,10 +150,7 @@ namespace Welvemex.TranslationManager.Tests
         {
             AssertTranslated(CoreNu12Trip(false), WholeBody);
 
-            var old = new Xliff12IOHelper();
-            AssertTranslated(RoundTrip("1.2", j => new Xliff12Serializer(Logger).Serialize(j, "en-US", "de-DE", true).Result,
-                (d, f) => old.SaveToFile(d, f), old.LoadFromFile,
-                (d, j) => Assert.True(new Xliff12Serializer(Logger).Deserialize(d, j).Success), null), WholeBody);
+            AssertTranslated(Old12Trip(true), WholeBody);
 
             var v2 = new Xliff20IOHelper();
             AssertTranslated(RoundTrip("2.0", j => new Xliff20Serializer().Serialize(j, "en-US", "de-DE", true).Result,
@@ -183,6 +188,7 @@ namespace Welvemex.TranslationManager.Tests
             Assert.Throws<XliffParserException>(() => Xliff2Trip(Split, NoTargets));
             Assert.Throws<InvalidOperationException>(() => DirectTrip(Split, NoTargets));
             Assert.Throws<ArgumentNullException>(() => CoreNu12Trip(false, NoTargets));
+            Old12Trip(false, NoTargets);
 
             AssertTranslated(Xliff2Trip(Copy, NoTargets), null, "");
             AssertTranslated(DirectTrip(Copy, NoTargets), null, "");
@@ -302,7 +308,9 @@ namespace Welvemex.TranslationManager.Tests
 #pragma warning disable 618 // Xliff12Loader is obsolete, yet still a loader
             SavesAndLoadsEqual(old, new Xliff12Loader());
 #pragma warning restore 618
-            SavesAndLoadsEqual(old, new Xliff12IOHelper());
+            var helper = new Xliff12IOHelper();
+            SavesAndLoadsEqual(old, (d, f) => { helper.SaveToFile(d, f, true); Assert.Throws<IOException>(() => helper.SaveToFile(d, f, false)); },
+                helper.LoadFromFile, helper.WriteToStream);
             SavesAndLoadsEqual(v20, new Xliff20Loader());
             SavesAndLoadsEqual(v20, new Xliff20IOHelper());
         }

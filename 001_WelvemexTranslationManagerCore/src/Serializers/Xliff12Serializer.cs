@@ -45,137 +45,145 @@ namespace Welvemex.TranslationManager.Core.Serializers
             }
 
             int valuesProcessed = 0;
-            foreach (var file in source.Files)
+            try
             {
-                // A non-matching file is skipped and the rest are still tried, so one document can
-                // hold files for several jobs.
-                if (!IsValidFileForJob(file, job, matchLanguages))
+                foreach (var file in source.Files)
                 {
-                    logger.Warn<Xliff12Serializer>("Source file doesn't seem to be for this job");
-                    continue;
-                }
-
-                logger.Debug<Xliff12Serializer>("File: {0}", () => file.Original);
-
-                foreach (var fileNode in file.Body.Groups)
-                {
-                    // Node groups are exported as "{nodeId}_{counter}", so the suffix is removed
-                    // before matching against job node ids.
-                    string nodeId = GetItemId(fileNode.Id);
-                    if (String.IsNullOrWhiteSpace(nodeId))
+                    // A non-matching file is skipped and the rest are still tried, so one document can
+                    // hold files for several jobs.
+                    if (!IsValidFileForJob(file, job, matchLanguages))
                     {
-                        logger.Warn<Xliff12Serializer>("Node Id cannt be extracted from {0}", () => fileNode.Id);
+                        logger.Warn<Xliff12Serializer>("Source file doesn't seem to be for this job");
                         continue;
                     }
 
-                    logger.Debug<Xliff12Serializer>("FileNode: {0}", () => nodeId);
+                    logger.Debug<Xliff12Serializer>("File: {0}", () => file.Original);
 
-                    var node = job.Nodes.FirstOrDefault(x => x.Id.ToString() == nodeId);
-                    if (node == null)
+                    foreach (var fileNode in file.Body.Groups)
                     {
-                        logger.Warn<Xliff12Serializer>("Node with Id {0} cannot be found in job", () => nodeId);
-                        continue;
-                    }
-
-                    foreach (var fileTab in fileNode.Groups)
-                    {
-                        string fileTabId = GetItemId(fileTab.Id);
-
-                        // Tab ids are the tab name plus counter; names are matched ignoring case.
-                        var tab = node.Groups.FirstOrDefault(x => string.Equals(x.Name, fileTabId, StringComparison.InvariantCultureIgnoreCase));
-                        if (tab == null)
+                        // Node groups are exported as "{nodeId}_{counter}", so the suffix is removed
+                        // before matching against job node ids.
+                        string nodeId = GetItemId(fileNode.Id);
+                        if (String.IsNullOrWhiteSpace(nodeId))
                         {
-                            logger.Warn<Xliff12Serializer>("Cannot find property group : {0} in node", () => fileTabId);
+                            logger.Warn<Xliff12Serializer>("Node Id cannt be extracted from {0}", () => fileNode.Id);
                             continue;
                         }
 
-                        logger.Debug<Xliff12Serializer>("Tab: {0}", () => fileTabId);
+                        logger.Debug<Xliff12Serializer>("FileNode: {0}", () => nodeId);
 
-                        foreach(var fileProperty in fileTab.Groups)
+                        var node = job.Nodes.FirstOrDefault(x => x.Id.ToString() == nodeId);
+                        if (node == null)
                         {
-                            string propertyId = GetItemId(fileProperty.Id);
+                            logger.Warn<Xliff12Serializer>("Node with Id {0} cannot be found in job", () => nodeId);
+                            continue;
+                        }
 
-                            // Property groups are exported with the bare property id and no
-                            // counter suffix, so the raw group id is compared here; propertyId is
-                            // used only for logging.
-                            var property = tab.Properties.FirstOrDefault(x => x.Id.ToString() == fileProperty.Id);
-                            if (property == null)
+                        foreach (var fileTab in fileNode.Groups)
+                        {
+                            string fileTabId = GetItemId(fileTab.Id);
+
+                            // Tab ids are the tab name plus counter; names are matched ignoring case.
+                            var tab = node.Groups.FirstOrDefault(x => string.Equals(x.Name, fileTabId, StringComparison.InvariantCultureIgnoreCase));
+                            if (tab == null)
                             {
-                                logger.Warn<Xliff12Serializer>("Cannot find property {0} in group", () => propertyId);
+                                logger.Warn<Xliff12Serializer>("Cannot find property group : {0} in node", () => fileTabId);
                                 continue;
                             }
+
+                            logger.Debug<Xliff12Serializer>("Tab: {0}", () => fileTabId);
+
+                            foreach(var fileProperty in fileTab.Groups)
+                            {
+                                string propertyId = GetItemId(fileProperty.Id);
+
+                                // Property groups are exported with the bare property id and no
+                                // counter suffix, so the raw group id is compared here; propertyId is
+                                // used only for logging.
+                                var property = tab.Properties.FirstOrDefault(x => x.Id.ToString() == fileProperty.Id);
+                                if (property == null)
+                                {
+                                    logger.Warn<Xliff12Serializer>("Cannot find property {0} in group", () => propertyId);
+                                    continue;
+                                }
                            
-                            logger.Debug<Xliff12Serializer>("Property: {0}", () => property.Alias);
-                            // Counted once a property is matched, even if it has no units or
-                            // groups, so a file with matched but empty properties still succeeds.
-                            valuesProcessed++;
-                            //
-                            // looks like database properties have values from <source><tag>...</source>
-                            // where are properties have <group> containers
-                            //
-                            if (fileProperty.TransUnits != null)
-                            {
-                                foreach (var fileValue in fileProperty.TransUnits)
+                                logger.Debug<Xliff12Serializer>("Property: {0}", () => property.Alias);
+                                // Counted once a property is matched, even if it has no units or
+                                // groups, so a file with matched but empty properties still succeeds.
+                                valuesProcessed++;
+                                //
+                                // looks like database properties have values from <source><tag>...</source>
+                                // where are properties have <group> containers
+                                //
+                                if (fileProperty.TransUnits != null)
                                 {
-                                    // this is singe row db properties, they have trans units.
-                                    if (!property.Target.HasChildValues())
+                                    foreach (var fileValue in fileProperty.TransUnits)
                                     {
-                                        logger.Debug<Xliff12Serializer>("C: Geting Value for {0}", () => property.Target.DisplayName);
-                                        
-                                        property.Target.Value = this.DeserializeTransUnit(fileValue, useSourceIfTargetMissing);
-
-                                    }
-                                    else
-                                    {
-
-                                        //
-                                        // all other properties have groups
-                                        //
-                                        string refId = GetItemId(fileValue.Id);
-
-                                        var transProperty = property.Target.GetInnerValue(refId);
-                                        if (transProperty != null)
+                                        // this is singe row db properties, they have trans units.
+                                        if (!property.Target.HasChildValues())
                                         {
-                                            logger.Debug<Xliff12Serializer>("D: Geting Value for {0}", () => property.Target.DisplayName);
+                                            logger.Debug<Xliff12Serializer>("C: Geting Value for {0}", () => property.Target.DisplayName);
+                                        
+                                            property.Target.Value = this.DeserializeTransUnit(fileValue, useSourceIfTargetMissing);
+
+                                        }
+                                        else
+                                        {
+
+                                            //
+                                            // all other properties have groups
+                                            //
+                                            string refId = GetItemId(fileValue.Id);
+
+                                            var transProperty = property.Target.GetInnerValue(refId);
+                                            if (transProperty != null)
+                                            {
+                                                logger.Debug<Xliff12Serializer>("D: Geting Value for {0}", () => property.Target.DisplayName);
                                             
-                                            transProperty.Value = this.DeserializeTransUnit(fileValue, useSourceIfTargetMissing);
-                                            transProperty.Translated = true;
-                                        }
+                                                transProperty.Value = this.DeserializeTransUnit(fileValue, useSourceIfTargetMissing);
+                                                transProperty.Translated = true;
+                                            }
                                         
-                                    }
-                                }
-                                // store the copy so we can see we have done things.
-                                property.Target.Translated = true;
-                            }
-
-                            // Groups are only applied when the target has inner values; groups on
-                            // a single-value target are ignored.
-                            if (fileProperty.Groups != null && property.Target.HasChildValues())
-                            {
-                                // these should be NestedContent, grids, etc - lets cover those
-                                foreach (var fileValue in fileProperty.Groups)
-                                {
-                                    var refId = GetItemId(fileValue.Id);
-                                    // Keys missing from the target are skipped silently, so extra
-                                    // entries in the file do not fail the import.
-                                    if (property.Target.InnerValues.ContainsKey(refId))
-                                    {
-                                        var translationValue = property.Target.InnerValues[refId];
-                                        if (translationValue != null)
-                                        {
-                                            translationValue = DeserializeGroup(fileValue, translationValue, useSourceIfTargetMissing);
-                                            translationValue.Translated = true;
                                         }
                                     }
+                                    // store the copy so we can see we have done things.
+                                    property.Target.Translated = true;
                                 }
 
-                                // we want to really make sure the nested content get a value.
-                                property.Target.Translated = true;
+                                // Groups are only applied when the target has inner values; groups on
+                                // a single-value target are ignored.
+                                if (fileProperty.Groups != null && property.Target.HasChildValues())
+                                {
+                                    // these should be NestedContent, grids, etc - lets cover those
+                                    foreach (var fileValue in fileProperty.Groups)
+                                    {
+                                        var refId = GetItemId(fileValue.Id);
+                                        // Keys missing from the target are skipped silently, so extra
+                                        // entries in the file do not fail the import.
+                                        if (property.Target.InnerValues.ContainsKey(refId))
+                                        {
+                                            var translationValue = property.Target.InnerValues[refId];
+                                            if (translationValue != null)
+                                            {
+                                                translationValue = DeserializeGroup(fileValue, translationValue, useSourceIfTargetMissing);
+                                                translationValue.Translated = true;
+                                            }
+                                        }
+                                    }
+
+                                    // we want to really make sure the nested content get a value.
+                                    property.Target.Translated = true;
                                 
+                                }
                             }
                         }
                     }
                 }
+            }
+            catch (ArgumentNullException ex)
+            {
+                // A trans unit with no target, and no source fallback, fails the import.
+                return TranslationAttempt<TranslationJob>.Fail(new TranslationError(ex));
             }
 
             // Success needs at least one matched property; files skipped for wrong languages or
@@ -267,9 +275,8 @@ namespace Welvemex.TranslationManager.Core.Serializers
                     return unit.Source.Value;
                 }
                 
-                // With no target and no source fallback this throws, and nothing in Deserialize
-                // catches it, so one untranslated unit aborts the whole import with earlier values
-                // already written into the job.
+                // With no target and no source fallback this throws, and Deserialize returns a
+                // failed attempt; values read before this unit are already written into the job.
                 throw new ArgumentNullException("No Target Value");
             }
 

@@ -53,9 +53,8 @@ namespace Welvemex.TranslationManager.Core.Xliff
             }
 
             var serializer = new XmlSerializer(typeof(TObject));
-            // The second argument of StreamWriter is append, so overwrite=false adds to the end of
-            // an existing file.
-            using (TextWriter writer = new StreamWriter(filePath, !overwrite, Encoding.UTF8))
+            // With overwrite false an existing file is left as it is and an IOException is thrown.
+            using (TextWriter writer = new StreamWriter(new FileStream(filePath, overwrite ? FileMode.Create : FileMode.CreateNew), Encoding.UTF8))
             {
                 serializer.Serialize(writer, xliff);
             }
