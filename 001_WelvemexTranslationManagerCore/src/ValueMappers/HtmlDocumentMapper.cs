@@ -192,10 +192,6 @@ namespace Welvemex.TranslationManager.Core.ValueMappers
 
                                 if (targetValue != null)
                                 {
-                                    // only increment the counter if we got a substitute value
-
-                                    count++;
-
                                     // replace the node with the mapped value
                                     var nodeDoc = new HtmlDocument();
                                     nodeDoc.OptionOutputOriginalCase = true;
@@ -212,7 +208,9 @@ namespace Welvemex.TranslationManager.Core.ValueMappers
                                 }
                             }
 
-
+                            // every node uses up its number, as in GetSourceValue, so the
+                            // next node still pairs with its own key.
+                            count++;
                         }
                     }
                 }

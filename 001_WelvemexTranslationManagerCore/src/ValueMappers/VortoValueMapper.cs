@@ -152,6 +152,9 @@ namespace Welvemex.TranslationManager.Core.ValueMappers
                 else
                 {
                     var entity = _dataTypeService.GetDataTypeDefinitionById(dtdID);
+                    if (entity == null)
+                        return alias;
+
                     var config = _dataTypeService.GetPreValuesCollectionByDataTypeId(entity.Id);
 
                     // The data type's "dataType" prevalue holds JSON naming the wrapped editor.
