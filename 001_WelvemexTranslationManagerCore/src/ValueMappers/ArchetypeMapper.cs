@@ -216,10 +216,10 @@ namespace Welvemex.TranslationManager.Core.ValueMappers
             {
                 var prevalues = _dataTypeService.GetPreValuesCollectionByDataTypeId(dataType.Id);
                 if (prevalues == null)
-                    break;
+                    continue;
 
                 if (prevalues.PreValuesAsDictionary["archetypeConfig"] == null)
-                    break;
+                    continue;
 
                 var archetypeConfig = JsonConvert.DeserializeObject<ArchetypePreValue>(prevalues.PreValuesAsDictionary["archetypeConfig"].Value);
 

@@ -42,8 +42,8 @@ namespace Welvemex.TranslationManager.Core.Xliff
 
         public void SaveToFile(XliffDocument xliff, string filePath, bool overwrite = true)
         {
-            // With overwrite set, an existing file is deleted first. File.CreateText would replace
-            // it anyway.
+            // With overwrite set, an existing file is deleted first; without it, an existing file
+            // is left as it is and an IOException is thrown.
             if (overwrite && System.IO.File.Exists(filePath))
                 System.IO.File.Delete(filePath);
 
@@ -56,7 +56,7 @@ namespace Welvemex.TranslationManager.Core.Xliff
             // Saving goes through SimpleExtractor's string output, not through the XliffWriter
             // used by WriteToStream.
             Extractor  ex = new SimpleExtractor();
-            using (StreamWriter stream = System.IO.File.CreateText(filePath))
+            using (StreamWriter stream = new StreamWriter(new FileStream(filePath, overwrite ? FileMode.Create : FileMode.CreateNew)))
             {
                 stream.Write(ex.Write(xliff, true));
                 stream.Close();

@@ -70,8 +70,8 @@ namespace Welvemex.TranslationManager.Core.Xliff.Models
         public DateTime Date { get; set; }
 
         /// <summary>
-        /// Reading parses the attribute text with the current culture and local time rules, and an
-        /// absent attribute leaves Date at its default.
+        /// Reading parses the attribute text with the current culture, and keeps the clock time of a
+        /// trailing Z as it is written; an absent attribute leaves Date at its default.
         /// </summary>
         [XmlAttribute("date")]
         public string FormattedDate
@@ -79,7 +79,7 @@ namespace Welvemex.TranslationManager.Core.Xliff.Models
             // A Date of 2014-03-05 14:30:00 writes "2014-03-05T14:30:00Z"; the Z is a literal, so
             // a local time is not converted to UTC first.
             get { return this.Date.ToString("yyyy-MM-ddTHH:mm:ssZ"); }
-            set { this.Date = DateTime.Parse(value); }
+            set { this.Date = DateTime.Parse(value, null, System.Globalization.DateTimeStyles.RoundtripKind); }
         }
 
         [XmlAttribute("space")]
