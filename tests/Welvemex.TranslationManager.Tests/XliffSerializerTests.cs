@@ -110,12 +110,12 @@ namespace Welvemex.TranslationManager.Tests
             return job;
         }
 
-        private static TranslationJob CoreNu12Trip(bool useSource, Func<XElement, XElement> edit = null)
+        private static TranslationJob CoreNu12Trip(bool useSource, Func<XElement, XElement> edit = null, bool read = true)
         {
             var loader = new NuXliff12IOHelper();
             return RoundTrip("1.2", j => new CoreNu12(Logger).Serialize(j, "en-US", "de-DE", true).Result,
                 (d, f) => loader.SaveToFile(d, f), loader.LoadFromFile,
-                (d, j) => Assert.True(new CoreNu12(Logger).Deserialize(d, j, useSource).Success), edit);
+                (d, j) => Assert.Equal(read, new CoreNu12(Logger).Deserialize(d, j, useSource).Success), edit);
         }
 
         private static TranslationJob Old12Trip(bool read, Func<XElement, XElement> edit = null)
@@ -187,7 +187,7 @@ namespace Welvemex.TranslationManager.Tests
             Assert.Throws<XliffParserException>(() => Nu12Trip(Copy, NoTargets));
             Assert.Throws<XliffParserException>(() => Xliff2Trip(Split, NoTargets));
             Assert.Throws<InvalidOperationException>(() => DirectTrip(Split, NoTargets));
-            Assert.Throws<ArgumentNullException>(() => CoreNu12Trip(false, NoTargets));
+            CoreNu12Trip(false, NoTargets, false);
             Old12Trip(false, NoTargets);
 
             AssertTranslated(Xliff2Trip(Copy, NoTargets), null, "");

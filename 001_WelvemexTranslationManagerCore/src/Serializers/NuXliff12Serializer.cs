@@ -64,77 +64,85 @@ namespace Welvemex.TranslationManager.Core.Serializers
             // is the any work in here that applies to this job? (flag we set if we find a node to work on)
             Boolean gotNodes = false;
 
-            // loop the files in this document. 
-            foreach (XliffFile file in source.Files)
+            try
             {
-                // Files for another job, or in the wrong languages, are skipped rather than
-                // failing the whole document.
-                if (!IsValidFileForJob(file, job, matchLanguages))
+                // loop the files in this document. 
+                foreach (XliffFile file in source.Files)
                 {
-                    logger.Warn<Xliff12Serializer>("Source file doesn't seem to be for this job");
-                    continue;
-                }
+                    // Files for another job, or in the wrong languages, are skipped rather than
+                    // failing the whole document.
+                    if (!IsValidFileForJob(file, job, matchLanguages))
+                    {
+                        logger.Warn<Xliff12Serializer>("Source file doesn't seem to be for this job");
+                        continue;
+                    }
 
-                logger.Debug<Xliff12Serializer>("File: {0}", () => file.Original);
+                    logger.Debug<Xliff12Serializer>("File: {0}", () => file.Original);
                 
-                foreach (Group fileNode in file.Body.Groups)
-                {
-                    var nodeId = GetItemId(fileNode.Id);
-
-                    // sanity check that we have a node id...
-                    if (String.IsNullOrWhiteSpace(nodeId))
+                    foreach (Group fileNode in file.Body.Groups)
                     {
-                        logger.Warn<Xliff12Serializer>("Node Id cannt be extracted from {0}", () => fileNode.Id);
-                        continue;
-                    }
+                        var nodeId = GetItemId(fileNode.Id);
 
-                    logger.Debug<Xliff12Serializer>("FileNode: {0}", () => nodeId);
-
-                    // Node and property ids are compared as strings against the suffix-stripped
-                    // XLIFF id.
-                    var node = job.Nodes.FirstOrDefault(x => x.Id.ToString() == nodeId);
-                    if (node == null)
-                    {
-                        logger.Warn<Xliff12Serializer>("Node with Id {0} cannot be found in job", () => nodeId);
-                        continue;
-                    }
-
-                    foreach (Group fileTab in fileNode.Resources.Where(x => x is Group).Cast<Group>())
-                    {
-                        var fileTabId = GetItemId(fileTab.Id);
-                        
-                        // Tabs are matched by name ignoring case, since the tab name itself was
-                        // used as the group id.
-                        var property = node.Groups.FirstOrDefault(x => String.Equals(x.Name, fileTabId, StringComparison.InvariantCultureIgnoreCase));
-                        if (property == null)
+                        // sanity check that we have a node id...
+                        if (String.IsNullOrWhiteSpace(nodeId))
                         {
-                            logger.Warn<Xliff12Serializer>("Cannot find property group : {0} in node", () => fileTabId);
+                            logger.Warn<Xliff12Serializer>("Node Id cannt be extracted from {0}", () => fileNode.Id);
                             continue;
                         }
 
-                        logger.Debug<Xliff12Serializer>("Tab: {0}", () => fileTabId);
+                        logger.Debug<Xliff12Serializer>("FileNode: {0}", () => nodeId);
 
-                        foreach (Group fileProperty in fileTab.Resources.Where(x => x is Group).Cast<Group>())
+                        // Node and property ids are compared as strings against the suffix-stripped
+                        // XLIFF id.
+                        var node = job.Nodes.FirstOrDefault(x => x.Id.ToString() == nodeId);
+                        if (node == null)
                         {
-                            var propertyId = GetItemId(fileProperty.Id);
+                            logger.Warn<Xliff12Serializer>("Node with Id {0} cannot be found in job", () => nodeId);
+                            continue;
+                        }
 
-                            var prop = property.Properties.FirstOrDefault(x => x.Id.ToString() == propertyId);
-                            if (prop == null)
+                        foreach (Group fileTab in fileNode.Resources.Where(x => x is Group).Cast<Group>())
+                        {
+                            var fileTabId = GetItemId(fileTab.Id);
+                        
+                            // Tabs are matched by name ignoring case, since the tab name itself was
+                            // used as the group id.
+                            var property = node.Groups.FirstOrDefault(x => String.Equals(x.Name, fileTabId, StringComparison.InvariantCultureIgnoreCase));
+                            if (property == null)
                             {
-                                logger.Warn<Xliff12Serializer>("Cannot find property {0} in group", () => propertyId);
+                                logger.Warn<Xliff12Serializer>("Cannot find property group : {0} in node", () => fileTabId);
                                 continue;
                             }
 
-                            logger.Debug<Xliff12Serializer>("Property: {0}", () => prop.Alias);
+                            logger.Debug<Xliff12Serializer>("Tab: {0}", () => fileTabId);
 
-                            // This is set once any property matches, even if its group has no
-                            // units. The attempt then counts as a success.
-                            gotNodes = true;
-                            DeserializeGroup(fileProperty, prop.Target, useSourceIfTargetMissing);
+                            foreach (Group fileProperty in fileTab.Resources.Where(x => x is Group).Cast<Group>())
+                            {
+                                var propertyId = GetItemId(fileProperty.Id);
+
+                                var prop = property.Properties.FirstOrDefault(x => x.Id.ToString() == propertyId);
+                                if (prop == null)
+                                {
+                                    logger.Warn<Xliff12Serializer>("Cannot find property {0} in group", () => propertyId);
+                                    continue;
+                                }
+
+                                logger.Debug<Xliff12Serializer>("Property: {0}", () => prop.Alias);
+
+                                // This is set once any property matches, even if its group has no
+                                // units. The attempt then counts as a success.
+                                gotNodes = true;
+                                DeserializeGroup(fileProperty, prop.Target, useSourceIfTargetMissing);
                                
+                            }
                         }
                     }
                 }
+            }
+            catch (ArgumentNullException ex)
+            {
+                // A trans unit with no target, and no source fallback, fails the import.
+                return TranslationAttempt<TranslationJob>.Fail(new TranslationError(ex));
             }
             
             // Failure here still carries the job, so the caller can see which job had no match.
@@ -216,8 +224,8 @@ namespace Welvemex.TranslationManager.Core.Serializers
                     return unit.Source.Value;
                 }
 
-                // Without a target, and when source fallback is off, the whole deserialization
-                // aborts with this exception.
+                // Without a target, and when source fallback is off, Deserialize returns a failed
+                // attempt; values read before this unit are already written into the job.
                 throw new ArgumentNullException("No Target Value");
             }
 
