@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -62,6 +63,35 @@ namespace Welvemex.TranslationManager.Tests
                 Assert.Equal(Udi + "1102", (string)page["relatedPage"]);
                 Assert.Equal("<p><a href=\"/{localLink:" + Udi + "1102}\" title=\"News\">news</a> and <a href=\"/{localLink:" + Udi + "1201}\">us</a></p>"
                     + "<?UMBRACO_MACRO macroAlias=\"teaser\" page=\"" + Udi + "1201\" />", (string)page["bodyText"]);
+            }
+        }
+
+        [Fact]
+        public void GridControlsOfUnknownEditorsAndBlocksAddedInTheTranslationLeaveTheOtherLinksRepointed()
+        {
+            var folder = SiteFolder.Copy();
+            var file = Path.Combine(folder, "App_Data", "site.json");
+            var site = JObject.Parse(File.ReadAllText(file));
+            ((JArray)site["DataTypes"]).Merge(JArray.Parse("[{Id:1051,EditorAlias:'Umbraco.Grid'},{Id:1052,EditorAlias:'Umbraco.BlockList'}]"));
+            ((JArray)site["ContentTypes"][0]["Groups"][0]["PropertyTypes"]).Merge(JArray.Parse(
+                "[{Id:105,Alias:'grid',PropertyEditorAlias:'Umbraco.Grid',DataTypeId:1051},{Id:106,Alias:'blocks',PropertyEditorAlias:'Umbraco.BlockList',DataTypeId:1052}]"));
+            File.WriteAllText(file, site.ToString());
+
+            using (var host = new TestHost(folder))
+            {
+                host.Post("TranslationManager/TranslationSetApi/SaveSettings?id=0", TranslationSetTests.MainSet);
+                var link = "<a href=\"/{localLink:" + Udi + "1101}\">us</a>";
+                var grid = "{sections:[{rows:[{id:'r1',areas:[{controls:[{value:'x',editor:{alias:'gone'}},{value:'" + link + "',editor:{alias:'rte'}}]}]}]}]}";
+                var block = new JObject { ["contentTypeKey"] = "b1000000-0000-0000-0000-000000001070", ["text"] = link };
+                var added = new JObject { ["contentTypeKey"] = "b1000000-0000-0000-0000-000000001070", ["heading"] = "Neu" };
+                host.Post("UmbracoApi/Content/PostSave", new { Id = 1100, Values = new JObject { ["grid"] = grid, ["blocks"] = new JObject { ["contentData"] = new JArray(block) }.ToString() } });
+                host.Post("UmbracoApi/Content/PostSave", new { Id = 1200, Values = new JObject { ["blocks"] = new JObject { ["contentData"] = new JArray(block, added) }.ToString() } });
+                ApproveFrenchJob(host);
+
+                var page = JobTests.Page(host, 1200);
+                Assert.Contains(Udi + "1201", (string)page["grid"]);
+                Assert.Contains(Udi + "1201", (string)page["blocks"]);
+                Assert.DoesNotContain(Udi + "1101", (string)page["grid"] + page["blocks"]);
             }
         }
     }

@@ -54,10 +54,9 @@ namespace Welvemex.TranslationManager.LinkUpdater.LinkMappers
                     var targetContentBlocks = target.Value<JArray>(block);
                     var sourceContentBlocks = source.Value<JArray>(block);
 
-                    // Blocks are paired by position; this assumes the source array is at least as
-                    // long as the target, otherwise indexing past the source ends in an exception
-                    // caught by the caller.
-                    for (int i = 0; i < targetContentBlocks.Count; i++)
+                    // Blocks are paired by position; target blocks past the end of the source
+                    // have no source block and are left as they are.
+                    for (int i = 0; i < targetContentBlocks.Count && i < sourceContentBlocks.Count; i++)
                     {
                         var sourceItem = sourceContentBlocks[i] as JObject;
                         var targetItem = targetContentBlocks[i] as JObject;

@@ -122,6 +122,8 @@ namespace Welvemex.TranslationManager.LinkUpdater.LinkMappers
             var approvedColl = _gridConfig.EditorsConfig.Editors;
             //find a GridEditor with the alias
             var gridEditor = approvedColl.SingleOrDefault(x => x.Alias == controlEditorAlias);
+            if (gridEditor == null)
+                return null;
 
             var viewName = GetGridViewName(gridEditor.View);
 
