@@ -87,7 +87,7 @@ namespace Welvemex.TranslationManager.Serializers
                 throw new FileNotFoundException("Cannot find " + filePath);
             }
 
-            using (var stream = new FileStream(filePath, FileMode.Open))
+            using (var stream = new FileStream(filePath, FileMode.Open, FileAccess.Read))
             {
                 return ReadFromStream(stream);
             }
@@ -95,16 +95,16 @@ namespace Welvemex.TranslationManager.Serializers
 
         public void SaveToFile(XliffDocument xliff, string filePath, bool overwrite)
         {
-            // With overwrite false an existing file is not deleted, and File.CreateText still
-            // truncates it.
+            // With overwrite false an existing file is kept, and the save throws an IOException.
             if (overwrite && System.IO.File.Exists(filePath))
             {
                 System.IO.File.Delete(filePath);
             }
 
-            Directory.CreateDirectory(Path.GetDirectoryName(filePath));
+            if (!string.IsNullOrEmpty(Path.GetDirectoryName(filePath)))
+                Directory.CreateDirectory(Path.GetDirectoryName(filePath));
 
-            using (StreamWriter writer = System.IO.File.CreateText(filePath))
+            using (StreamWriter writer = new StreamWriter(new FileStream(filePath, overwrite ? FileMode.Create : FileMode.CreateNew)))
             {
                 // Writes through the underlying stream so the XLIFF writer controls the encoding
                 // rather than the StreamWriter.

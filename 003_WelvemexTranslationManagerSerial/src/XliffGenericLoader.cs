@@ -53,7 +53,7 @@ namespace Welvemex.TranslationManager.Serializers
                 throw new FileNotFoundException("cannot find xliff file", filePath);
             }
 
-            using (var stream = new FileStream(filePath, FileMode.Open))
+            using (var stream = new FileStream(filePath, FileMode.Open, FileAccess.Read))
             {
                 return ReadFromStream(stream);
             }
@@ -61,15 +61,14 @@ namespace Welvemex.TranslationManager.Serializers
 
         public void SaveToFile(TObject xliff, string filePath, bool overwrite = true)
         {
-            if (!Directory.Exists(Path.GetDirectoryName(filePath)))
+            if (!string.IsNullOrEmpty(Path.GetDirectoryName(filePath)) && !Directory.Exists(Path.GetDirectoryName(filePath)))
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(filePath));
             }
 
             XmlSerializer xs = new XmlSerializer(typeof(TObject));
-            // The second StreamWriter argument is "append", so overwrite=false appends to an
-            // existing file instead of replacing it.
-            using (TextWriter writer = new StreamWriter(filePath, !overwrite, Encoding.UTF8))
+            // With overwrite false an existing file is kept, and the save throws an IOException.
+            using (TextWriter writer = new StreamWriter(new FileStream(filePath, overwrite ? FileMode.Create : FileMode.CreateNew), Encoding.UTF8))
             {
                 xs.Serialize(writer, xliff);
             }

@@ -306,5 +306,31 @@ namespace Welvemex.TranslationManager.Tests
             SavesAndLoadsEqual(v20, new Xliff20Loader());
             SavesAndLoadsEqual(v20, new Xliff20IOHelper());
         }
+
+        [Fact]
+        public void LoadersSaveToABareFileNameAndKeepAnExistingFileWithoutOverwrite()
+        {
+            var v20 = new Xliff2Serializer().Serialize(Example.SampleJob(), "en-US", "de-DE", Split).Result;
+            var nu = new Nu12().Serialize(Example.SampleJob(), "en-US", "de-DE", Split).Result;
+            var folder = Path.GetDirectoryName(TempFile());
+            var current = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(Directory.CreateDirectory(folder).FullName);
+            try
+            {
+                new Xliff20Loader().SaveToFile(v20, "job.xliff20.xlf", true);
+                new NuXliff12Loader().SaveToFile(nu, "job.xliff12.xlf");
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(current);
+            }
+
+            var v20File = Path.Combine(folder, "job.xliff20.xlf");
+            var v12File = Path.Combine(folder, "job.xliff12.xlf");
+            Assert.Throws<IOException>(() => new Xliff20Loader().SaveToFile(new Xliff2Serializer().Serialize(Example.SampleJob(), "en-US", "fr-FR", Split).Result, v20File, false));
+            Assert.Throws<IOException>(() => new NuXliff12Loader().SaveToFile(nu, v12File, false));
+            Assert.Equal(Xml(v20, new Xliff20Loader().WriteToStream), Xml(new Xliff20Loader().LoadFromFile(v20File), new Xliff20Loader().WriteToStream));
+            Assert.Equal(Xml(nu, new NuXliff12Loader().WriteToStream), Xml(new NuXliff12Loader().LoadFromFile(v12File), new NuXliff12Loader().WriteToStream));
+        }
     }
 }
