@@ -316,6 +316,10 @@ namespace Welvemex.TranslationManager.Serializers
             {
                 foreach (var childValue in sourceValue.InnerValues)
                 {
+                    // Null child values are skipped without affecting their siblings.
+                    if (childValue.Value == null)
+                        continue;
+
                     if (childValue.Value.HasChildValues())
                     {
                         var childGroup = SerializeTranslationGroups(childValue.Key, childValue.Value.EditorAlias, childValue.Value);

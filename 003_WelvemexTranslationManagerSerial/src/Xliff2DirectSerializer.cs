@@ -151,7 +151,8 @@ namespace Welvemex.TranslationManager.Serializers
         /// </summary>
         private TranslationContainer SerializeValueOrGroup(TranslationValue value, TranslationValue targetValue, string key, DocCounter counter)
         {
-            if (value.HasChildValues())
+            // A null value goes on to SerializeValue, which returns null for it.
+            if (value != null && value.HasChildValues())
             {
                 return SerializeGroup(value, targetValue, key, counter);
             }

@@ -288,7 +288,8 @@ namespace Welvemex.TranslationManager.Serializers
 
         private PropertyContainer SerializeValueOrGroup(TranslationValue value, string key, bool removeBlanks)
         {
-            if (value.HasChildValues())
+            // A null value goes on to SerializeValue, which returns null for it.
+            if (value != null && value.HasChildValues())
             {
                 return SerializeGroup(value, key, removeBlanks);
             }

@@ -138,6 +138,16 @@ namespace Welvemex.TranslationManager.Tests
         public void Xliff2DirectSerializerRoundTrip() => AssertTranslated(DirectTrip(Split), MacroBody);
 
         [Fact]
+        public void SerializersLeaveOutAnInnerValueThatIsNull()
+        {
+            var job = Example.SampleJob();
+            job.Nodes[1].Groups[0].Properties[0].Source.InnerValues.Add("item2", null);
+            Assert.True(new Xliff2Serializer().Serialize(job, "en-US", "de-DE", Split).Success);
+            Assert.True(new Xliff2DirectSerializer().Serialize(job, "en-US", "de-DE", Split).Success);
+            Assert.True(new Nu12().Serialize(job, "en-US", "de-DE", Split).Success);
+        }
+
+        [Fact]
         public void CoreSerializersRoundTrip()
         {
             AssertTranslated(CoreNu12Trip(false), WholeBody);
