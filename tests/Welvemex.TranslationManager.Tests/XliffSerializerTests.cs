@@ -250,6 +250,13 @@ namespace Welvemex.TranslationManager.Tests
             Assert.Contains("<source>We make <bpt id=\"1\">&lt;strong&gt;</bpt>fine<ept id=\"1\">&lt;/strong&gt;</ept> tools. They last for years.</source>", xml);
             Assert.Contains("<target>Willkommen</target>", xml);
             Assert.Equal(6, xml.Split(new[] { "<target></target>" }, StringSplitOptions.None).Length);
+
+            // Merged back, encoded units give their markup again, line breaks with no close tag.
+            var job = Example.SampleJob();
+            job.Nodes[0].Groups[0].Properties[1].Source.Value = "<p>We make <strong>fine</strong> tools.<br>Really.</p><br><p>Write to us.</p>";
+            var merged = formatter.MergeXliff(formatter.SplitXliff(new Nu12().Serialize(job, "en-US", "de-DE", Split).Result, true));
+            var body = (TransUnit)merged.Files[0].Body.Groups[0].Resources.Cast<Group>().First().Resources.Cast<Group>().ElementAt(1).Resources[0];
+            Assert.Equal("<p>We make <strong>fine</strong> tools.<br>Really.</p>\r\n<br><p>Write to us.</p>\r\n", body.Source.Value);
         }
 
         [Fact]

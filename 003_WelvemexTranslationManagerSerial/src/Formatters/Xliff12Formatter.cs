@@ -312,7 +312,8 @@ namespace Welvemex.TranslationManager.Serializers.Formatters
 
         private string MakeCloseTag(string tag)
         {
-            if (!string.IsNullOrWhiteSpace(tag))
+            // Void elements such as br and img have no close tag.
+            if (!string.IsNullOrWhiteSpace(tag) && !HtmlNode.IsEmptyElement(tag))
             {
                 return $"</{tag}>";
             }
@@ -376,7 +377,10 @@ namespace Welvemex.TranslationManager.Serializers.Formatters
             {
                 case TransUnit uu:
 
-                    uu.Source.Value = EncodeHtmlString(uu.Source.Value);
+                    if (uu.Source?.Value != null)
+                    {
+                        uu.Source.Value = EncodeHtmlString(uu.Source.Value);
+                    }
                     return;
 
                 case Group gg:
@@ -459,6 +463,11 @@ namespace Welvemex.TranslationManager.Serializers.Formatters
 
         private string CloseHtmlNode(HtmlNode node, string id)
         {
+            // Void elements such as br and img have no close tag for the ept to carry.
+            if (HtmlNode.IsEmptyElement(node.Name))
+            {
+                return $"<ept id=\"{id}\"></ept>";
+            }
             return $"<ept id=\"{id}\">&lt;/{node.Name}&gt;</ept>";
         }
 
@@ -527,10 +536,15 @@ namespace Welvemex.TranslationManager.Serializers.Formatters
         private string DecodeSingleNode(HtmlNode node)
         {
             // Inside bpt/ept the escaped original tag is unescaped to real markup; other elements
-            // pass through as they are.
+            // pass through as they are, unless they hold bpt/ept, as the tags that a merge wraps
+            // around encoded units do: those keep their tag and have their content decoded.
             if (new string[] { "bpt", "ept" }.Contains(node.Name, StringComparer.OrdinalIgnoreCase))
             {
                 return DecodeString(node.InnerHtml, true);
+            }
+            if (node.Descendants().Any(x => x.Name == "bpt" || x.Name == "ept"))
+            {
+                node.InnerHtml = DecodeNodes(node.ChildNodes);
             }
             return node.OuterHtml;
         }
