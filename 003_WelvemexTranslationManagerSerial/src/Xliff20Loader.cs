@@ -74,6 +74,9 @@ namespace Welvemex.TranslationManager.Serializers
             }
             catch
             {
+                // The input is given back from its start, for the deserializer to read and report.
+                if (stream.CanSeek)
+                    stream.Seek(0, SeekOrigin.Begin);
                 return stream;
             }
         }

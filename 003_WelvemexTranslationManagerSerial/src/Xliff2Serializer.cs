@@ -362,12 +362,12 @@ namespace Welvemex.TranslationManager.Serializers
                     var subGroup = container as PropertyGroup;
                     if (subGroup != null)
                     {
-                        // Only empty subgroups are removed at this level. A subgroup is recursed
-                        // into only when it already has children, and the removals inside it do
-                        // not cause it to be removed here in the same pass.
+                        // A subgroup is recursed into when it has children, and is removed when
+                        // it is empty, also when the removals inside it left it so.
                         if (HasContainers(subGroup))
                             RemoveEmptyGroups(subGroup);
-                        else
+
+                        if (!HasContainers(subGroup))
                             toRemove.Add(container);
                     }
                 }
