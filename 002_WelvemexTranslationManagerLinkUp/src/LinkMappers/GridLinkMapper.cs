@@ -84,10 +84,9 @@ namespace Welvemex.TranslationManager.LinkUpdater.LinkMappers
                                                 var mapper = LinkMapperFactory.GetMapper(alias);
                                                 if (mapper != null)
                                                 {
-                                                    // The nested mapper's result is cast to string, so a
-                                                    // mapper returning a non-string value would fail
-                                                    // here and abort the whole grid.
-                                                    var newValue = (string)mapper.UpdateLinkValues(set, targetSiteId, sourceControl.value, targetControl.value);
+                                                    // The nested mapper's result is taken as text; a mapper
+                                                    // may hand back the control's own JSON value unchanged.
+                                                    var newValue = mapper.UpdateLinkValues(set, targetSiteId, sourceControl.value, targetControl.value)?.ToString();
                                                     // JSON results are parsed back into tokens so the
                                                     // control value stays an object rather than a quoted
                                                     // string when re-serialised.
