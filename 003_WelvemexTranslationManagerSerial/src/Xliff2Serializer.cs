@@ -288,7 +288,8 @@ namespace Welvemex.TranslationManager.Serializers
 
         private PropertyContainer SerializeValueOrGroup(TranslationValue value, string key, bool removeBlanks)
         {
-            if (value.HasChildValues())
+            // A null value goes on to SerializeValue, which returns null for it.
+            if (value != null && value.HasChildValues())
             {
                 return SerializeGroup(value, key, removeBlanks);
             }
@@ -361,12 +362,12 @@ namespace Welvemex.TranslationManager.Serializers
                     var subGroup = container as PropertyGroup;
                     if (subGroup != null)
                     {
-                        // Only empty subgroups are removed at this level. A subgroup is recursed
-                        // into only when it already has children, and the removals inside it do
-                        // not cause it to be removed here in the same pass.
+                        // A subgroup is recursed into when it has children, and is removed when
+                        // it is empty, also when the removals inside it left it so.
                         if (HasContainers(subGroup))
                             RemoveEmptyGroups(subGroup);
-                        else
+
+                        if (!HasContainers(subGroup))
                             toRemove.Add(container);
                     }
                 }

@@ -146,6 +146,16 @@ namespace Welvemex.TranslationManager.Tests
         public void Xliff2DirectSerializerRoundTrip() => AssertTranslated(DirectTrip(Split), MacroBody);
 
         [Fact]
+        public void SerializersLeaveOutAnInnerValueThatIsNull()
+        {
+            var job = Example.SampleJob();
+            job.Nodes[1].Groups[0].Properties[0].Source.InnerValues.Add("item2", null);
+            Assert.True(new Xliff2Serializer().Serialize(job, "en-US", "de-DE", Split).Success);
+            Assert.True(new Xliff2DirectSerializer().Serialize(job, "en-US", "de-DE", Split).Success);
+            Assert.True(new Nu12().Serialize(job, "en-US", "de-DE", Split).Success);
+        }
+
+        [Fact]
         public void CoreSerializersRoundTrip()
         {
             AssertTranslated(CoreNu12Trip(false), WholeBody);
@@ -246,6 +256,13 @@ namespace Welvemex.TranslationManager.Tests
             Assert.Contains("<source>We make <bpt id=\"1\">&lt;strong&gt;</bpt>fine<ept id=\"1\">&lt;/strong&gt;</ept> tools. They last for years.</source>", xml);
             Assert.Contains("<target>Willkommen</target>", xml);
             Assert.Equal(6, xml.Split(new[] { "<target></target>" }, StringSplitOptions.None).Length);
+
+            // Merged back, encoded units give their markup again, line breaks with no close tag.
+            var job = Example.SampleJob();
+            job.Nodes[0].Groups[0].Properties[1].Source.Value = "<p>We make <strong>fine</strong> tools.<br>Really.</p><br><p>Write to us.</p>";
+            var merged = formatter.MergeXliff(formatter.SplitXliff(new Nu12().Serialize(job, "en-US", "de-DE", Split).Result, true));
+            var body = (TransUnit)merged.Files[0].Body.Groups[0].Resources.Cast<Group>().First().Resources.Cast<Group>().ElementAt(1).Resources[0];
+            Assert.Equal("<p>We make <strong>fine</strong> tools.<br>Really.</p>\r\n<br><p>Write to us.</p>\r\n", body.Source.Value);
         }
 
         [Fact]
@@ -313,6 +330,32 @@ namespace Welvemex.TranslationManager.Tests
                 helper.LoadFromFile, helper.WriteToStream);
             SavesAndLoadsEqual(v20, new Xliff20Loader());
             SavesAndLoadsEqual(v20, new Xliff20IOHelper());
+        }
+
+        [Fact]
+        public void LoadersSaveToABareFileNameAndKeepAnExistingFileWithoutOverwrite()
+        {
+            var v20 = new Xliff2Serializer().Serialize(Example.SampleJob(), "en-US", "de-DE", Split).Result;
+            var nu = new Nu12().Serialize(Example.SampleJob(), "en-US", "de-DE", Split).Result;
+            var folder = Path.GetDirectoryName(TempFile());
+            var current = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(Directory.CreateDirectory(folder).FullName);
+            try
+            {
+                new Xliff20Loader().SaveToFile(v20, "job.xliff20.xlf", true);
+                new NuXliff12Loader().SaveToFile(nu, "job.xliff12.xlf");
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(current);
+            }
+
+            var v20File = Path.Combine(folder, "job.xliff20.xlf");
+            var v12File = Path.Combine(folder, "job.xliff12.xlf");
+            Assert.Throws<IOException>(() => new Xliff20Loader().SaveToFile(new Xliff2Serializer().Serialize(Example.SampleJob(), "en-US", "fr-FR", Split).Result, v20File, false));
+            Assert.Throws<IOException>(() => new NuXliff12Loader().SaveToFile(nu, v12File, false));
+            Assert.Equal(Xml(v20, new Xliff20Loader().WriteToStream), Xml(new Xliff20Loader().LoadFromFile(v20File), new Xliff20Loader().WriteToStream));
+            Assert.Equal(Xml(nu, new NuXliff12Loader().WriteToStream), Xml(new NuXliff12Loader().LoadFromFile(v12File), new NuXliff12Loader().WriteToStream));
         }
     }
 }
