@@ -344,6 +344,8 @@ namespace Welvemex.TranslationManager.Tests
             {
                 new Xliff20Loader().SaveToFile(v20, "job.xliff20.xlf", true);
                 new NuXliff12Loader().SaveToFile(nu, "job.xliff12.xlf");
+                new Xliff20IOHelper().SaveToFile(v20, "job.core20.xlf");
+                new Xliff12IOHelper().SaveToFile(new Xliff12Serializer(Logger).Serialize(Example.SampleJob(), "en-US", "de-DE", false).Result, "job.core12.xlf");
             }
             finally
             {
@@ -352,6 +354,7 @@ namespace Welvemex.TranslationManager.Tests
 
             var v20File = Path.Combine(folder, "job.xliff20.xlf");
             var v12File = Path.Combine(folder, "job.xliff12.xlf");
+            Assert.True(File.Exists(Path.Combine(folder, "job.core20.xlf")) && File.Exists(Path.Combine(folder, "job.core12.xlf")));
             Assert.Throws<IOException>(() => new Xliff20Loader().SaveToFile(new Xliff2Serializer().Serialize(Example.SampleJob(), "en-US", "fr-FR", Split).Result, v20File, false));
             Assert.Throws<IOException>(() => new NuXliff12Loader().SaveToFile(nu, v12File, false));
             Assert.Equal(Xml(v20, new Xliff20Loader().WriteToStream), Xml(new Xliff20Loader().LoadFromFile(v20File), new Xliff20Loader().WriteToStream));

@@ -37,7 +37,7 @@ namespace Welvemex.TranslationManager.Core.Xliff
             if (!File.Exists(filePath))
                 throw new FileNotFoundException("cannot find xliff file", filePath);
 
-            using (FileStream fs = new FileStream(filePath, FileMode.Open))
+            using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read))
             {
                 return ReadFromStream(fs);
             }
@@ -47,7 +47,7 @@ namespace Welvemex.TranslationManager.Core.Xliff
         {
             // Creates the target folder first, because StreamWriter throws when the directory is
             // missing.
-            if(!Directory.Exists(Path.GetDirectoryName(filePath)))
+            if(!string.IsNullOrEmpty(Path.GetDirectoryName(filePath)) && !Directory.Exists(Path.GetDirectoryName(filePath)))
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(filePath));
             }

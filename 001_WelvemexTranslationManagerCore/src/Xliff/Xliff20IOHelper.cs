@@ -34,7 +34,7 @@ namespace Welvemex.TranslationManager.Core.Xliff
             if (!System.IO.File.Exists(filePath))
                 throw new FileNotFoundException("cannot find xliff file", filePath);
 
-            using (FileStream fs = new FileStream(filePath, FileMode.Open))
+            using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read))
             {
                 return ReadFromStream(fs);
             }
@@ -48,7 +48,7 @@ namespace Welvemex.TranslationManager.Core.Xliff
                 System.IO.File.Delete(filePath);
 
 
-            if (!Directory.Exists(Path.GetDirectoryName(filePath)))
+            if (!string.IsNullOrEmpty(Path.GetDirectoryName(filePath)) && !Directory.Exists(Path.GetDirectoryName(filePath)))
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(filePath));
             }
