@@ -22,10 +22,10 @@ namespace Welvemex.TranslationManager.Core
         private ILogger logger;
 
         /// <summary>
-        /// Static and shared by every save. Ids queued during Saving wait here until the next Saved
-        /// event for an existing item drains them.
+        /// Static and shared by every save. Ids queued during Saving wait here, by content id, until
+        /// the Saved event for that item drains them.
         /// </summary>
-        static ConcurrentQueue<int> savingNodes = new System.Collections.Concurrent.ConcurrentQueue<int>();
+        static ConcurrentDictionary<int, ConcurrentQueue<int>> savingNodes = new System.Collections.Concurrent.ConcurrentDictionary<int, ConcurrentQueue<int>>();
 
         List<int> movedItems = new List<int>();
 
@@ -76,8 +76,9 @@ namespace Welvemex.TranslationManager.Core
                         // Those saves are skipped so reordering pages makes no translation items.
                         if (IsBecauseOfSortOperation(item.GetDirtyProperties())) continue;
                         // New items are handled in Saved instead, because the Id has been assigned
-                        // by then.
-                        if (IsNewItem(item)) continue;
+                        // by then. The were-dirty flags are not set yet here, so an item with no Id
+                        // is the new one.
+                        if (!item.HasIdentity) continue;
 
                         // A name change is passed on so the created nodes also cover the node
                         // name.
@@ -96,7 +97,7 @@ namespace Welvemex.TranslationManager.Core
                             {
                                 // These nodes exist before the save finishes, so the saved version
                                 // isn't known yet. The version is stamped on them later in Saved.
-                                savingNodes.Enqueue(id);
+                                savingNodes.GetOrAdd(item.Id, x => new ConcurrentQueue<int>()).Enqueue(id);
                             }
                         }
                     } catch (Exception ex)
@@ -157,9 +158,11 @@ namespace Welvemex.TranslationManager.Core
                         else
                         {
                             int nodeId;
-                            // The whole shared queue is drained against the current item, so every
-                            // queued id gets this item's version.
-                            while(savingNodes.TryDequeue(out nodeId))
+                            ConcurrentQueue<int> queued;
+                            // Only the ids queued for this item are drained, so each gets the
+                            // version of the item it was made for.
+                            savingNodes.TryRemove(item.Id, out queued);
+                            while(queued != null && queued.TryDequeue(out nodeId))
                             {
                                 logger.Debug<ContentEventComponent>("Setting Content Version on TranslationNode {0}", nodeId);
                                 nodeService.SetContentVersion(nodeId, item);

@@ -19,10 +19,10 @@ namespace Welvemex.TranslationManager.Core
     class ContentEvents
     {
         /// <summary>
-        /// Shared by all instances. The Saving handler fills it with translation node ids and the
-        /// Saved handler empties it.
+        /// Shared by all instances. The Saving handler fills it with translation node ids, by
+        /// content id, and the Saved handler empties the ids of the node it saved.
         /// </summary>
-        static ConcurrentQueue<int> savingNodes = new ConcurrentQueue<int>();
+        static ConcurrentDictionary<int, ConcurrentQueue<int>> savingNodes = new ConcurrentDictionary<int, ConcurrentQueue<int>>();
 
         internal ILogger _logger;
 
@@ -81,8 +81,8 @@ namespace Welvemex.TranslationManager.Core
             foreach (var node in e.SavedEntities)
             {
                 // New items have no stored copy to compare against. Their translation nodes are
-                // created in the Saved handler instead.
-                if (node.IsNewEntity() == false)
+                // created in the Saved handler instead. Before the save only a new item has no id.
+                if (node.HasIdentity)
                 {
                     bool renamed = false;
 
@@ -100,7 +100,7 @@ namespace Welvemex.TranslationManager.Core
                     {
                         foreach (var nodeid in newNodes.Select(x => x.Id))
                         {
-                            savingNodes.Enqueue(nodeid);
+                            savingNodes.GetOrAdd(node.Id, x => new ConcurrentQueue<int>()).Enqueue(nodeid);
                         }
                     }
 
@@ -127,12 +127,13 @@ namespace Welvemex.TranslationManager.Core
                 else
                 {
 
-                    _logger.Debug<ContentEvents>("Updating Content versions [{0} Queued]", () => savingNodes.Count);
+                    _logger.Debug<ContentEvents>("Updating Content versions [{0} Queued]", () => savingNodes.Values.Sum(x => x.Count));
 
                     int nodeToSave;
-                    // Drains every queued id, not only the ones for this node. Each id is stamped
-                    // against the current node.
-                    while (savingNodes.TryDequeue(out nodeToSave))
+                    ConcurrentQueue<int> queued;
+                    // Drains only the ids queued for this node. Each id is stamped against it.
+                    savingNodes.TryRemove(node.Id, out queued);
+                    while (queued != null && queued.TryDequeue(out nodeToSave))
                     {
                         TranslationManagerContext.Current.NodeService.StampContentVersion(nodeToSave, node);
                     }
