@@ -161,5 +161,21 @@ namespace Welvemex.TranslationManager.Tests
                 Assert.Equal(10, (int)host.Get(Jobs + "GetByStatus?min=Created&max=Closed&page=1")["PageSize"]);
             }
         }
+
+        [Fact]
+        public void ACheckLeavesEmptyTargetsUntranslatedAndADictionaryItemLeavesThePagesChecked()
+        {
+            using (var host = PendingContentTests.HostWithSet())
+            {
+                host.Post("TranslationManager/TranslationNodeApi/CreateDictionaryNodes", new { Ids = new[] { 1 }, Options = new { SetId = 1, Sites = PendingContentTests.BothTargets } });
+                var job = CreateJob(host, "de-DE")["result"];
+                host.Get(Jobs + "CheckPending");
+                Assert.Equal("Submitted", (string)host.Get(Jobs + "Get?id=" + job["Id"])["Status"]);
+
+                var nodeIds = job["Nodes"].Select(n => (int)n["Id"]).ToArray();
+                var refused = host.Post(Jobs + "Approve?id=" + job["Id"], new { NodeIds = nodeIds, Publish = true, Approve = true, Check = true }, user: "translator");
+                Assert.Equal("System.AccessViolationException", (string)refused["ExceptionType"]);
+            }
+        }
     }
 }

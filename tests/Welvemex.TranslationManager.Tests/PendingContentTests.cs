@@ -68,9 +68,30 @@ namespace Welvemex.TranslationManager.Tests
                 Assert.Equal(new[] { "1102 de-DE", "1102 fr-FR" }, Pending(host));
                 var node = host.Get(Api + "GetAllByCultureAndStatus?id=de-DE&status=0").Single();
                 Assert.Equal((int)saved["VersionId"], (int)node["ContentVersionId"]);
+                var published = CreateNodes(host, 1102)["result"].Single(n => (string)n["Culture"]["Name"] == "de-DE");
+                Assert.Equal("News", (string)published["Groups"][0]["Properties"][0]["Source"]["Value"]);
 
                 var page = host.Post(Content + "PostSave", new { ParentId = 1100, ContentTypeAlias = "page", Name = "Contact" });
                 Assert.Contains(page["Id"] + " fr-FR", Pending(host));
+                var edited = host.Post(Content + "PostSave", new { Id = page["Id"], Values = new JObject { ["title@en-US"] = "Contact us" } });
+                var german = host.Get(Api + "GetAllByCultureAndStatus?id=de-DE&status=0").Single(n => (int)n["MasterNodeId"] == (int)page["Id"]);
+                Assert.Equal((int)edited["VersionId"], (int)german["ContentVersionId"]);
+            }
+        }
+
+        [Fact]
+        public void ARegexExclusionTakesOutOnlyTheMatchingProperty()
+        {
+            using (var host = HostWithSet())
+            {
+                var set = host.Get("TranslationManager/TranslationSetApi/Get?id=1");
+                set["UseRegExProperties"] = true;
+                set["Properties"] = "*,-^bodyText$";
+                set["MasterSite"] = JToken.FromObject(new[] { new { Id = 1100, CultureName = "en-US" } });
+                host.Post("TranslationManager/TranslationSetApi/SaveSettings?id=1", set);
+
+                var french = CreateNodes(host, 1100)["result"].Single(n => (string)n["Culture"]["Name"] == "fr-FR");
+                Assert.Equal(new[] { "features" }, french["Groups"].SelectMany(g => g["Properties"]).Select(p => (string)p["Alias"]));
             }
         }
 

@@ -239,7 +239,7 @@ namespace Welvemex.TranslationManager.Core.Controllers
             // When unpublished content is excluded, a never-published item (published version id
             // 0) yields nothing, and an item with newer unsaved changes is replaced by its
             // published version so only live content is queued.
-            if (!options.IncludeUnpublished && !item.Published)
+            if (!options.IncludeUnpublished)
             {
                 if (item.PublishedVersionId == 0)
                 {

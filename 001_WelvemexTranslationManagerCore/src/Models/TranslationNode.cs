@@ -53,6 +53,7 @@ namespace Welvemex.TranslationManager.Core.Models
             var property = new TranslationProperty()
             {
                 NodeKey = this.Key,
+                Group = groupName,
                 Alias = alias,
                 Source = source,
                 Target = target

@@ -683,9 +683,9 @@ namespace Welvemex.TranslationManager.Core.Services
             if (fullContentLookup || string.IsNullOrWhiteSpace(node.MasterNodeName))
             {
                 var item = this.localizationService.GetDictionaryItemById(node.MasterNodeId);
-                node.MasterNodeName = item.ItemKey;
+                node.MasterNodeName = item?.ItemKey;
                 node.MasterNodePath = "Dictionary";
-                node.TargetNodeName = item.ItemKey;
+                node.TargetNodeName = item?.ItemKey;
                 node.TargetNodePath = $"Dictionary ({node.Culture.DisplayName})";
             }
 
@@ -775,7 +775,7 @@ namespace Welvemex.TranslationManager.Core.Services
 
         public void EnsurePermissions(IEnumerable<TranslationNode> nodes, int userId, bool checkPublish)
         {
-            if (nodes.Any(x => x.IsDictionary))
+            if (nodes.All(x => x.IsDictionary))
             {
                 return;
             }
@@ -789,7 +789,7 @@ namespace Welvemex.TranslationManager.Core.Services
                 throw new KeyNotFoundException($"No user of id {userId} found");
             }
 
-            var protoNodes = this.UpdateNodePermissions(nodes.ToList(), user);
+            var protoNodes = this.UpdateNodePermissions(nodes.Where(x => !x.IsDictionary).ToList(), user);
             if (checkPublish)
             {
                 // all nodes must have publish permisions
@@ -964,11 +964,7 @@ namespace Welvemex.TranslationManager.Core.Services
         {
             if (!value.HasChildValues())
             {
-                if (string.IsNullOrWhiteSpace(value.Value))
-                {
-                    value.Translated = true;
-                }
-
+                // an empty target counts only once TranslateBlanks has marked it (its source is blank)
                 return value.Translated;
             }
 
@@ -1388,24 +1384,24 @@ namespace Welvemex.TranslationManager.Core.Services
         {
             foreach (var group in groups)
             {
-                var removals = new List<int>();
+                var removals = new List<TranslationProperty>();
 
                 foreach (var prop in group.Properties)
                 {
                     if (RemoveValueCheck(prop.Source, patterns))
                     {
-                        removals.Add(prop.Id);
+                        removals.Add(prop);
                     }
 
                     if (RemoveValueCheck(prop.Target, patterns))
                     {
-                        removals.Add(prop.Id);
+                        removals.Add(prop);
                     }
                 }
 
                 if (removals.Count > 0)
                 {
-                    group.Properties.RemoveAll(x => removals.Contains(x.Id));
+                    group.Properties.RemoveAll(x => removals.Contains(x));
                 }
             }
         }
