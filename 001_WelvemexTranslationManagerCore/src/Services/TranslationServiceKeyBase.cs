@@ -23,11 +23,11 @@ namespace Welvemex.TranslationManager.Core.Services
 
         /// <summary>
         /// The scope is opened only so the repository read runs inside an ambient scope; nothing is
-        /// completed or written.
+        /// written, and it completes so an outer scope is not rolled back.
         /// </summary>
         public virtual TModel GetByKey(Guid key)
         {
-            using (var scope = scopeProvider.CreateScope())
+            using (var scope = scopeProvider.CreateScope(autoComplete: true))
             {
                 return keyRepo.GetByKey(key);
             }

@@ -161,7 +161,8 @@ namespace Welvemex.TranslationManager.Core.Persistance.Repositories
         /// </summary>
         public PagedResult<TModel> GetAllPaged(int page, int pageSize, params int[] ids)
         {
-            ids = ids.Distinct().ToArray();
+            // Sorted, so the first 2,000 ids are the first pages and later pages follow on.
+            ids = ids.Distinct().OrderBy(x => x).ToArray();
 
             // this needs to be divided and paged
             if (ids.Length > maxParams && page * pageSize > maxParams)
@@ -202,8 +203,8 @@ namespace Welvemex.TranslationManager.Core.Persistance.Repositories
         /// </summary>
         private PagedResult<TModel> GetPagedPastLimit(int page, int pageSize, params int[] ids)
         {
-            var all = GetAll(ids).ToArray();
-            var pagedIndex = (page - 1) * pageSize;
+            var all = GetAll(ids).OrderBy(x => x.Id).ToArray();
+            var pagedIndex = Math.Min((page - 1) * pageSize, all.Length);
             var length = Math.Min(pageSize, all.Length - pagedIndex);
             var paged = new TModel[length];
             Array.Copy(all, pagedIndex, paged, 0, length);
@@ -282,12 +283,15 @@ namespace Welvemex.TranslationManager.Core.Persistance.Repositories
             if (ids.Length == 0) return;
             ids = ids.Distinct().ToArray();
 
-            // The id list is not split into groups here.
+            // The id list is split into groups, as GetAll does, to stay under the parameter limit.
             string sql = "DELETE FROM " + tableName + " WHERE " + tableName + ".Id in (@Ids)";
 
             using (var trans = Database.GetTransaction())
             {
-                Database.Execute(sql, new { Ids = ids });
+                foreach (var group in ids.InGroupsOf(maxParams))
+                {
+                    Database.Execute(sql, new { Ids = group.ToArray() });
+                }
                 trans.Complete();
             }
         }
