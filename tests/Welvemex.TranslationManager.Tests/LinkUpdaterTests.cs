@@ -55,7 +55,7 @@ namespace Welvemex.TranslationManager.Tests
             {
                 var body = "<p><a href=\"/{localLink:" + Udi + "1102}\" title=\"Latest\">news</a> and <a href=\"/{localLink:" + Udi + "1101}\">us</a></p>"
                     + "<?UMBRACO_MACRO macroAlias=\"teaser\" page=\"" + Udi + "1101\" />";
-                host.Post("UmbracoApi/Content/PostSave", new { Id = 1100, Values = new JObject { ["bodyText"] = body, ["relatedPage"] = Udi + "1102" } });
+                host.Post("UmbracoApi/Content/PostSave", new { Id = 1100, Values = new JObject { ["bodyText"] = body, ["relatedPage"] = Udi + "1102" }, Publish = true });
                 ApproveFrenchJob(host);
 
                 var page = JobTests.Page(host, 1200);
