@@ -84,7 +84,7 @@ namespace Welvemex.TranslationManager.Tests
                 var grid = "{sections:[{rows:[{id:'r1',areas:[{controls:[{value:'x',editor:{alias:'gone'}},{value:{dtgeContentTypeAlias:'gone'},editor:{alias:'feature'}},{value:'" + link + "',editor:{alias:'rte'}}]}]}]}]}";
                 var block = new JObject { ["contentTypeKey"] = "b1000000-0000-0000-0000-000000001070", ["text"] = link };
                 var added = new JObject { ["contentTypeKey"] = "b1000000-0000-0000-0000-000000001070", ["heading"] = "Neu" };
-                host.Post("UmbracoApi/Content/PostSave", new { Id = 1100, Values = new JObject { ["grid"] = grid, ["blocks"] = new JObject { ["contentData"] = new JArray(block) }.ToString() } });
+                host.Post("UmbracoApi/Content/PostSave", new { Id = 1100, Values = new JObject { ["grid"] = grid, ["blocks"] = new JObject { ["contentData"] = new JArray(block) }.ToString() }, Publish = true });
                 host.Post("UmbracoApi/Content/PostSave", new { Id = 1200, Values = new JObject { ["blocks"] = new JObject { ["contentData"] = new JArray(block, added) }.ToString() } });
                 ApproveFrenchJob(host);
 
