@@ -85,7 +85,6 @@ namespace Welvemex.TranslationManager.Tests
 
             // A view in the table's place makes the creation fail: the next start tries again.
             var folder = SiteFolder.Copy();
-            Directory.CreateDirectory(Path.Combine(folder, "App_Data"));
             using (var connection = new SqliteConnection("Data Source=" + Path.Combine(folder, "App_Data", "umbraco.sqlite")))
             {
                 connection.Open();
