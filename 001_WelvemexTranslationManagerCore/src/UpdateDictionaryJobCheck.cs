@@ -163,9 +163,9 @@ namespace Welvemex.TranslationManager.Core
 
             foreach (var s in source.InnerValues)
             {
-                var target_s = target.GetInnerValue(s.Key);
-                if (target_s == null) return false;
-                if (!IsBalanced(s.Value, target_s)) return false;
+                var targetInner = target.GetInnerValue(s.Key);
+                if (targetInner == null) return false;
+                if (!IsBalanced(s.Value, targetInner)) return false;
             }
 
             return true;

@@ -212,14 +212,14 @@ namespace Welvemex.TranslationManager.Core.Controllers
                 site.Culture = CultureInfo.GetCultureInfo(site.CultureName).ToCultureInfoView();
             }
 
-            var set2 = setService.Save(set);
+            var savedSet = setService.Save(set);
 
             // This error is thrown only after a successful save, so the client sees a failure even
             // though the trimmed set was persisted.
             if (sendError)
                 throw new ArgumentOutOfRangeException("You can only have one target language whithout a licence");
 
-            return set2.Id;
+            return savedSet.Id;
         }
 
         private Dictionary<string, Dictionary<string, object>> GetProviderList()

@@ -53,14 +53,14 @@ namespace Welvemex.TranslationManager.Core.Controllers
 			{
 				// Each settings type needs a public parameterless constructor; a type that is not
 				// an ITranslationManagerSettings is skipped and takes no id.
-				var attempt = Activator.CreateInstance(finder) as ITranslationManagerSettings;
-				if (attempt != null)
+				var settings = Activator.CreateInstance(finder) as ITranslationManagerSettings;
+				if (settings != null)
 				{
 					tabs.Add(new SettingsTab()
 					{
 						Id = id,
-						Label = attempt.Name,
-						View = attempt.View,
+						Label = settings.Name,
+						View = settings.View,
 						Alias = string.Format("tab{0}", id),
 						Active = false
 					});

@@ -107,8 +107,8 @@ namespace Welvemex.TranslationManager.Core.Serializers
                         
                             // Tabs are matched by name ignoring case, since the tab name itself was
                             // used as the group id.
-                            var property = node.Groups.FirstOrDefault(x => String.Equals(x.Name, fileTabId, StringComparison.InvariantCultureIgnoreCase));
-                            if (property == null)
+                            var tab = node.Groups.FirstOrDefault(x => String.Equals(x.Name, fileTabId, StringComparison.InvariantCultureIgnoreCase));
+                            if (tab == null)
                             {
                                 logger.Warn<Xliff12Serializer>("Cannot find property group : {0} in node", () => fileTabId);
                                 continue;
@@ -120,7 +120,7 @@ namespace Welvemex.TranslationManager.Core.Serializers
                             {
                                 var propertyId = GetItemId(fileProperty.Id);
 
-                                var prop = property.Properties.FirstOrDefault(x => x.Id.ToString() == propertyId);
+                                var prop = tab.Properties.FirstOrDefault(x => x.Id.ToString() == propertyId);
                                 if (prop == null)
                                 {
                                     logger.Warn<Xliff12Serializer>("Cannot find property {0} in group", () => propertyId);
@@ -417,14 +417,12 @@ namespace Welvemex.TranslationManager.Core.Serializers
 
         private Group CreateGroup(String alias, String name, int counter)
         {
-            Group grp = new Group
+            return new Group
             {
                 Id = string.Format("{0}_{1}", alias, counter),
                 Resname = name,
                 Resources = new List<BaseUnit>()
             };
-
-            return grp;
         }
 
         private TransUnit CreateUnit(String id, String value, String editorAlias, String resourceType = "")

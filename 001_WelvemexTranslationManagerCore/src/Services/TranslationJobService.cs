@@ -306,13 +306,13 @@ namespace Welvemex.TranslationManager.Core.Services
         public PagedResult<TranslationJob> GetJobByContentId(int contentId, int page, int pageSize = Translate.PageSize)
         {
             
-            var nodes = nodeService.GetByMasterId(contentId).Select(x => x.Id).ToArray();
-            if (nodes.Length == 0)
+            var nodeIds = nodeService.GetByMasterId(contentId).Select(x => x.Id).ToArray();
+            if (nodeIds.Length == 0)
             {
                 return null;
             }
 
-            return GetJobsByNodeIds(page, pageSize, nodes);
+            return GetJobsByNodeIds(page, pageSize, nodeIds);
         }
 
 
@@ -420,8 +420,7 @@ namespace Welvemex.TranslationManager.Core.Services
                                             .Select(x => x.NodeId)
                                             .ToArray();
 
-                var results = nodeService.GetAllPages(page, pageSize, nodeIds);
-                return results;
+                return nodeService.GetAllPages(page, pageSize, nodeIds);
             }
         }
 

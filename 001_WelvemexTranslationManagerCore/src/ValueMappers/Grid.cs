@@ -48,14 +48,14 @@ namespace Welvemex.TranslationManager.Core.ValueMappers
             // Rows are keyed by row id and controls by "alias_n" within their row. GetTargetValue
             // rebuilds the same keys, so both methods must walk sections, rows, areas and controls
             // in the same order.
-            var gridValue4 = JsonConvert.DeserializeObject<GridModel>(gridValue);
+            var grid = JsonConvert.DeserializeObject<GridModel>(gridValue);
 
             // had issues with control name duplicate.
             var gridRootPath = path.AppendPath("grid");
             var gridTranslationValue = new TranslationValue(displayName, propertyTypeAlias, gridRootPath);
             var rowCount = 0;
 
-            foreach (var section in gridValue4.sections)
+            foreach (var section in grid.sections)
             {
                 foreach (var row in section.rows)
                 {
@@ -153,9 +153,9 @@ namespace Welvemex.TranslationManager.Core.ValueMappers
 
             DebugTranslationValue("grid", value, 0);
 
-            var gridValue4 = JsonConvert.DeserializeObject<GridModel>(gridValue);
+            var grid = JsonConvert.DeserializeObject<GridModel>(gridValue);
 
-            foreach (var section in gridValue4.sections)
+            foreach (var section in grid.sections)
             {
                 foreach (var row in section.rows)
                 {
@@ -217,7 +217,7 @@ namespace Welvemex.TranslationManager.Core.ValueMappers
             // Extension data on rows, areas, controls and editors keeps unmodelled properties
             // through the round trip. GridModel and GridSection have no such field, so their
             // extra properties are dropped.
-            return JsonConvert.SerializeObject(gridValue4, Formatting.Indented);
+            return JsonConvert.SerializeObject(grid, Formatting.Indented);
         }
 
         /// <summary>

@@ -145,8 +145,8 @@ namespace Welvemex.TranslationManager.Core.ValueMappers
                 // GetSourceValue.
                 var key = GetContentKey(counter, contentTypeAlias);
 
-                var contentType = value.GetInnerValue(key);
-                if (contentType != null)
+                var itemValue = value.GetInnerValue(key);
+                if (itemValue != null)
                 {
                     var nct = contentTypeService.Get(contentTypeAlias);
                     var pi = 0;
@@ -157,12 +157,12 @@ namespace Welvemex.TranslationManager.Core.ValueMappers
                             pi++;
                             if (item[prop.Alias] != null)
                             {
-                                var tValue = contentType.GetInnerValue(prop.Alias);
+                                var tValue = itemValue.GetInnerValue(prop.Alias);
                                 if (tValue == null)
                                 {
                                     // Falls back to the property's position when no inner value is
                                     // keyed by its alias.
-                                    tValue = contentType.GetInnerValue(pi.ToString());
+                                    tValue = itemValue.GetInnerValue(pi.ToString());
                                 }
 
                                 if (tValue != null)

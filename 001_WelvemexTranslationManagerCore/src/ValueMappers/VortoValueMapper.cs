@@ -108,8 +108,8 @@ namespace Welvemex.TranslationManager.Core.ValueMappers
             {
                 // No translated inner value means there is nothing to write, so the stored JSON is
                 // returned unchanged.
-                var textlabel = value.GetInnerValue("vorto");
-                if (textlabel == null)
+                var innerValue = value.GetInnerValue("vorto");
+                if (innerValue == null)
                     return sourceValue;
 
                 var sourceValueText = values.Value<string>(sourceCulture.Name);
@@ -118,7 +118,7 @@ namespace Welvemex.TranslationManager.Core.ValueMappers
                 if (sourceValueText.IsNullOrWhiteSpace())
                     sourceValueText = "";
 
-                var targetValueText = (string)ValueMapperFactory.GetMapperTarget(innerEditorAlias, sourceValueText, textlabel, sourceCulture, targetCulture);
+                var targetValueText = (string)ValueMapperFactory.GetMapperTarget(innerEditorAlias, sourceValueText, innerValue, sourceCulture, targetCulture);
                 if (targetValueText == null)
                     return sourceValue;
 

@@ -48,10 +48,10 @@ namespace Welvemex.TranslationManager.Core.Persistance.Repositories
         {
             // A max status of 0 limits the delete to rows with status exactly 0, leaving anything
             // already past that stage alone.
-            var uploadAt = GetByMasterId(id, 0);
-            foreach (var upload in uploadAt)
+            var openNodes = GetByMasterId(id, 0);
+            foreach (var node in openNodes)
             {
-                Delete(upload.Id);
+                Delete(node.Id);
             }
         }
 
@@ -64,10 +64,10 @@ namespace Welvemex.TranslationManager.Core.Persistance.Repositories
         public void DeleteOpenByTargetId(int id)
         {
             // As with the master delete, only status 0 rows for this target are removed.
-            var uploadAt = GetByTargetId(id, 0);
-            foreach(var upload in uploadAt)
+            var openNodes = GetByTargetId(id, 0);
+            foreach(var node in openNodes)
             {
-                Delete(upload.Id);
+                Delete(node.Id);
             }
         }
 

@@ -242,7 +242,7 @@ namespace Welvemex.TranslationManager.Core.Persistance.Migrations.OneOneZero
                     string additionalSettings = jsonItem.Value<string>("AdditionalSettings");
 
                     // Items without AdditionalSettings go directly under the root value.
-                    var children = newValue;
+                    var parent = newValue;
 
                     if (!string.IsNullOrWhiteSpace(additionalSettings))
                     {
@@ -251,7 +251,7 @@ namespace Welvemex.TranslationManager.Core.Persistance.Migrations.OneOneZero
                         var bits = additionalSettings.ToDelimitedList(":");
                         if (bits.Count > 0)
                         {
-                            children = FindTranslationParent(bits, newValue);
+                            parent = FindTranslationParent(bits, newValue);
                         }
                     }
 
@@ -264,7 +264,7 @@ namespace Welvemex.TranslationManager.Core.Persistance.Migrations.OneOneZero
 
                     // A new Guid key keeps every converted item distinct, even when editor aliases
                     // repeat.
-                    children.InnerValues.Add(Guid.NewGuid().ToString(), supportV7);
+                    parent.InnerValues.Add(Guid.NewGuid().ToString(), supportV7);
                 }
 
                 return JsonConvert.SerializeObject(newValue);
