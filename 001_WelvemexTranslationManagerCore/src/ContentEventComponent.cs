@@ -112,8 +112,7 @@ namespace Welvemex.TranslationManager.Core
 
         bool IsAutoTranslate()
         {
-            var cnfg = Current.Configs.Translate();
-            return cnfg.GetCoreAttribSetting("autoTranslate", true);
+            return Current.Configs.Translate().GetCoreAttribSetting("autoTranslate", true);
         }
 
         bool IsNewItem(IContent item)

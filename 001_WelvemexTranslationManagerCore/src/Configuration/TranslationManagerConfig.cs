@@ -366,8 +366,7 @@ namespace Welvemex.TranslationManager.Core.Configuration
                                  .FirstOrDefault(x => x.Attribute("key") != null && x.Attribute("key").Value == key);
                 if (element != null)
                 {
-                    var value = element.Attribute("value").ValueOrDefault(defaultValue);
-                    return value;
+                    return element.Attribute("value").ValueOrDefault(defaultValue);
                 }
             }
             return defaultValue;

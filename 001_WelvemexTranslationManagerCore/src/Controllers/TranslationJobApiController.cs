@@ -326,8 +326,7 @@ namespace Welvemex.TranslationManager.Core.Controllers
             try
             {
                 var job = EnsureJob(id);
-                var result = await jobService.SubmitJob(job);
-                return result;
+                return await jobService.SubmitJob(job);
             }
             catch (Exception ex)
             {
@@ -557,7 +556,7 @@ namespace Welvemex.TranslationManager.Core.Controllers
             // Jobs are grouped by culture Name, and the display name is taken from the first job
             // in each group. Ordering is by display name, so two names that display the same keep
             // separate entries. The result is lazy and is worked out when it is serialized.
-            var summaryOutlines = jobs.GroupBy(x => x.TargetCulture.Name)
+            return jobs.GroupBy(x => x.TargetCulture.Name)
                 .Select(x => new SummaryItem
                 {
                     DisplayName = x.FirstOrDefault().TargetCulture.DisplayName,
@@ -565,8 +564,6 @@ namespace Welvemex.TranslationManager.Core.Controllers
                     Count = x.Count()
                 })
                 .OrderBy(x => x.DisplayName);
-
-            return summaryOutlines;
         }
 
 

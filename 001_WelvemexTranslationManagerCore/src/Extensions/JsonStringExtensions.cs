@@ -11,8 +11,7 @@ namespace Welvemex.TranslationManager.Core.Extensions
         {
             try
             {
-                var parsedJson = JToken.Parse(value);
-                return parsedJson.ToString(Formatting.None);
+                return JToken.Parse(value).ToString(Formatting.None);
             }
             catch
             {

@@ -56,8 +56,7 @@ namespace Welvemex.TranslationManager.Core.Providers
             {
                 try
                 {
-                    XElement config = XElement.Load(configPath);
-                    return config;
+                    return XElement.Load(configPath);
                 }
                 catch(Exception ex)
                 {
@@ -195,8 +194,7 @@ namespace Welvemex.TranslationManager.Core.Providers
 
             if (XmlConfig == null) return null;
 
-            var configTree = GetNodeTree(name, true);
-            return configTree;
+            return GetNodeTree(name, true);
         }
 
         /// <summary>

@@ -336,7 +336,7 @@ namespace Welvemex.TranslationManager.Core.Serializers
         private PropertyContainer SerializeTranslationValue(TranslationValue sourceValue, TranslationValue targetValue, string keyValue)
         {
             if (sourceValue == null) return null;
-            return GetPropertyValue(sourceValue, targetValue, keyValue, true) as PropertyContainer;
+            return GetPropertyValue(sourceValue, targetValue, keyValue, true);
         }
 
         private Property GetPropertyValue(TranslationValue sourceValue, TranslationValue targetValue,
@@ -344,11 +344,9 @@ namespace Welvemex.TranslationManager.Core.Serializers
         {
 
             // With no target value, the property carries only source text.
-            var translation = new Welvemex.XliffLib.Model.Property(keyValue,
+            return new Welvemex.XliffLib.Model.Property(keyValue,
                     sourceValue.Value,
                     targetValue?.Value);
-
-            return translation;
         }
 
         #endregion

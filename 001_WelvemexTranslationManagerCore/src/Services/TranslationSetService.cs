@@ -231,8 +231,7 @@ namespace Welvemex.TranslationManager.Core.Services
 
         public CultureInfoView GetTargetCulture(TranslationSet set, string path)
         {
-            var s = GetTargetSite(set, path);
-            return s?.Culture;
+            return GetTargetSite(set, path)?.Culture;
         }
        
         /// <summary>

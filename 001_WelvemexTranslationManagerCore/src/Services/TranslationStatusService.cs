@@ -63,7 +63,7 @@ namespace Welvemex.TranslationManager.Core.Services
             var sets = setService.GetSetsByPath(content.Path);
             // Only nodes tied to the page's current version are returned. They are the ones marked
             // IsCurrent below.
-            var nodes = nodeService.GetForContentVersion(content, ((IContentBase)content).VersionId, ignorePending);
+            var nodes = nodeService.GetForContentVersion(content, content.VersionId, ignorePending);
 
             // Every node found for the current version counts as current for its culture.
             languages.AddRange(nodes.Select(x => CreateNodeStatus(content.Id, x, x.Culture, true)));

@@ -218,9 +218,7 @@ namespace Welvemex.TranslationManager.Core.ValueMappers
 
             }
 
-            var result = translatedDoc.WriteTo();
-
-            return RestoreMacroTags(result);
+            return RestoreMacroTags(translatedDoc.WriteTo());
         }
 
 

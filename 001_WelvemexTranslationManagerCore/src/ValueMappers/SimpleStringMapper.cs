@@ -73,11 +73,9 @@ namespace Welvemex.TranslationManager.Core.ValueMappers
             if (!result.Success)
                 return null;
 
-            var status = result.Result;
-
             return new TranslationValue(displayName, propertyTypeAlias, path)
             {
-                Value = status
+                Value = result.Result
             };
         }
 

@@ -139,7 +139,7 @@ namespace Welvemex.TranslationManager.Core.Persistance.Mappers
         /// </summary>
         public new string Resolve(int source, ResolutionContext context)
         {
-            var node = _contentService.GetById((int)source);
+            var node = _contentService.GetById(source);
             if (node != null)
                 return node.Name;
             else
@@ -151,14 +151,12 @@ namespace Welvemex.TranslationManager.Core.Persistance.Mappers
     {
         protected override IEnumerable<TranslationSetSite> ResolveCore(string source)
         {
-            var resp = JsonConvert.DeserializeObject<IEnumerable<TranslationSetSite>>(source);
-            return resp;
+            return JsonConvert.DeserializeObject<IEnumerable<TranslationSetSite>>(source);
         }
 
         public new IEnumerable<TranslationSetSite> Resolve(string source, ResolutionContext context)
         {
-            var resp = JsonConvert.DeserializeObject<IEnumerable<TranslationSetSite>>(source);
-            return resp;
+            return JsonConvert.DeserializeObject<IEnumerable<TranslationSetSite>>(source);
         }
     }
 
@@ -233,8 +231,7 @@ namespace Welvemex.TranslationManager.Core.Persistance.Mappers
         {
             try
             {
-                var jobj = JsonConvert.DeserializeObject<TObject>(source);
-                return jobj;
+                return JsonConvert.DeserializeObject<TObject>(source);
             }
             catch
             {
@@ -247,8 +244,7 @@ namespace Welvemex.TranslationManager.Core.Persistance.Mappers
         {
             try
             {
-                var jobj = JsonConvert.DeserializeObject<TObject>(source);
-                return jobj;
+                return JsonConvert.DeserializeObject<TObject>(source);
             }
             catch
             {
@@ -262,14 +258,12 @@ namespace Welvemex.TranslationManager.Core.Persistance.Mappers
     {
         protected override string ResolveCore(TObject source)
         {
-            var result = JsonConvert.SerializeObject(source);
-            return result;
+            return JsonConvert.SerializeObject(source);
         }
 
         public new string Resolve(TObject source, ResolutionContext context)
         {
-            var result = JsonConvert.SerializeObject(source);
-            return result;
+            return JsonConvert.SerializeObject(source);
         }
     }
 }

@@ -220,11 +220,9 @@ namespace Welvemex.TranslationManager.Core.Persistance.Repositories
 
         private Sql<ISqlContext> GetNodePairSql()
         {
-            var sql = Sql()
+            return Sql()
                 .Select("*")
                 .From<TranslationJobNodeDto>();
-
-            return sql;
         }
 
         public TranslationJobNodeDto GetJobNodePair(int jobId, int nodeId)
