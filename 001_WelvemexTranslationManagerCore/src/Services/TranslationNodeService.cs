@@ -505,7 +505,7 @@ namespace Welvemex.TranslationManager.Core.Services
         {
             using (var scope = scopeProvider.CreateScope())
             {
-                return nodeRepository.GetExistingNodes(targetId, cultureName, 0, setKey);
+                return nodeRepository.GetExistingNodes(targetId, cultureName, (int)NodeStatus.Open, setKey);
             }
         }
 
