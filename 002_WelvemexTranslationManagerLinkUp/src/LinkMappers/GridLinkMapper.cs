@@ -65,14 +65,14 @@ namespace Welvemex.TranslationManager.LinkUpdater.LinkMappers
                    {
                        if(sourceJson.sections[i].rows[x].areas.Count == targetJson.sections[i].rows[x].areas.Count)
                        {
-                           for(int za = 0; za < targetJson.sections[i].rows[x].areas.Count; za++)
+                           for(int a = 0; a < targetJson.sections[i].rows[x].areas.Count; a++)
                            {
-                               if(sourceJson.sections[i].rows[x].areas[za].controls.Count == targetJson.sections[i].rows[x].areas[za].controls.Count)
+                               if(sourceJson.sections[i].rows[x].areas[a].controls.Count == targetJson.sections[i].rows[x].areas[a].controls.Count)
                                {
-                                   for(int c = 0 ; c < targetJson.sections[i].rows[x].areas[za].controls.Count; c++)
+                                   for(int c = 0 ; c < targetJson.sections[i].rows[x].areas[a].controls.Count; c++)
                                    {
-                                       var targetControl = targetJson.sections[i].rows[x].areas[za].controls[c];
-                                       var sourceControl = sourceJson.sections[i].rows[x].areas[za].controls[c];
+                                       var targetControl = targetJson.sections[i].rows[x].areas[a].controls[c];
+                                       var sourceControl = sourceJson.sections[i].rows[x].areas[a].controls[c];
 
                                        // Controls at the same position but with different editors
                                        // are not paired.
@@ -118,9 +118,9 @@ namespace Welvemex.TranslationManager.LinkUpdater.LinkMappers
         /// </summary>
         private string GetGridAlias(string controlEditorAlias)
         {
-            var approvedColl = _gridConfig.EditorsConfig.Editors;
+            var editors = _gridConfig.EditorsConfig.Editors;
             //find a GridEditor with the alias
-            var gridEditor = approvedColl.SingleOrDefault(x => x.Alias == controlEditorAlias);
+            var gridEditor = editors.SingleOrDefault(x => x.Alias == controlEditorAlias);
             if (gridEditor == null)
                 return null;
 
