@@ -32,9 +32,9 @@ namespace Welvemex.TranslationManager.Serializers
         }
         public XliffDocument ReadFromStream(System.IO.Stream stream)
         {
-            var settings = new XliffReader();
+            var reader = new XliffReader();
 
-            return settings.Deserialize(stream);
+            return reader.Deserialize(stream);
         }
 
         /// <summary>

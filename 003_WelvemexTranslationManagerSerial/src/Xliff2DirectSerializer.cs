@@ -44,11 +44,8 @@ namespace Welvemex.TranslationManager.Serializers
                     Original = node.Id.AppendToId(node.MasterNodeName)
                 };
 
-                // index is counted but never read; group ids come from the shared counter instead.
-                int index = 0;
                 foreach (var group in node.Groups)
                 {
-                    index++;
                     var segmentGroup = new Group(counter.GetId("g"))
                     {
                         Name = group.Name,
@@ -110,7 +107,7 @@ namespace Welvemex.TranslationManager.Serializers
             {
                 foreach (var innerValue in property.Source.InnerValues)
                 {
-                    var target = (TranslationValue)null;
+                    TranslationValue target = null;
 
                     if (includeTarget)
                     {
@@ -298,15 +295,15 @@ namespace Welvemex.TranslationManager.Serializers
             if (group != null)
             {
                 // process group;
-                foreach (var container2 in group.Containers)
+                foreach (var nested in group.Containers)
                 {
-                    var key = container2.Name.ExtractId();
-                    var value2 = value.GetInnerValue(key);
-                    if (value2 != null)
+                    var key = nested.Name.ExtractId();
+                    var nestedValue = value.GetInnerValue(key);
+                    if (nestedValue != null)
                     {
                         // Keys with no matching inner value are skipped, so extra units in the
                         // returned file change nothing.
-                        value2 = DeserializeContainer(container2, value2);
+                        nestedValue = DeserializeContainer(nested, nestedValue);
                     }
                 }
             }
