@@ -291,14 +291,12 @@ namespace Welvemex.TranslationManager.Serializers
 
         private Group CreateGroup(string alias, string name, int counter)
         {
-            var group = new Group()
+            return new Group()
             {
                 Id = $"{alias}_{counter}",
                 Resname = name,
                 Resources = new List<BaseUnit>()
             };
-
-            return group;
         }
 
         private Group SerializeProperty(TranslationProperty property)
@@ -356,10 +354,8 @@ namespace Welvemex.TranslationManager.Serializers
             // untouched on import.
             if (string.IsNullOrWhiteSpace(sourceValue.Value)) return null;
 
-            var unit = CreateUnit(key, sourceValue.Value, sourceValue.EditorAlias,
+            return CreateUnit(key, sourceValue.Value, sourceValue.EditorAlias,
                             sourceValue.HtmlControl ? "Html" : string.Empty);
-
-            return unit;
         }
 
         private TransUnit CreateUnit(string key, string sourceValue, string alias, string resourceType)
