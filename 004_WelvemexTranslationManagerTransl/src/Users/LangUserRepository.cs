@@ -35,8 +35,7 @@ namespace Welvemex.TranslationManager.Translator.Users
             if (ids.Any())
                 sql.Where<LanguageUser>(x => ids.Contains(x.Id));
 
-            var all = Database.Fetch<LanguageUser>(sql);
-            return all;
+            return Database.Fetch<LanguageUser>(sql);
         }
 
         public LanguageUser Get(int id)
